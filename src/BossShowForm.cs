@@ -1,0 +1,91 @@
+using System.Linq;
+using DG.Tweening;
+using GameFramework;
+using GameFramework.Resource;
+using GameFramework.UI;
+using BurgerIdle;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BurgerIdle
+{
+    /// <summary>
+    /// Boss intro animation. It loads the shade and boss prefabs for the current challenge and
+    /// plays the shadow fade-in.
+    /// </summary>
+    public class BossShowForm : UGuiForm
+    {
+        public Transform BossShadeContainer;
+        public Transform BossContainer;
+        public Text TxtBossName;
+        
+        protected override void OnInit(object userData)
+        {
+            base.OnInit(userData);
+        }
+
+        protected override void OnOpen(object userData)
+        {
+            base.OnOpen(userData);
+            var chanllenge = DRChallenge.CurrentChallenge();
+            
+            var bossShade = chanllenge.GetBossShadePrefab();
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(bossShade), typeof(GameObject), new LoadAssetCallbacks(
+                (assetName, asset, duration, data) =>
+                {
+                    // The instances are never destroyed in OnClose, so each open adds another
+                    // child to the containers.
+                    Instantiate(asset as GameObject, BossShadeContainer);                   
+                }));
+            
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(chanllenge.UIPrefab), typeof(GameObject), new LoadAssetCallbacks(
+                (assetName, asset, duration, data) =>
+                {
+                    Instantiate(asset as GameObject, BossContainer);
+                }));
+            
+             var doTweenAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
+             doTweenAni.DOPlayById("Shadow_In");
+
+            TxtBossName.text =LocalizeFormatHelper.GetLocalizedString(chanllenge.BossName) ;
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+        }
+
+        protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
+        {
+            base.OnUpdate(elapseSeconds, realElapseSeconds);
+        }
+
+        protected override void OnClose(object userData)
+        {
+            base.OnClose(userData);
+            var doTweenAnis = GetComponentsInChildren<DOTweenAnimation>();
+            foreach (var doTweenAni in doTweenAnis)
+            {
+                doTweenAni.DORewind();
+            }
+        }
+
+        /// <summary>
+        /// Expected to be called at the end of the shrink animation. The form closes first, and
+        /// then the completion event lets listeners continue the boss flow.
+        /// </summary>
+        public void OnBossShrinkCompleted()
+        {
+            Close();
+            
+            BossShowEvent bossEvent = ReferencePool.Acquire<BossShowEvent>();
+            bossEvent.EventType = BossShowType.BossAnimationCompleted;
+            GameEntry.Event.Fire(this, bossEvent);
+        }
+    }
+}

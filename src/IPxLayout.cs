@@ -1,0 +1,17 @@
+using DG.Tweening;
+using GameFramework.Event;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BurgerIdle
+{
+    public class IPxLayout : UGuiForm
+    {
+        private bool offsetChanged = false;
+
+        protected override void OnOpen(object userData)
+        {
+            base.OnOpen(userData);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using GameFramework;
+using GameFramework.Localization;
+using UnityGameFramework.Runtime;
+using ZetanStudio.PopupUI;
+
+namespace BurgerIdle
+{
+    public static class LocalizationExtension
+    {
+        public static void LoadDictionary(this LocalizationComponent localizationComponent, string dictionaryName, object userData = null)
+        {
+            if (string.IsNullOrEmpty(dictionaryName))
+            {
+                Log.Warning("Dictionary name is invalid.");
+                return;
+            }
+
+            localizationComponent.LoadDictionary(dictionaryName, AssetUtility.GetDictionaryAsset(dictionaryName), 100,
+                userData);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace BurgerIdle
+{
+    /// <summary>
+    /// Public fields with no checks; GenerateWeight accepts any int, including zero or negative.
+    /// </summary>
+    public class ResourceClass
+    {
+        public enum ClassType {
+            HamburgTop,
+            Main,
+            Auxiliary,
+            Flavour
+        }
+
+        public ClassType Type;
+        public int GenerateWeight;
+    }
+}
