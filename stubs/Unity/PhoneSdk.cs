@@ -1,0 +1,124 @@
+// Stand-in for the phone's ad, billing and analytics SDK behind AndroidJavaObject: it prints each call on one
+// line and answers as the Android side would, by a message to the "SDKManager" object on a later frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject
+    {
+        internal readonly string className;
+
+        internal AndroidJavaObject(string className)
+        {
+            this.className = className;
+        }
+
+        public FieldType GetStatic<FieldType>(string fieldName)
+        {
+            if (className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity" && PhoneSdk.Activity is FieldType activity)
+            {
+                return activity;
+            }
+            return default;
+        }
+
+        public void Call(string methodName, params object[] args)
+        {
+            if (ReferenceEquals(this, PhoneSdk.Activity)) PhoneSdk.Receive(methodName, args ?? new object[0]);
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className)
+        {
+        }
+    }
+
+    public static class PhoneSdk
+    {
+        internal static readonly AndroidJavaObject Activity = new AndroidJavaObject("activity");
+        private static readonly List<(int frame, string method, string argument)> answers = new List<(int, string, string)>();
+
+        // Purchases answer unpaid (OnBoughtFailed) unless this is set.
+        public static bool Paid { get; set; }
+
+        // The app goes to the background for that many seconds and comes back; BackgroundBonus follows on a later frame.
+        public static void SendToBackground(int seconds)
+        {
+            Player.Log("SDK background " + seconds);
+            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationFocus", false);
+            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationPause", true);
+            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationPause", false);
+            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationFocus", true);
+            Answer("BackgroundBonus", seconds.ToString());
+        }
+
+        internal static void Receive(string method, object[] args)
+        {
+            Player.Log("SDK " + method + "(" + string.Join(", ", args.Select(a => a?.ToString() ?? "null")) + ")");
+            switch (method)
+            {
+                case "ShowRewardVideo":
+                    Answer("OnRewardVideoCompleted", "");
+                    break;
+                case "BuyProduct":
+                    string productId = args.Length > 0 ? args[0]?.ToString() : "";
+                    if (Paid)
+                    {
+                        Answer("OnProductBought", JsonUtility.ToJson(new Purchase
+                        {
+                            orderId = "order." + productId,
+                            packageName = "com.burgeridle",
+                            productId = productId,
+                            purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                            purchaseState = 0,
+                            developerPayload = "",
+                            purchaseToken = "token." + productId,
+                        }));
+                    }
+                    else
+                    {
+                        Answer("OnBoughtFailed", "Purchase cancelled");
+                    }
+                    break;
+            }
+        }
+
+        private static void Answer(string method, string argument)
+        {
+            answers.Add((Player.frameCount + 1, method, argument));
+        }
+
+        internal static void Deliver()
+        {
+            var due = answers.Where(a => a.frame <= Player.frameCount).ToList();
+            answers.RemoveAll(a => a.frame <= Player.frameCount);
+            foreach (var (_, method, argument) in due)
+            {
+                var manager = GameObject.Find("SDKManager");
+                if (manager == null) Player.Log("SDK answer " + method + " found no SDKManager");
+                else manager.SendMessage(method, argument);
+            }
+        }
+
+        internal static void ResetState()
+        {
+            answers.Clear();
+            Paid = false;
+        }
+
+        private class Purchase
+        {
+            public string orderId;
+            public string packageName;
+            public string productId;
+            public long purchaseTime;
+            public int purchaseState;
+            public string developerPayload;
+            public string purchaseToken;
+        }
+    }
+}
