@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Numerics;
-using SDK.Lobby.Client;
 
 namespace BurgerIdle
 {

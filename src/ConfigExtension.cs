@@ -5,7 +5,6 @@ using GameFramework.Config;
 using GameFramework.Resource;
 using UnityEngine;
 using UnityGameFramework.Runtime;
-using ZetanStudio.PopupUI;
 
 namespace BurgerIdle
 

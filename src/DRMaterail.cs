@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GameFramework.DataTable;
-using ResourceClass;
+using static BurgerIdle.ResourceClass;
 using UnityGameFramework.Runtime;
 
 namespace BurgerIdle

@@ -6,7 +6,7 @@ namespace BurgerIdle
     /// <summary>
     /// Row of the UI sound table, looked up by Id.
     /// </summary>
-    public class DRUISound : IDataRow
+    public class DRSound : IDataRow
     {
         public int Id { get; protected set; }
         #region Custom Props
@@ -45,7 +45,7 @@ namespace BurgerIdle
 
         private void AvoidJIT()
         {
-            new Dictionary<int, DRUISound>();
+            new Dictionary<int, DRSound>();
         }
     }
 }

@@ -4,7 +4,6 @@ using GameFramework.DataTable;
 using GameFramework.Entity;
 using UnityEngine;
 using UnityGameFramework.Runtime;
-using ZetanStudio.PopupUI;
 
 namespace BurgerIdle
 {

@@ -2028,7 +2028,7 @@ namespace BurgerIdle
         private void OnBossShow(object sender, GameEventArgs args)
         {
             BossShowEvent bossShow = (BossShowEvent)args;
-            if (bossShow.EventType == BossShowType.BossAnimationFinished)
+            if (bossShow.EventType == BossShowType.BossAnimationCompleted)
             {
                 //show boss animation complete
                 bossAnimationPlayed = true;
@@ -2047,7 +2047,7 @@ namespace BurgerIdle
         private void OnCustomerAnimation(object sender, GameEventArgs args)
         {
             CustomerAnimationEvent aniEvent = (CustomerAnimationEvent)args;
-            if (aniEvent.Type == CustomerAnimationEvent.AniEventType.LeaveAni)
+            if (aniEvent.Type == CustomerAnimationEvent.AnimationType.In)
             {
                 //Boss animation
                 if (aniEvent.Customer.IsBoss())

@@ -673,7 +673,7 @@ namespace BurgerIdle
                                       callback.Invoke();
                                       TopBonus.SetActive(false);
                                       PanelTop.SetActive(false);
-                                      PanelBottom.transform.localScale = Vector3.zero;
+                                      PanelBottom.transform.localScale = UnityEngine.Vector3.zero;
                                       PanelBoss.SetActive(true);
                                       PanelTransition.GetComponents<DOTweenAnimation>()
                                                      .FirstOrDefault(p => p.id == "Door_Out")
@@ -739,7 +739,7 @@ namespace BurgerIdle
                                       callback.Invoke();
                                       TopBonus.SetActive(true);
                                       PanelTop.SetActive(true);
-                                      PanelBottom.transform.localScale = Vector3.one;
+                                      PanelBottom.transform.localScale = UnityEngine.Vector3.one;
                                       PanelBoss.SetActive(false);
 
                                       PanelTransition.GetComponents<DOTweenAnimation>()
@@ -1915,7 +1915,7 @@ namespace BurgerIdle
         private void OnBossChallengeEvent(object sender, GameEventArgs e)
         {
             BossChallengeEvent evt = (BossChallengeEvent) e;
-            if (evt.EventType == ChallengeEventType.ChallengeStart)
+            if (evt.EventType == ChallengeEventType.TimeInit)
             {
                 var time = (int) evt.ExtraData;
                 BossTimeSlider.value = 1.0f;

@@ -5,7 +5,6 @@ using GameFramework.Event;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using SDK.Lobby.Client;
 namespace BurgerIdle
 {
     public static class Global

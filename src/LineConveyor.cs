@@ -203,14 +203,14 @@ namespace BurgerIdle
 			{
 				foreach (var item in mChildList)
 				{
-					Entity e = GameEntry.Entity.GetEntity(item.First);
+					UnityGameFramework.Runtime.Entity e = GameEntry.Entity.GetEntity(item.First);
 
 					if (e != null)
 						e.transform.position = Vector3.MoveTowards(e.transform.position, tagPos, sp);
 				}
 
 				// Only the lead piece decides arrival, because all pieces move at the same rate.
-				Entity tmp = GameEntry.Entity.GetEntity(mChildList[0].First);
+				UnityGameFramework.Runtime.Entity tmp = GameEntry.Entity.GetEntity(mChildList[0].First);
 				if (Direction == ConveyorDirection.LeftToRight)
 				{
 				    if (preMoving)

@@ -1,4 +1,4 @@
-using GameFramework.Utility.Json;
+using GameFramework;
 using System;
 using LitJson;
 
@@ -7,7 +7,7 @@ namespace BurgerIdle
     /// <summary>
     /// 使用 Litjson 解析 Json。
     /// </summary>
-    internal sealed class LitJsonHelper : IJsonHelper
+    internal sealed class LitJsonHelper : Utility.Json.IJsonHelper
     {
         public string ToJson(object obj)
         {

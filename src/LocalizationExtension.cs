@@ -1,7 +1,6 @@
 using GameFramework;
 using GameFramework.Localization;
 using UnityGameFramework.Runtime;
-using ZetanStudio.PopupUI;
 
 namespace BurgerIdle
 {

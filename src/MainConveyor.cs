@@ -4,7 +4,6 @@ using UnityEngine;
 using GameFramework;
 using System.Linq;
 using GameFramework.Event;
-using GameFramework.Utility;
 using UnityGameFramework.Runtime;
 
 namespace BurgerIdle

@@ -5,7 +5,6 @@ using GameFramework;
 using GameFramework.Event;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using BigIntProject;
 using LitJson;
 
 namespace BurgerIdle

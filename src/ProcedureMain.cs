@@ -380,9 +380,9 @@ namespace BurgerIdle
                     int saveDay = GameEntry.PersistentData.GetIntValue("_AchievementLoginSaveKey", -1);
                     if(day > saveDay)
                     {
-                        // Saved with autoSave off, so it is written out whenever the data is next
+                        // Stored without a forced save, so it is written out whenever the data is next
                         // saved.
-                        GameEntry.PersistentData.SetIntValue("_AchievementLoginSaveKey", day, autoSave: false);
+                        GameEntry.PersistentData.SetIntValue("_AchievementLoginSaveKey", day);
                         AchievementInstance.Instance._AddAchievementCount(AchievementType.TotalLoginDayCount, 1);
                     }
                     GuideInstance.Instance._CheckGameFormShow();

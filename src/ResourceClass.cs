@@ -9,7 +9,8 @@ namespace BurgerIdle
             HamburgTop,
             Main,
             Auxiliary,
-            Flavour
+            Flavour,
+            Cover
         }
 
         public ClassType Type;

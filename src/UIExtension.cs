@@ -5,7 +5,6 @@ using GameFramework.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityGameFramework.Runtime;
-using ZetanStudio.PopupUI;
 
 namespace BurgerIdle
 {

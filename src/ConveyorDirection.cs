@@ -1,0 +1,12 @@
+namespace BurgerIdle
+{
+    /// <summary>
+    /// Direction a conveyor carries its plates in.
+    /// </summary>
+    public enum ConveyorDirection
+    {
+        LeftToRight,
+        RightToLeft,
+        DownToUp,
+    }
+}
