@@ -1,5 +1,4 @@
-// Stand-in for the phone's ad, billing and analytics SDK behind AndroidJavaObject: it prints each call on one
-// line and answers as the Android side would, by a message to the "SDKManager" object on a later frame.
+// Stand-in for the phone's ad, billing and analytics SDK behind AndroidJavaObject.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +36,7 @@ namespace UnityEngine
         }
     }
 
+    // Prints each call on one line and answers as the Android side would: a message to the "SDKManager" object on a later frame.
     public static class PhoneSdk
     {
         internal static readonly AndroidJavaObject Activity = new AndroidJavaObject("activity");
