@@ -553,6 +553,11 @@ namespace BurgerIdle
 
         public void RestoreProducts()
         {
+            AndroidJavaObject androidJavaObject = GetJavaObject();
+            if (androidJavaObject != null)
+            {
+               androidJavaObject.Call("RestoreProducts", new object[]{});
+            }
         }
 
         public void BuyProduct(string productId)

@@ -41,8 +41,10 @@ namespace UnityEngine
     {
         internal static readonly AndroidJavaObject Activity = new AndroidJavaObject("activity");
         private static readonly List<(int frame, string method, string argument)> answers = new List<(int, string, string)>();
+        // Products bought while paid and not consumed: what the store gives back on RestoreProducts.
+        private static readonly List<string> owned = new List<string>();
 
-        // Purchases answer unpaid (OnBoughtFailed) unless this is set.
+        // Purchases answer unpaid (OnBoughtFailed) and restoring gives nothing back unless this is set.
         public static bool Paid { get; set; }
 
         // The app goes to the background for that many seconds and comes back; BackgroundBonus follows on a later frame.
@@ -68,6 +70,7 @@ namespace UnityEngine
                     string productId = args.Length > 0 ? args[0]?.ToString() : "";
                     if (Paid)
                     {
+                        owned.Add(productId);
                         Answer("OnProductBought", JsonUtility.ToJson(new Purchase
                         {
                             orderId = "order." + productId,
@@ -83,6 +86,12 @@ namespace UnityEngine
                     {
                         Answer("OnBoughtFailed", "Purchase cancelled");
                     }
+                    break;
+                case "ConsumePurchase":
+                    owned.Remove(JsonUtility.FromJson<Purchase>(args[0].ToString()).productId);
+                    break;
+                case "RestoreProducts":
+                    if (Paid) foreach (var id in owned.Distinct()) Answer("OnRestoreProduct", id);
                     break;
             }
         }
@@ -107,6 +116,7 @@ namespace UnityEngine
         internal static void ResetState()
         {
             answers.Clear();
+            owned.Clear();
             Paid = false;
         }
 
