@@ -524,7 +524,7 @@ namespace BurgerIdle
                     GameEntry.Event.Fire(this, se);
                 }
             });
-            Button unlockByCoinButton = CoinUnlockCont.gameObject.GetComponentInChildren<Button>();
+            Button unlockByCoinButton = CoinUnlockCont.gameObject.GetComponentInChildren<Button>(true);
             unlockByCoinButton.onClick.RemoveAllListeners();
             // The coin check here is only a pre-check. The handler of UnlockByCoins does the
             // deduction, and the card unlocks itself visually right after firing the event.
@@ -548,7 +548,7 @@ namespace BurgerIdle
                 }
 
             });
-            Button unlockByDiamondButton = DiamondUnlockCont.gameObject.GetComponentInChildren<Button>();
+            Button unlockByDiamondButton = DiamondUnlockCont.gameObject.GetComponentInChildren<Button>(true);
             unlockByDiamondButton.onClick.RemoveAllListeners();
             unlockByDiamondButton.onClick.AddListener(() =>
             {
@@ -573,7 +573,7 @@ namespace BurgerIdle
                     UIExtension.OpenUIForm(GameEntry.UI, UIFormId.TipMessageForm, "Tips_NotEnoughDiamonds");
                 }
             });
-            Button unlockByAd = AdUnlockCont.gameObject.GetComponentInChildren<Button>();
+            Button unlockByAd = AdUnlockCont.gameObject.GetComponentInChildren<Button>(true);
             unlockByAd.onClick.RemoveAllListeners();
             unlockByAd.onClick.AddListener(() =>
             {
