@@ -576,7 +576,7 @@ namespace BurgerIdle
             var rows = GameEntry.DataTable.GetDataTable<DRScene>().GetDataRows(p => p.Id != 1);
             int[] levels = GameEntry.PersistentData.GetUnlockLevels();
             int playerLevel = GameEntry.PersistentData.GetPlayerLevel();
-            if (rows.Length == levels.Length)
+            if (rows.Length == levels.Length - 1)
                 return list;
 
             foreach (var row in rows)
@@ -601,7 +601,7 @@ namespace BurgerIdle
             var rows = GameEntry.DataTable.GetDataTable<DRScene>().GetDataRows(p => p.Id != 1);
             int[] levels = GameEntry.PersistentData.GetUnlockLevels();
             int playerLevel = GameEntry.PersistentData.GetPlayerLevel();
-            if (rows.Length == levels.Length)
+            if (rows.Length == levels.Length - 1)
                 return list;
 
             foreach (var row in rows)
