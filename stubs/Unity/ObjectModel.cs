@@ -190,13 +190,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(transform, includeInactive, list);
+            Collect(transform, includeInactive, list, true);
             return list.ToArray();
         }
 
-        private static void Collect<T>(Transform t, bool includeInactive, List<T> list)
+        // As in Unity, the object it is called on is searched even when inactive; its children only when active.
+        private static void Collect<T>(Transform t, bool includeInactive, List<T> list, bool self = false)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+            if (!self && !includeInactive && !t.gameObject.activeInHierarchy) return;
             foreach (var c in t.gameObject.components)
             {
                 if (c is T x) list.Add(x);
