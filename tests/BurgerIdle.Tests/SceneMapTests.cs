@@ -106,7 +106,7 @@ namespace BurgerIdle.Tests
             Assert.Equal(10, GameEntry.PersistentData.GetDiamondCount());
         }
 
-        /// <summary>Station burgers of scene 1 at these levels; 8 gives 4 stars, 5 gives 3.</summary>
+        /// <summary>Station burgers of scene 1 at these levels; 10 gives 4 stars, 5 gives 3.</summary>
         private static void Stars(PersistentDataComponent p, params int[] burgerLevels)
         {
             p.SetPlayerLevel(5);
@@ -120,7 +120,7 @@ namespace BurgerIdle.Tests
         [Fact]
         public void TakeATreasureBoxOnceTheStarsReachIt()
         {
-            StartWith(p => Stars(p, 8, 5));
+            StartWith(p => Stars(p, 10, 5));
             Assert.NotNull(GameObject.Find("SwitchSceneButton/Image_Tips"));
             OpenMap();
             Assert.Equal("7/23", Text("Scene1/StarCountText"));
@@ -141,7 +141,7 @@ namespace BurgerIdle.Tests
         [Fact]
         public void SilverBoxPaysDiamondsAndGoldenBoxAProp()
         {
-            StartWith(p => Stars(p, 8, 8, 8, 8, 8, 5));
+            StartWith(p => Stars(p, 10, 10, 10, 10, 10, 5));
             OpenMap();
             Assert.Equal("23/23", Text("Scene1/StarCountText"));
 
