@@ -700,7 +700,7 @@ namespace BurgerIdle
         /// type tracks customer upgrade level. For special tasks, tag type 1 counts VIP customers
         /// and any other counts super burgers.
         /// </summary>
-        private bool CheckTask(TaskType type)
+        public static bool CheckTask(TaskType type)
         {
             DRTask task = Global.GetCurrentTask(type);
             if (task != null)
