@@ -27,6 +27,8 @@ namespace BurgerIdle
 
         public static ResourceComponent Resource { get; private set; }
 
+        public static SettingComponent Setting { get; private set; }
+
         public static SoundComponent Sound { get; private set; }
 
         public static UIComponent UI { get; private set; }
@@ -49,6 +51,7 @@ namespace BurgerIdle
             Localization = UnityGameFramework.Runtime.GameEntry.GetComponent<LocalizationComponent>();
             ObjectPool = UnityGameFramework.Runtime.GameEntry.GetComponent<ObjectPoolComponent>();
             Resource = UnityGameFramework.Runtime.GameEntry.GetComponent<ResourceComponent>();
+            Setting = UnityGameFramework.Runtime.GameEntry.GetComponent<SettingComponent>();
             Sound = UnityGameFramework.Runtime.GameEntry.GetComponent<SoundComponent>();
             UI = UnityGameFramework.Runtime.GameEntry.GetComponent<UIComponent>();
             // The framework reads and writes JSON (saved achievements, version files) through the

@@ -1563,8 +1563,8 @@ namespace BurgerIdle
         private void UpdateLockLevelText()
         {
             var plLevel = GameEntry.PersistentData.GetPlayerLevel();
-            // Lock labels apply only below level 2. From level 2 on they are left alone.
-            if (plLevel >= 2)
+            // Lock labels apply only below level 1, the level GuideRefreshUI unlocks the buttons at.
+            if (plLevel >= 1)
             {
                 return;
             }
@@ -1573,9 +1573,9 @@ namespace BurgerIdle
             var txt1 = SpeedButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
             var txt2 = CustomerButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
             var fmt = LocalizeFormatHelper.GetLocalizedString("Level_LV");
-            txt.text = LocalizeFormatHelper.FormatValue(fmt, 2);
-            txt1.text = LocalizeFormatHelper.FormatValue(fmt, 2);
-            txt2.text = LocalizeFormatHelper.FormatValue(fmt, 2);
+            txt.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+            txt1.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+            txt2.text = LocalizeFormatHelper.FormatValue(fmt, 1);
         }
 
         private IEnumerator UpdateCoinsCo(float duration)

@@ -1,3 +1,5 @@
+using System;
+using GameFramework.Localization;
 using UnityEngine;
 using UnityGameFramework.Runtime;
 
@@ -27,7 +29,10 @@ namespace BurgerIdle
             framework.AddComponent<ResourceComponent>();
             framework.AddComponent<DataTableComponent>();
             framework.AddComponent<ConfigComponent>();
-            framework.AddComponent<LocalizationComponent>();
+            SettingComponent setting = framework.AddComponent<SettingComponent>();
+            // The language chosen in the settings applies from the start, before the dictionary loads.
+            framework.AddComponent<LocalizationComponent>().Language =
+                Enum.Parse<Language>(setting.GetString(Constant.Setting.Language, Language.English.ToString()));
             framework.AddComponent<ObjectPoolComponent>();
 
             UIComponent ui = framework.AddComponent<UIComponent>();
@@ -42,6 +47,8 @@ namespace BurgerIdle
             SoundComponent sound = framework.AddComponent<SoundComponent>();
             sound.AddSoundGroup("Music");
             sound.AddSoundGroup("Sound");
+            sound.GetSoundGroup("Music").Mute = setting.GetBool(Constant.Setting.MusicMuted);
+            sound.GetSoundGroup("Sound").Mute = setting.GetBool(Constant.Setting.SoundMuted);
 
             framework.AddComponent<PersistentDataComponent>();
 
