@@ -46,6 +46,9 @@ namespace BurgerIdle.Tests
                 Assert.Equal(15, GameEntry.PersistentData.GetDiamondCount());
                 Assert.Equal("15", GameObject.Find("AchievementForm/DiamondText").GetComponent<Text>().text);
                 Assert.Equal(1, Saved(AchievementType.TotalLoginDayCount).level);
+                Assert.True(Player.Click("AchievementForm/CloseButton"));
+                Player.Run(0.5f);
+                Assert.Null(GameRun.Form<AchievementForm>());
                 Assert.False(gameForm.transform.Find(TipPath).gameObject.activeSelf);
                 Assert.Contains("SDK SendCustomEvent(achivement, {\"type\":206,\"level\":5})", sdk);
                 Assert.Empty(Player.Exceptions);
