@@ -187,7 +187,8 @@ namespace UnityGameFramework.Runtime
     /// <summary>
     /// Shows entities in groups. A new entity's view is loaded through the resource component (on a later frame),
     /// instantiated under its group's object and named after the view; a hidden instance is kept and reused,
-    /// synchronously, by the next show of the same asset in the group. Shown entities are updated every frame.
+    /// synchronously and back under its group, by the next show of the same asset in the group. Shown entities are
+    /// updated every frame.
     /// </summary>
     public sealed class EntityComponent : GameFrameworkComponent
     {
@@ -363,6 +364,8 @@ namespace UnityGameFramework.Runtime
 
         private void InternalShowEntity(int entityId, string entityAssetName, EntityGroup group, GameObject instance, Type entityLogicType, object userData)
         {
+            // As the framework's entity helper does on every show: a reused instance comes back under its group.
+            instance.transform.SetParent(group.Helper);
             Entity entity = instance.GetOrAddComponent<Entity>();
             EntityInfo info = new EntityInfo(entity, group) { Status = EntityStatus.WillInit };
             m_Infos.Add(entityId, info);
