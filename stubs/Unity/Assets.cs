@@ -153,7 +153,8 @@ namespace UnityEditor
 
         private static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
-        // The game's assembly is named like its namespace, so it is found even before anything loaded it.
+        // The game's assembly is named like its namespace, so it is found even before anything loaded it;
+        // its few classes outside that namespace are found there too.
         private static Type FindType(string name)
         {
             if (name.Contains('=') || name == "inactive") return null;
@@ -161,7 +162,7 @@ namespace UnityEditor
             foreach (var ns in Namespaces)
             {
                 var candidates = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(ns + "." + name, false))
-                    .Append(ns == "BurgerIdle" ? Type.GetType(ns + "." + name + ", " + ns, false) : null);
+                    .Append(ns == "BurgerIdle" ? Type.GetType(ns + "." + name + ", " + ns, false) ?? Type.GetType(name + ", " + ns, false) : null);
                 found = candidates.FirstOrDefault(t => t != null && typeof(Component).IsAssignableFrom(t));
                 if (found != null) break;
             }

@@ -61,6 +61,7 @@ namespace UnityEngine
                 }
             }
             RunStarts();
+            if (Input.GetMouseButtonDown(0) && Input.uiUnderPointer == null) SendMouseDown(Input.mousePosition);
             RunList(updates);
             ProcessDestroys();
             Coroutines.Run(false);
@@ -144,6 +145,25 @@ namespace UnityEngine
         public static void Tap(Vector3 worldPosition)
         {
             Input.Press(worldPosition, null);
+        }
+
+        // Unity sends OnMouseDown to the object whose collider a world tap hits first; here the area of an
+        // object's SpriteRenderer (its size around its position) stands for the collider, nearest z first.
+        private static void SendMouseDown(Vector3 point)
+        {
+            GameObject hit = null;
+            foreach (var mb in LiveBehaviours())
+            {
+                var sr = mb.GetComponent<SpriteRenderer>();
+                if (sr == null || !mb.isActiveAndEnabled || Lifecycle.FindMethod(mb.GetType(), "OnMouseDown", 0) == null) continue;
+                Vector3 p = mb.transform.position, s = Vector3.Scale(mb.transform.lossyScale, sr.size);
+                if (Mathf.Abs(point.x - p.x) <= Mathf.Abs(s.x) / 2 && Mathf.Abs(point.y - p.y) <= Mathf.Abs(s.y) / 2 && (hit == null || p.z < hit.transform.position.z)) hit = mb.gameObject;
+            }
+            if (hit == null) return;
+            foreach (var mb in hit.GetComponents<MonoBehaviour>())
+            {
+                if (mb.isActiveAndEnabled) Invoke(mb, "OnMouseDown");
+            }
         }
 
         internal static void LogException(Exception e)
