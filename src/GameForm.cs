@@ -849,7 +849,7 @@ namespace BurgerIdle
             UpdateScoreCoinsUI();
             UpdateDiamondText();
             var button = levelSlider.transform.parent.Find("Image_Button");
-            var but = button.gameObject.GetComponentInChildren<Button>();
+            var but = button.gameObject.GetComponentInChildren<Button>(true);
             but.onClick.RemoveAllListeners();
             but.onClick.AddListener(() =>
                                     {
