@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BurgerIdle.Tests
+{
+    public class CoreLoopTests : IDisposable
+    {
+        /// <summary>
+        /// The game's achievement singleton outlives a start in this process; a new process would start it empty, so
+        /// each start here, and the end of each test, empties it.
+        /// </summary>
+        private static void ForgetAchievements()
+        {
+            FieldInfo achievements = typeof(AchievementInstance).GetField("_Achievements", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((System.Collections.IDictionary)achievements.GetValue(AchievementInstance.Instance)).Clear();
+        }
+
+        public void Dispose()
+        {
+            ForgetAchievements();
+        }
+
+        private static void StartToMain()
+        {
+            ForgetAchievements();
+            GameRun.StartToMain();
+        }
+
+        private static void RunUntil(Func<bool> done, float seconds)
+        {
+            for (float t = 0; t < seconds; t += Player.Step)
+            {
+                Player.Frame();
+                if (done())
+                {
+                    return;
+                }
+            }
+            throw new Xunit.Sdk.XunitException("not reached within " + seconds + " s of game time");
+        }
+
+        [Fact]
+        public void ACustomerGetsTheUnlockedStationsBurgerPaysForItAndLeaves()
+        {
+            StartToMain();
+            var sold = new List<(DRBurger Burger, bool Golden)>();
+            GameEntry.Event.Subscribe(BurgerCheckOutEvent.EventId, (s, e) => sold.Add((((BurgerCheckOutEvent)e).Burger, ((BurgerCheckOutEvent)e).IsGolden)));
+
+            RunUntil(() => sold.Count > 0, 40);
+
+            // Only station 0 is open at a new game: its burger, made on Line1/Left, rode the main belt to the customer.
+            Assert.Equal(101, sold[0].Burger.Id);
+            BigInteger pay = BurgerUtility.BurgerCoin(sold[0].Burger, sold[0].Golden);
+            Assert.Equal(pay, GameEntry.PersistentData.GetScore());
+            Assert.Equal(new BigInteger(100), GameEntry.PersistentData.GetCoinCount() - pay);
+            Assert.Equal(pay.ToString(), PlayerPrefs.GetString("TotalScore"));
+            Assert.Equal(GameEntry.PersistentData.GetCoinCount().ToString(), PlayerPrefs.GetString("CoinCount"));
+
+            Customer served = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Customer>().Single(c => c.GetLeavingFlag());
+            int id = served.Id;
+            RunUntil(() => GameEntry.Entity.GetEntity(id) == null, 30);
+            Assert.Equal(GameEntry.PersistentData.GetCoinCount().ToString(), GameObject.Find("coinCntText").GetComponent<Text>().text);
+            Assert.Empty(Player.Exceptions);
+        }
+
+        /// <summary>Seconds from the belt's pieces starting to move until the belt is empty, and until its boost is over.</summary>
+        private static (float Making, float Boost) MakeFirstBurger(bool tap)
+        {
+            StartToMain();
+            GameObject belt = GameObject.Find("Line1/Left/ConveyorTable/Convoyer");
+            LineConveyor line = belt.GetComponent<LineConveyor>();
+            RunUntil(() => line.MakingFlag() == 1, 40);
+            float start = Time.time;
+            if (tap)
+            {
+                Player.Tap(belt.transform.position);
+            }
+            RunUntil(() => line.MakingFlag() == 0 || line.MakingFlag() == 3, 10);
+            float making = Time.time - start;
+            RunUntil(() => line.MakingFlag() == 0, 10);
+            return (making, Time.time - start);
+        }
+
+        [Fact]
+        public void TappingALineBeltSpeedsItsMakingUpForTouchSpeedUpSeconds()
+        {
+            float plain = MakeFirstBurger(false).Making;
+            (float making, float boost) = MakeFirstBurger(true);
+
+            Assert.InRange(making, plain * 0.4f, plain * 0.6f);
+            int touchSpeedUp = int.Parse(GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Touch_SpeedUp").Value);
+            Assert.InRange(boost, touchSpeedUp, touchSpeedUp + 0.2f);
+            Player.Run(0.5f);
+            Assert.True(GuideInstance.Instance.HasPassGuide(GuideStepEnum.ClickConveyor));
+        }
+
+        [Theory]
+        [InlineData(0, false, 1, 1, false, 5)] // burger 101 at level 1 costs 5
+        [InlineData(0, true, 1, 1, false, 10)] // golden pays GoldenBurger (2) times
+        [InlineData(0, false, 2, 3, false, 30)] // lobby and ad earning factors multiply
+        [InlineData(0, true, 2, 3, false, 60)]
+        [InlineData(2, false, 1, 1, false, 7)] // price factor 1.5 at price level 2: 7.5 is cut to 7
+        [InlineData(2, true, 1, 1, false, 14)]
+        [InlineData(0, true, 2, 3, true, 10)] // a challenge leaves out the lobby and ad factors
+        public void BurgerCoinIsThePriceTimesTheFactors(int priceLevel, bool golden, int lobby, int ad, bool challenge, int expected)
+        {
+            StartToMain();
+            GameEntry.PersistentData.SetBurgerPriceLevel(priceLevel);
+            try
+            {
+                BurgerUtility.LobbyFactor = lobby;
+                BurgerUtility.AdEarning = ad;
+                Global.InChallenge = challenge;
+
+                Assert.Equal(expected, (int)BurgerUtility.BurgerCoin(GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRow(101), golden));
+            }
+            finally
+            {
+                BurgerUtility.LobbyFactor = 1;
+                BurgerUtility.AdEarning = 1;
+                Global.InChallenge = false;
+            }
+        }
+
+        [Theory]
+        [InlineData(0, false, 120)] // SuperBurger 20 of player level 0, times lobby 2 and ad earning 3
+        [InlineData(0, true, 20)] // a challenge pays the plain SuperBurger
+        [InlineData(99, false, 0)] // no row for the player level pays nothing
+        public void AdvBurgerCoinIsThePlayerLevelsSuperBurgerTimesTheFactors(int playerLevel, bool challenge, int expected)
+        {
+            StartToMain();
+            GameEntry.PersistentData.SetPlayerLevel(playerLevel);
+            try
+            {
+                BurgerUtility.LobbyFactor = 2;
+                BurgerUtility.AdEarning = 3;
+                Global.InChallenge = challenge;
+
+                Assert.Equal(expected, (int)BurgerUtility.AdvBurgerCoin());
+            }
+            finally
+            {
+                BurgerUtility.LobbyFactor = 1;
+                BurgerUtility.AdEarning = 1;
+                Global.InChallenge = false;
+            }
+        }
+    }
+}
