@@ -32,10 +32,6 @@ namespace BurgerIdle.Tests
         {
             List<string> lines = Collect(() =>
             {
-                // As at the first start of the app: the SDK manager is new, the start and play day unsent.
-                typeof(Global).GetProperty(nameof(Global.SDKOfflineNotified)).SetValue(null, false);
-                Global.PlayDaySent = false;
-                Global.GameStartEventSent = false;
                 GameRun.StartToMain();
                 Player.Run(125f);
             });

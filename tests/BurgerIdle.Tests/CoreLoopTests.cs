@@ -1,33 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 namespace BurgerIdle.Tests
 {
-    public class CoreLoopTests : IDisposable
+    public class CoreLoopTests
     {
-        /// <summary>
-        /// The game's achievement singleton outlives a start in this process; a new process would start it empty, so
-        /// each start here, and the end of each test, empties it.
-        /// </summary>
-        private static void ForgetAchievements()
-        {
-            FieldInfo achievements = typeof(AchievementInstance).GetField("_Achievements", BindingFlags.NonPublic | BindingFlags.Instance);
-            ((System.Collections.IDictionary)achievements.GetValue(AchievementInstance.Instance)).Clear();
-        }
-
-        public void Dispose()
-        {
-            ForgetAchievements();
-        }
-
         private static void StartToMain()
         {
-            ForgetAchievements();
             GameRun.StartToMain();
         }
 

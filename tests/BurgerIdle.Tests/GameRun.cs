@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,10 +23,36 @@ namespace BurgerIdle.Tests
             return path;
         }
 
+        private static Dictionary<FieldInfo, object> s_FirstStatics;
+
+        /// <summary>
+        /// Gives the game's static fields the values a new process starts with, as every test starts the game anew
+        /// in this one: plain values are set back, collections that started empty are emptied.
+        /// </summary>
+        private static void ResetStatics()
+        {
+            s_FirstStatics ??= typeof(Launcher).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral)
+                .Select(f => (field: f, value: f.GetValue(null)))
+                .Where(f => f.value is ICollection { Count: 0 } || !f.field.IsInitOnly && (f.value == null || f.value is string || f.value.GetType().IsValueType))
+                .ToDictionary(f => f.field, f => f.value);
+            foreach (KeyValuePair<FieldInfo, object> field in s_FirstStatics)
+            {
+                (field.Value as IDictionary)?.Clear();
+                (field.Value as IList)?.Clear();
+                if (!field.Key.IsInitOnly)
+                {
+                    field.Key.SetValue(null, field.Value);
+                }
+            }
+        }
+
         /// <summary>Clears the world and starts the game; a null save starts a new one.</summary>
         public static void Start(string save = null)
         {
             Player.Reset();
+            ResetStatics();
             UnityGameFramework.Runtime.GameEntry.Shutdown();
             Environment.SetEnvironmentVariable("BURGERIDLE_PREFS", save ?? NewSave());
             Launcher.Start();
