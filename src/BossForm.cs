@@ -282,7 +282,7 @@ namespace BurgerIdle
             string sceneName = LocalizeFormatHelper.GetLocalizedString(keyfmt);
             if (challenge.FinalBoss)
             {
-                SceneNameText.text = challenge.BossName;
+                SceneNameText.text = LocalizeFormatHelper.GetLocalizedString(challenge.BossName);
                 BossNumberText.text = string.Empty;
             }
             else

@@ -68,7 +68,7 @@ namespace BurgerIdle
         protected override void OnClose(object userData)
         {
             base.OnClose(userData);
-            var doTweenAnis = GetComponentsInChildren<DOTweenAnimation>();
+            var doTweenAnis = GetComponentsInChildren<DOTweenAnimation>(true);
             foreach (var doTweenAni in doTweenAnis)
             {
                 doTweenAni.DORewind();

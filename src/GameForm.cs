@@ -515,7 +515,7 @@ namespace BurgerIdle
             QMCDPanel.SetActive(false);
             QMToolPanel.SetActive(cnt > 0);
             QMNonePanel.SetActive(cnt == 0);
-            QMToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            QMToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
         }
 
         private IEnumerator GoldenBurgerCDCo(int duration)
@@ -537,7 +537,7 @@ namespace BurgerIdle
             GBCDPanel.SetActive(false);
             GBToolPanel.SetActive(cnt > 0);
             GBNonePanel.SetActive(cnt == 0);
-            GBToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            GBToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
         }
 
         private IEnumerator VIPBurgerCDCo(int duration)
@@ -559,7 +559,7 @@ namespace BurgerIdle
             VBCDPanel.SetActive(false);
             VBToolPanel.SetActive(cnt > 0);
             VBNonePanel.SetActive(cnt == 0);
-            VBToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            VBToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
         }
 
         private IEnumerator ConveyorCDCo(int duration)
@@ -581,7 +581,7 @@ namespace BurgerIdle
             SUCDPanel.SetActive(false);
             SUToolPanel.SetActive(cnt > 0);
             SUNonePanel.SetActive(cnt == 0);
-            SUToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            SUToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
         }
 
 
@@ -639,22 +639,22 @@ namespace BurgerIdle
             QMToolPanel.SetActive(cnt > 0);
             QMNonePanel.SetActive(cnt == 0);
             QMCDPanel.SetActive(false);
-            QMToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            QMToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
             cnt = GameEntry.PersistentData.GetPropertyCount(PropertyType.GolderBuger);
             GBToolPanel.SetActive(cnt > 0);
             GBNonePanel.SetActive(cnt == 0);
             GBCDPanel.SetActive(false);
-            GBToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            GBToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
             cnt = GameEntry.PersistentData.GetPropertyCount(PropertyType.VIPBurger);
             VBToolPanel.SetActive(cnt > 0);
             VBCDPanel.SetActive(false);
             VBNonePanel.SetActive(cnt == 0);
-            VBToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            VBToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
             cnt = GameEntry.PersistentData.GetPropertyCount(PropertyType.SpeedUpConveyor);
             SUToolPanel.SetActive(cnt > 0);
             SUCDPanel.SetActive(false);
             SUNonePanel.SetActive(cnt == 0);
-            SUToolPanel.GetComponentInChildren<Text>().text = $"{cnt}";
+            SUToolPanel.GetComponentInChildren<Text>(true).text = $"{cnt}";
             PanelTransition.SetActive(true);
             // Every transition and boss animation is rewound before replay so it restarts from its
             // start pose.
@@ -688,7 +688,7 @@ namespace BurgerIdle
             CurChallenge = DRChallenge.CurrentChallenge();
             if (CurChallenge.FinalBoss)
             {
-                BossNameText.text = CurChallenge.BossName;
+                BossNameText.text = LocalizeFormatHelper.GetLocalizedString(CurChallenge.BossName);
             }
             else
             {
@@ -713,9 +713,9 @@ namespace BurgerIdle
                 item.DORewind();
             }
 
-            var goldenAnim = TxtFinish.transform.parent.gameObject.GetComponentInChildren<DOTweenAnimation>();
+            var goldenAnim = TxtFinish.transform.parent.gameObject.GetComponentInChildren<DOTweenAnimation>(true);
             goldenAnim.DORewind();
-            var timeAnim = BossTimeSlider.GetComponentInChildren<DOTweenAnimation>();
+            var timeAnim = BossTimeSlider.GetComponentInChildren<DOTweenAnimation>(true);
             timeAnim.DORewind();
             var anims0 = PanelBoss.GetComponentsInChildren<DOTweenAnimation>();
             foreach (var item in anims0)
@@ -745,7 +745,7 @@ namespace BurgerIdle
                                       PanelTransition.GetComponents<DOTweenAnimation>()
                                                      .FirstOrDefault(p => p.id == "Door_Out")
                                                      .DORestartById("Door_Out");
-                                      var anim2 = PanelTransition.GetComponentsInChildren<DOTweenAnimation>()
+                                      var anim2 = PanelTransition.GetComponentsInChildren<DOTweenAnimation>(true)
                                                                  .FirstOrDefault(p => p.id == "LeftDoor_Out");
                                       anim2.tween.OnComplete(() =>
                                                              {
@@ -768,7 +768,7 @@ namespace BurgerIdle
             }
             else
             {
-                UIExtension.PlayDiamondAnimation(diamondText.GetComponentInChildren<Image>(), "Resource_Zoom");
+                UIExtension.PlayDiamondAnimation(diamondText.GetComponentInChildren<Image>(true), "Resource_Zoom");
             }
 
             // Same pattern as the coin counter, with float ratios. With diff 0 the loop still runs
@@ -1599,7 +1599,7 @@ namespace BurgerIdle
             }
             else
             {
-                UIExtension.PlayCoinAnimation(coinCntText.GetComponentInChildren<Image>(), "Resource_Zoom");
+                UIExtension.PlayCoinAnimation(coinCntText.GetComponentInChildren<Image>(true), "Resource_Zoom");
             }
 
             while (time < duration)

@@ -98,7 +98,7 @@ namespace BurgerIdle
         protected override void OnClose(object userData)
         {
             base.OnClose(userData);
-            DOTweenAnimation[] animations = GetComponentsInChildren<DOTweenAnimation>();
+            DOTweenAnimation[] animations = GetComponentsInChildren<DOTweenAnimation>(true);
             foreach (DOTweenAnimation animation in animations)
             {
                 animation.DORewind();

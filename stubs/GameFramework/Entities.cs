@@ -363,6 +363,8 @@ namespace UnityGameFramework.Runtime
 
         private void InternalShowEntity(int entityId, string entityAssetName, EntityGroup group, GameObject instance, Type entityLogicType, object userData)
         {
+            // As the framework's entity helper does on every show: a reused instance comes back under its group.
+            instance.transform.SetParent(group.Helper);
             Entity entity = instance.GetOrAddComponent<Entity>();
             EntityInfo info = new EntityInfo(entity, group) { Status = EntityStatus.WillInit };
             m_Infos.Add(entityId, info);

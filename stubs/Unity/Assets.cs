@@ -66,7 +66,8 @@ namespace UnityEditor
 
     // Reads a view: one object per line, two spaces of indent per level, the first line the root; after the
     // name come settings (pos=x,y,z  scale=x,y,z  inactive) and components (Type or Type(field=value, ...)).
-    // Serialized fields bind by name to the first descendant-or-self with that name.
+    // Serialized fields bind by name to the first descendant-or-self with that name. An event setting names a
+    // tween id of the view to restart, or Type.Method to call on the first component of that type in the view.
     internal static class ViewReader
     {
         private static readonly string[] Namespaces = { "UnityEngine", "UnityEngine.UI", "DG.Tweening", "BurgerIdle" };
@@ -110,6 +111,15 @@ namespace UnityEditor
             foreach (var c in root.GetComponentsInChildren<Component>(true)) Bind(c);
             foreach (var (evt, id) in events)
             {
+                if (id.Contains('.'))
+                {
+                    // "Type.Method": a method without arguments on the first component of that type in the view.
+                    string typeName = id.Substring(0, id.IndexOf('.')), method = id.Substring(id.IndexOf('.') + 1);
+                    var component = root.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == typeName)
+                                    ?? throw new InvalidDataException("No " + typeName + " for " + id + " in view " + assetPath);
+                    evt.persistent.Add((component, method, null));
+                    continue;
+                }
                 var target = root.GetComponentsInChildren<DG.Tweening.DOTweenAnimation>(true).FirstOrDefault(a => a.id == id);
                 if (target == null) throw new InvalidDataException("No tween with id " + id + " in view " + assetPath);
                 evt.persistent.Add((target, nameof(DG.Tweening.DOTweenAnimation.DORestartById), id));
@@ -222,7 +232,12 @@ namespace UnityEditor
             for (var t = c.GetType(); t != null; t = t.BaseType)
             {
                 var prop = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
-                if (prop != null && prop.CanWrite && !typeof(UnityEventBase).IsAssignableFrom(prop.PropertyType))
+                if (prop != null && typeof(UnityEventBase).IsAssignableFrom(prop.PropertyType))
+                {
+                    events.Add(((UnityEventBase)prop.GetValue(c), value));
+                    return;
+                }
+                if (prop != null && prop.CanWrite)
                 {
                     prop.SetValue(c, Convert(value, prop.PropertyType));
                     return;
@@ -231,6 +246,7 @@ namespace UnityEditor
                 if (field != null)
                 {
                     if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType)) events.Add(((UnityEventBase)field.GetValue(c), value));
+                    else if (field.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType.GetElementType())) arrayPaths[(c, name)] = value;
                     else field.SetValue(c, Convert(value, field.FieldType));
                     return;
                 }
@@ -260,12 +276,26 @@ namespace UnityEditor
             return System.Convert.ChangeType(value, type, inv);
         }
 
+        // An array field set in the view to paths from the root ("a/b, c/d") takes those objects, in order.
+        private static readonly Dictionary<(Component, string), string> arrayPaths = new Dictionary<(Component, string), string>();
+
         // Fills a serialized field that is still null from the first descendant-or-self named like it.
         private static void Bind(Component c)
         {
             foreach (var f in SerializedReferenceFields(c.GetType()))
             {
                 if (f.GetValue(c) != null) continue;
+                if (arrayPaths.Remove((c, f.Name), out var paths))
+                {
+                    var root = c.transform;
+                    while (root.parent != null) root = root.parent;
+                    var names = paths.Split(',');
+                    var element = f.FieldType.GetElementType();
+                    var items = Array.CreateInstance(element, names.Length);
+                    for (int i = 0; i < names.Length; i++) items.SetValue(Take(root.Find(names[i].Trim()), element), i);
+                    f.SetValue(c, items);
+                    continue;
+                }
                 var found = FindNamed(c.transform, f.Name);
                 if (found == null) continue;
                 if (f.FieldType.IsArray)

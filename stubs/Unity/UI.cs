@@ -10,7 +10,8 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // Calls set up in the view (the inspector's part): a method taking one string, on an object of the view.
+        // Calls set up in the view (the inspector's part): a method taking one string (or none, when the argument
+        // is null), on an object of the view.
         internal readonly List<(Object target, string method, string argument)> persistent = new List<(Object, string, string)>();
         internal readonly List<UnityAction> listeners = new List<UnityAction>();
 
@@ -48,7 +49,8 @@ namespace UnityEngine.Events
             foreach (var (target, method, argument) in persistent.ToArray())
             {
                 if (target == null) continue;
-                target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(string) })?.Invoke(target, new object[] { argument });
+                if (argument == null) target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes)?.Invoke(target, null);
+                else target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(string) })?.Invoke(target, new object[] { argument });
             }
             foreach (var call in listeners.ToArray()) call();
         }
