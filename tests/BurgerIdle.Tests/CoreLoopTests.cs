@@ -9,32 +9,14 @@ namespace BurgerIdle.Tests
 {
     public class CoreLoopTests
     {
-        private static void StartToMain()
-        {
-            GameRun.StartToMain();
-        }
-
-        private static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds; t += Player.Step)
-            {
-                Player.Frame();
-                if (done())
-                {
-                    return;
-                }
-            }
-            throw new Xunit.Sdk.XunitException("not reached within " + seconds + " s of game time");
-        }
-
         [Fact]
         public void ACustomerGetsTheUnlockedStationsBurgerPaysForItAndLeaves()
         {
-            StartToMain();
+            GameRun.StartToMain();
             var sold = new List<(DRBurger Burger, bool Golden)>();
             GameEntry.Event.Subscribe(BurgerCheckOutEvent.EventId, (s, e) => sold.Add((((BurgerCheckOutEvent)e).Burger, ((BurgerCheckOutEvent)e).IsGolden)));
 
-            RunUntil(() => sold.Count > 0, 40);
+            GameRun.RunUntil(() => sold.Count > 0, 40);
 
             // Only station 0 is open at a new game: its burger, made on Line1/Left, rode the main belt to the customer.
             Assert.Equal(101, sold[0].Burger.Id);
@@ -46,7 +28,7 @@ namespace BurgerIdle.Tests
 
             Customer served = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Customer>().Single(c => c.GetLeavingFlag());
             int id = served.Id;
-            RunUntil(() => GameEntry.Entity.GetEntity(id) == null, 30);
+            GameRun.RunUntil(() => GameEntry.Entity.GetEntity(id) == null, 30);
             Assert.Equal(GameEntry.PersistentData.GetCoinCount().ToString(), GameObject.Find("coinCntText").GetComponent<Text>().text);
             Assert.Empty(Player.Exceptions);
         }
@@ -54,18 +36,18 @@ namespace BurgerIdle.Tests
         /// <summary>Seconds from the belt's pieces starting to move until the belt is empty, and until its boost is over.</summary>
         private static (float Making, float Boost) MakeFirstBurger(bool tap)
         {
-            StartToMain();
+            GameRun.StartToMain();
             GameObject belt = GameObject.Find("Line1/Left/ConveyorTable/Convoyer");
             LineConveyor line = belt.GetComponent<LineConveyor>();
-            RunUntil(() => line.MakingFlag() == 1, 40);
+            GameRun.RunUntil(() => line.MakingFlag() == 1, 40);
             float start = Time.time;
             if (tap)
             {
                 Player.Tap(belt.transform.position);
             }
-            RunUntil(() => line.MakingFlag() == 0 || line.MakingFlag() == 3, 10);
+            GameRun.RunUntil(() => line.MakingFlag() == 0 || line.MakingFlag() == 3, 10);
             float making = Time.time - start;
-            RunUntil(() => line.MakingFlag() == 0, 10);
+            GameRun.RunUntil(() => line.MakingFlag() == 0, 10);
             return (making, Time.time - start);
         }
 
@@ -92,7 +74,7 @@ namespace BurgerIdle.Tests
         [InlineData(0, true, 2, 3, true, 10)] // a challenge leaves out the lobby and ad factors
         public void BurgerCoinIsThePriceTimesTheFactors(int priceLevel, bool golden, int lobby, int ad, bool challenge, int expected)
         {
-            StartToMain();
+            GameRun.StartToMain();
             GameEntry.PersistentData.SetBurgerPriceLevel(priceLevel);
             try
             {
@@ -116,7 +98,7 @@ namespace BurgerIdle.Tests
         [InlineData(99, false, 0)] // no row for the player level pays nothing
         public void AdvBurgerCoinIsThePlayerLevelsSuperBurgerTimesTheFactors(int playerLevel, bool challenge, int expected)
         {
-            StartToMain();
+            GameRun.StartToMain();
             GameEntry.PersistentData.SetPlayerLevel(playerLevel);
             try
             {

@@ -74,6 +74,20 @@ namespace BurgerIdle.Tests
             throw new Xunit.Sdk.XunitException("the main form did not open");
         }
 
+        /// <summary>Runs frames until done, failing after that much game time.</summary>
+        public static void RunUntil(Func<bool> done, float seconds)
+        {
+            for (float t = 0; t < seconds; t += Player.Step)
+            {
+                Player.Frame();
+                if (done())
+                {
+                    return;
+                }
+            }
+            throw new Xunit.Sdk.XunitException("not reached within " + seconds + " s of game time");
+        }
+
         /// <summary>The open form of that type, or null.</summary>
         public static T Form<T>() where T : UGuiForm
         {

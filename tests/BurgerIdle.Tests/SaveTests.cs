@@ -8,24 +8,6 @@ namespace BurgerIdle.Tests
 {
     public class SaveTests
     {
-        private static void StartToMain(string save)
-        {
-            GameRun.StartToMain(save);
-        }
-
-        private static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds; t += Player.Step)
-            {
-                Player.Frame();
-                if (done())
-                {
-                    return;
-                }
-            }
-            throw new Xunit.Sdk.XunitException("not reached within " + seconds + " s of game time");
-        }
-
         /// <summary>A bare data component over a save file holding these lines, with no game around it.</summary>
         private static PersistentDataComponent DataOver(string prefs)
         {
@@ -39,16 +21,16 @@ namespace BurgerIdle.Tests
         public void CoinsScoreLevelAndFlagsSurviveQuitAndANewStart()
         {
             string save = GameRun.NewSave();
-            StartToMain(save);
-            RunUntil(() => GameObject.Find("Panel_Level/Image_Button") != null, 120);
+            GameRun.StartToMain(save);
+            GameRun.RunUntil(() => GameObject.Find("Panel_Level/Image_Button") != null, 120);
             Assert.True(Player.Click("Panel_Level/Image_Button"));
-            RunUntil(() => GameEntry.PersistentData.GetScore() > 0, 60);
+            GameRun.RunUntil(() => GameEntry.PersistentData.GetScore() > 0, 60);
             PersistentDataComponent data = GameEntry.PersistentData;
             string coins = data.GetCoinCount().ToString(), score = data.GetScore().ToString();
             Assert.True(GuideInstance.Instance.HasPassGuide(GuideStepEnum.ClickConveyor));
             Player.Quit();
 
-            StartToMain(save);
+            GameRun.StartToMain(save);
             data = GameEntry.PersistentData;
 
             Assert.Equal(coins, data.GetCoinCount().ToString());
