@@ -37,6 +37,27 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
+        public void OutsideEditorResourceModeTheVersionIsCheckedBeforeThePreload()
+        {
+            var lines = new System.Collections.Generic.List<string>();
+            System.Action<string> log = Player.Log;
+            Player.Log = lines.Add;
+            try
+            {
+                GameRun.Start();
+                UnityGameFramework.Runtime.GameEntry.GetComponent<BaseComponent>().EditorResourceMode = false;
+                Player.Run(2f);
+            }
+            finally
+            {
+                Player.Log = log;
+            }
+
+            Assert.Contains("Game version '1.0.0'.", lines);
+            Assert.IsType<ProcedureMain>(CurrentProcedure());
+        }
+
+        [Fact]
         public void PreloadKeepsWaitingWhenATableFailsToLoad()
         {
             string table = Path.Combine(System.AppContext.BaseDirectory, "Assets/GameMain/DataTables/Treasure.txt");
