@@ -63,6 +63,15 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
+        public void OpeningTheMapMarksTheScenesThatCanNowBeUnlocked()
+        {
+            StartWith(p => p.SetPlayerLevel(5));
+            OpenMap();
+            Assert.True(GameEntry.PersistentData.CanUnlockByDiamondFlag(2));
+            Assert.True(GameEntry.PersistentData.CanUnlcokByAdFlag(2));
+        }
+
+        [Fact]
         public void UnlockASceneByDiamonds()
         {
             StartWith(p => { p.SetPlayerLevel(5); p.SetDiamondCount(25); });
