@@ -169,7 +169,6 @@ namespace BurgerIdle
             {
                 GameEntry.PersistentData.BuyCoins(high);
                 AddCoins(coins, true);
-                FireCommonEvent(CommonEventType.CoinsSpent);
                 Refresh();
             });
         }
@@ -205,7 +204,6 @@ namespace BurgerIdle
                 data.SetGotFreeDiamondTimes(times + 1);
                 data.SetFreeDiamondTime();
                 AddDiamond(row.Base);
-                FireCommonEvent(CommonEventType.DiamondChanged);
                 m_Manager.SetupFreePushTask(24 * 3600 / row.Times);
                 Refresh();
             });
@@ -243,7 +241,6 @@ namespace BurgerIdle
                 return false;
             }
             AddDiamond(-cost);
-            FireCommonEvent(CommonEventType.DiamondChanged);
             m_Manager.DiamondSuccess.goods = goods;
             m_Manager.DiamondSuccess.level = level;
             m_Manager.DiamondSuccess.diamond = cost;
@@ -273,7 +270,6 @@ namespace BurgerIdle
                 DRDiamond row = GameEntry.DataTable.GetDataTable<DRDiamond>().GetDataRow(pack);
                 GameEntry.PersistentData.SetBuyDiamondTimes(pack, GameEntry.PersistentData.GetBuyDiamondTimes(pack) + 1);
                 AddDiamond(row.Base + row.Free);
-                FireCommonEvent(CommonEventType.DiamondChanged);
                 m_Manager.ConsumePurchase(ne.EventData);
             }
             else if (!GrantOwned(pid))
@@ -313,13 +309,6 @@ namespace BurgerIdle
                     return true;
             }
             return false;
-        }
-
-        private void FireCommonEvent(CommonEventType type)
-        {
-            CommonEvent evt = ReferencePool.Acquire<CommonEvent>();
-            evt.EventType = type;
-            GameEntry.Event.Fire(this, evt);
         }
 
         private static string Price(string pid)

@@ -1,12 +1,13 @@
 using System.Collections;
+using GameFramework;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace BurgerIdle
 {
     /// <summary>
-    /// Form with a coin and diamond bar. AddCoins and AddDiamond credit the balance at once and
-    /// count the labels up to it.
+    /// Form with a coin and diamond bar. AddCoins and AddDiamond credit the balance at once, count
+    /// the labels up to it and tell ProcedureMain, which refreshes the main form.
     /// </summary>
     public abstract class StatusFormBase : UGuiForm
     {
@@ -62,6 +63,7 @@ namespace BurgerIdle
             {
                 CoinText.text = (orgCoin + diff).CustomString();
             }
+            FireCommonEvent(CommonEventType.CoinsSpent);
         }
 
         protected void AddDiamond(int diff)
@@ -75,6 +77,14 @@ namespace BurgerIdle
 
             PlayEffect();
             StartCoroutine(AddDiamondCo(0.5f, orgDiamond, diff));
+            FireCommonEvent(CommonEventType.DiamondChanged);
+        }
+
+        protected void FireCommonEvent(CommonEventType type)
+        {
+            CommonEvent evt = ReferencePool.Acquire<CommonEvent>();
+            evt.EventType = type;
+            GameEntry.Event.Fire(this, evt);
         }
 
         /// <summary>

@@ -50,6 +50,7 @@ namespace BurgerIdle.Tests
                 Player.Run(0.5f);
                 Assert.Null(GameRun.Form<AchievementForm>());
                 Assert.False(gameForm.transform.Find(TipPath).gameObject.activeSelf);
+                Assert.Equal("15", GameObject.Find("GameForm/PanelTop/ImgTopPanel/diamondText").GetComponent<Text>().text);
                 Assert.Contains("SDK SendCustomEvent(achivement, {\"type\":206,\"level\":5})", sdk);
                 Assert.Empty(Player.Exceptions);
             }
