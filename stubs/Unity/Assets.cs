@@ -86,7 +86,7 @@ namespace UnityEditor
 
             bool rect = parsed.Any(p => p.tokens.Skip(1).Any(t => IsUiType(FindType(ComponentName(t)))));
             var stack = new List<GameObject>();
-            var events = new List<(UnityEventBase evt, string id)>();
+            var events = new List<(UnityEventBase evt, string id, GameObject owner)>();
             GameObject root = null;
             foreach (var (depth, tokens) in parsed)
             {
@@ -109,8 +109,14 @@ namespace UnityEditor
             }
 
             foreach (var c in root.GetComponentsInChildren<Component>(true)) Bind(c);
-            foreach (var (evt, id) in events)
+            foreach (var (evt, id, owner) in events)
             {
+                if (id == "GameObject.SetActive(false)")
+                {
+                    // The object that holds the event is hidden, as a call wired in the inspector with a bool argument.
+                    evt.persistent.Add((owner, "SetActive", "false"));
+                    continue;
+                }
                 if (id.Contains('.'))
                 {
                     // "Type.Method": a method without arguments on the first component of that type in the view.
@@ -180,7 +186,7 @@ namespace UnityEditor
             return types[name] = found;
         }
 
-        private static void Apply(GameObject go, string token, string assetPath, List<(UnityEventBase, string)> events)
+        private static void Apply(GameObject go, string token, string assetPath, List<(UnityEventBase, string, GameObject)> events)
         {
             if (token == "inactive")
             {
@@ -228,7 +234,7 @@ namespace UnityEditor
             return list;
         }
 
-        private static void SetMember(Component c, string name, string value, List<(UnityEventBase, string)> events)
+        private static void SetMember(Component c, string name, string value, List<(UnityEventBase, string, GameObject)> events)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (var t = c.GetType(); t != null; t = t.BaseType)
@@ -236,7 +242,7 @@ namespace UnityEditor
                 var prop = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
                 if (prop != null && typeof(UnityEventBase).IsAssignableFrom(prop.PropertyType))
                 {
-                    events.Add(((UnityEventBase)prop.GetValue(c), value));
+                    events.Add(((UnityEventBase)prop.GetValue(c), value, c.gameObject));
                     return;
                 }
                 if (prop != null && prop.CanWrite)
@@ -247,7 +253,7 @@ namespace UnityEditor
                 var field = t.GetField(name, flags | BindingFlags.DeclaredOnly);
                 if (field != null)
                 {
-                    if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType)) events.Add(((UnityEventBase)field.GetValue(c), value));
+                    if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType)) events.Add(((UnityEventBase)field.GetValue(c), value, c.gameObject));
                     else if (field.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType.GetElementType())) arrayPaths[(c, name)] = value;
                     else field.SetValue(c, Convert(value, field.FieldType));
                     return;

@@ -10,8 +10,8 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        // Calls set up in the view (the inspector's part): a method taking one string (or none, when the argument
-        // is null), on an object of the view.
+        // Calls set up in the view (the inspector's part): a method taking one string, or a bool when the argument is
+        // "true" or "false", or none when the argument is null, on an object of the view.
         internal readonly List<(Object target, string method, string argument)> persistent = new List<(Object, string, string)>();
         internal readonly List<UnityAction> listeners = new List<UnityAction>();
 
@@ -50,6 +50,7 @@ namespace UnityEngine.Events
             {
                 if (target == null) continue;
                 if (argument == null) target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes)?.Invoke(target, null);
+                else if (bool.TryParse(argument, out bool flag)) target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(bool) })?.Invoke(target, new object[] { flag });
                 else target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(string) })?.Invoke(target, new object[] { argument });
             }
             foreach (var call in listeners.ToArray()) call();

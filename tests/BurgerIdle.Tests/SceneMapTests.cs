@@ -51,6 +51,7 @@ namespace BurgerIdle.Tests
             Assert.Equal("500", GameEntry.PersistentData.GetCoinCount().ToString());
             Assert.False(GameEntry.PersistentData.GetLevelLockState(2));
             Assert.Equal("500", Text("coinCntText"));
+            Assert.False(Player.Click(Card2 + "/ImgRightLocked/CoinUnlockCont/UnlockButton"));
 
             Click(Card2 + "/ItemButton");
             Player.Run(1f);
@@ -89,13 +90,15 @@ namespace BurgerIdle.Tests
         {
             StartWith(p => p.SetPlayerLevel(5));
             OpenMap();
-            for (int i = 1; i <= 3; i++)
+            for (int i = 1; i <= 2; i++)
             {
-                Assert.True(GameEntry.PersistentData.GetLevelLockState(2));
                 Click(Card2 + "/ImgRightLocked/AdUnlockCont/UnlockButton");
                 Assert.Equal(i + "/3", Text(Card2 + "/ImgRightLocked/AdUnlockCont/CountText"));
+                Assert.True(GameEntry.PersistentData.GetLevelLockState(2));
             }
+            Click(Card2 + "/ImgRightLocked/AdUnlockCont/UnlockButton");
             Assert.False(GameEntry.PersistentData.GetLevelLockState(2));
+            Assert.Null(GameObject.Find(Card2 + "/ImgRightLocked"));
             Assert.Equal("10", GameEntry.PersistentData.GetDiamondCount().ToString());
             Assert.Empty(Player.Exceptions);
         }
