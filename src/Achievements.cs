@@ -83,8 +83,6 @@ namespace BurgerIdle
 
         public void Start()
         {
-            // A new start of the game (a later one in the same process) loads the records anew.
-            _Achievements.Clear ();
             // Row count decides how many types are created; type i is enum value i, so enum values
             // must run 1..N with no gaps or Enum.Parse yields an undefined value.
             var allDataRows = GameEntry.DataTable.GetDataTable<DRAcheive> ().GetAllDataRows ();

@@ -33,8 +33,6 @@ namespace BurgerIdle
         public void Start(ProcedureMain procedure)
         {
             _procedureMain = procedure;
-            // Hands of an earlier start in the same process went with its scene.
-            _GameObjects.Clear();
 
             // The "Guide_1" key is missing only on a first run. Its presence means all step flags
             // were already written, so the reset below never wipes saved progress.

@@ -24,27 +24,40 @@ namespace BurgerIdle.Tests
         }
 
         private static Dictionary<FieldInfo, object> s_FirstStatics;
+        private static List<ICollection> s_EmptyCollections;
 
         /// <summary>
-        /// Gives the game's static fields the values a new process starts with, as every test starts the game anew
-        /// in this one: plain values are set back, collections that started empty are emptied.
+        /// Gives the game's static state the values a new process starts with, as every test starts the game anew
+        /// in this one: plain static values are set back, and the collections that started empty, static ones and
+        /// those of the game's singletons, are emptied.
         /// </summary>
         private static void ResetStatics()
         {
-            s_FirstStatics ??= typeof(Launcher).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
-                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(f => !f.IsLiteral)
-                .Select(f => (field: f, value: f.GetValue(null)))
-                .Where(f => f.value is ICollection { Count: 0 } || !f.field.IsInitOnly && (f.value == null || f.value is string || f.value.GetType().IsValueType))
-                .ToDictionary(f => f.field, f => f.value);
+            if (s_FirstStatics == null)
+            {
+                Assembly game = typeof(Launcher).Assembly;
+                var statics = game.GetTypes().Where(t => !t.ContainsGenericParameters)
+                    .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(f => !f.IsLiteral)
+                    .Select(f => (field: f, value: f.GetValue(null)))
+                    .ToList();
+                s_EmptyCollections = statics.Select(f => f.value)
+                    .Concat(statics.Select(f => f.value).Where(v => v != null && v.GetType().Assembly == game)
+                        .SelectMany(v => v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(v))))
+                    .OfType<ICollection>().Where(c => c.Count == 0 && c is IDictionary or IList)
+                    .ToList();
+                s_FirstStatics = statics
+                    .Where(f => !f.field.IsInitOnly && (f.value == null || f.value is string || f.value.GetType().IsValueType || s_EmptyCollections.Contains(f.value)))
+                    .ToDictionary(f => f.field, f => f.value);
+            }
+            foreach (ICollection collection in s_EmptyCollections)
+            {
+                (collection as IDictionary)?.Clear();
+                (collection as IList)?.Clear();
+            }
             foreach (KeyValuePair<FieldInfo, object> field in s_FirstStatics)
             {
-                (field.Value as IDictionary)?.Clear();
-                (field.Value as IList)?.Clear();
-                if (!field.Key.IsInitOnly)
-                {
-                    field.Key.SetValue(null, field.Value);
-                }
+                field.Key.SetValue(null, field.Value);
             }
         }
 
