@@ -14,12 +14,6 @@ namespace BurgerIdle
         /// </summary>
         public static void LoadDataTable(this DataTableComponent dataTableComponent, string dataTableName, object userData = null)
         {
-            if (string.IsNullOrEmpty(dataTableName))
-            {
-                Log.Warning("Data table name is invalid.");
-                return;
-            }
-
             Type dataRowType = typeof(DataTableExtension).Assembly.GetType(DataRowClassPrefixName + dataTableName);
             if (dataRowType == null)
             {

@@ -42,8 +42,7 @@ namespace BurgerIdle
         }
 
         /// <summary>
-        /// Credits the coins; with playEffect the reward effect flies first and the label counts
-        /// up, otherwise the label shows the new balance at once.
+        /// Credits the coins; the reward effect flies and the label counts up to the new balance.
         /// </summary>
         protected void AddCoins(BigInteger diff, bool playEffect)
         {
@@ -54,15 +53,8 @@ namespace BurgerIdle
                 PlaySound(2);
             }
 
-            if (playEffect)
-            {
-                PlayEffect();
-                StartCoroutine(AddCoinsCo(0.5f, orgCoin, diff));
-            }
-            else
-            {
-                CoinText.text = (orgCoin + diff).CustomString();
-            }
+            PlayEffect();
+            StartCoroutine(AddCoinsCo(0.5f, orgCoin, diff));
             FireCommonEvent(CommonEventType.CoinsSpent);
         }
 

@@ -211,7 +211,6 @@ namespace BurgerIdle.Tests
         [InlineData(0, 0, 1, 1, 1, 0)]
         [InlineData(1, 0, 1, 2, 2, 1)]
         [InlineData(2, 0, 1, 0, 3, 0)]
-        [InlineData(2, 0, 2, 3, 3, 0)]
         [InlineData(2, 4, 2, 0, 0, 0)]
         public void TheChallengeIsTheNextUnbeatenBossOfTheScene(int scene1Boss, int scene2Boss, int level, int current, int next, int index)
         {

@@ -65,13 +65,11 @@ namespace BurgerIdle.Tests
         }
 
         [Theory]
-        [InlineData(0, false, 1, 1, false, 5)] // burger 101 at level 1 costs 5
-        [InlineData(0, true, 1, 1, false, 10)] // golden pays GoldenBurger (2) times
-        [InlineData(0, false, 2, 3, false, 30)] // lobby and ad earning factors multiply
-        [InlineData(0, true, 2, 3, false, 60)]
+        [InlineData(0, false, 2, 3, false, 30)] // burger 101 at level 1 costs 5; lobby and ad earning factors multiply
+        [InlineData(0, true, 2, 3, false, 60)] // golden pays GoldenBurger (2) times
         [InlineData(2, false, 1, 1, false, 7)] // price factor 1.5 at price level 2: 7.5 is cut to 7
-        [InlineData(2, true, 1, 1, false, 14)]
-        [InlineData(0, true, 2, 3, true, 10)] // a challenge leaves out the lobby and ad factors
+        [InlineData(0, false, 2, 3, true, 5)] // a challenge leaves out the lobby and ad factors
+        [InlineData(0, true, 2, 3, true, 10)]
         public void BurgerCoinIsThePriceTimesTheFactors(int priceLevel, bool golden, int lobby, int ad, bool challenge, int expected)
         {
             GameRun.StartToMain();

@@ -36,15 +36,6 @@ namespace BurgerIdle.Tests
             return path;
         }
 
-        private static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; !done(); t += Player.Step)
-            {
-                Assert.True(t < seconds, "gave up waiting");
-                Player.Frame();
-            }
-        }
-
         private static Numeric Coins()
         {
             return GameEntry.PersistentData.GetCoinCount();
@@ -165,7 +156,7 @@ namespace BurgerIdle.Tests
             int vips = 0, runs = 0;
             while (vips == 0 || runs == 0)
             {
-                RunUntil(() => GameObject.Find("GameForm/TopBonus/RightAdCont/RightAdButton") != null, 70f);
+                GameRun.RunUntil(() => GameObject.Find("GameForm/TopBonus/RightAdCont/RightAdButton") != null, 70f);
                 bool isVip = GameObject.Find("GameForm/TopBonus/RightAdCont/ImgVipBonus") != null;
                 Player.Click("GameForm/TopBonus/RightAdCont/RightAdButton");
                 Player.Run(0.5f);
@@ -178,7 +169,7 @@ namespace BurgerIdle.Tests
                 else
                 {
                     Assert.Equal(++runs, GameEntry.PersistentData.GetSuperBurgerShownCnt());
-                    RunUntil(() => sales.Contains(BurgerUtility.AdvBurgerCoin()), 30f);
+                    GameRun.RunUntil(() => sales.Contains(BurgerUtility.AdvBurgerCoin()), 30f);
                     Assert.True(GameEntry.PersistentData.AdvBurgerShown(1));
                 }
             }

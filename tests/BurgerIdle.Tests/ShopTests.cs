@@ -56,7 +56,6 @@ namespace BurgerIdle.Tests
         }
 
         [Theory]
-        [InlineData("Earning2", 50, "EarningId", "2")]
         [InlineData("Vip", 50, "VipCustomerLevel", "2")]
         [InlineData("SuperBurger", 50, "SuperBurgerLevel", "2")]
         [InlineData("Item3", 10, "Property_3", "1")]

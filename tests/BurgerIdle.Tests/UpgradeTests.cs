@@ -21,15 +21,6 @@ namespace BurgerIdle.Tests
             return path;
         }
 
-        private static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0; !done(); t += Player.Step)
-            {
-                Assert.True(t < seconds, "gave up waiting");
-                Player.Frame();
-            }
-        }
-
         private static string Text(string path)
         {
             return GameObject.Find(path).GetComponent<Text>().text;
@@ -52,7 +43,7 @@ namespace BurgerIdle.Tests
 
             Assert.Equal(1, PlayerPrefs.GetInt("WorkStationStatus1_SceneId1"));
             Assert.Null(GameRun.Form<BurgerForm>());
-            RunUntil(() => station.GetCurPlate() != null, 30f);
+            GameRun.RunUntil(() => station.GetCurPlate() != null, 30f);
             Assert.Empty(Player.Exceptions);
         }
 
@@ -151,7 +142,7 @@ namespace BurgerIdle.Tests
             GameRun.StartToMain();
             const string levelButton = "GameForm/Panel_Top_Data/Panel_Level/Image_Button";
             Assert.Null(GameObject.Find(levelButton));
-            RunUntil(() => GameObject.Find(levelButton) != null, 120f);
+            GameRun.RunUntil(() => GameObject.Find(levelButton) != null, 120f);
             Assert.True((System.Numerics.BigInteger)GameEntry.PersistentData.GetScore() >= 20);
 
             Player.Click(levelButton);
