@@ -27,13 +27,12 @@ namespace GameFramework.Sound
     {
         public int Priority { get; set; }
         public bool Loop { get; set; }
-        public float VolumeInSoundGroup { get; set; } = 1f;
+        public float VolumeInSoundGroup { get; set; }
     }
 }
 
 namespace UnityGameFramework.Runtime
 {
-    using GameFramework;
     using GameFramework.ObjectPool;
     using GameFramework.Sound;
 
@@ -160,13 +159,8 @@ namespace UnityGameFramework.Runtime
     /// <summary>Settings kept in PlayerPrefs.</summary>
     public sealed class SettingComponent : GameFrameworkComponent
     {
-        public bool HasSetting(string settingName) => PlayerPrefs.HasKey(settingName);
         public bool GetBool(string settingName, bool defaultValue = false) => PlayerPrefs.GetInt(settingName, defaultValue ? 1 : 0) != 0;
         public void SetBool(string settingName, bool value) => PlayerPrefs.SetInt(settingName, value ? 1 : 0);
-        public int GetInt(string settingName, int defaultValue = 0) => PlayerPrefs.GetInt(settingName, defaultValue);
-        public void SetInt(string settingName, int value) => PlayerPrefs.SetInt(settingName, value);
-        public float GetFloat(string settingName, float defaultValue = 0f) => PlayerPrefs.GetFloat(settingName, defaultValue);
-        public void SetFloat(string settingName, float value) => PlayerPrefs.SetFloat(settingName, value);
         public string GetString(string settingName, string defaultValue = null) => PlayerPrefs.GetString(settingName, defaultValue);
         public void SetString(string settingName, string value) => PlayerPrefs.SetString(settingName, value);
         public void Save() => PlayerPrefs.Save();
@@ -174,31 +168,13 @@ namespace UnityGameFramework.Runtime
 
     public sealed class SoundGroup
     {
-        internal SoundGroup(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
         public bool Mute { get; set; }
-        public float Volume { get; set; } = 1f;
     }
 
-    /// <summary>
-    /// A stand-in for the audio device: it keeps each call (serial id, asset, group) and plays nothing. A looping sound
-    /// plays until stopped; any other ends on the next frame, as its clip has no length.
-    /// </summary>
+    /// <summary>A stand-in for the audio device: it keeps the sound groups, hands out serial ids and plays nothing.</summary>
     public sealed class SoundComponent : GameFrameworkComponent
     {
-        private sealed class PlayingSound
-        {
-            public string AssetName;
-            public SoundGroup Group;
-            public bool Loop;
-        }
-
         private readonly Dictionary<string, SoundGroup> m_Groups = new Dictionary<string, SoundGroup>();
-        private readonly Dictionary<int, PlayingSound> m_Playing = new Dictionary<int, PlayingSound>();
         private int m_Serial;
 
         public bool AddSoundGroup(string soundGroupName)
@@ -207,7 +183,7 @@ namespace UnityGameFramework.Runtime
             {
                 return false;
             }
-            m_Groups.Add(soundGroupName, new SoundGroup(soundGroupName));
+            m_Groups.Add(soundGroupName, new SoundGroup());
             return true;
         }
 
@@ -219,45 +195,16 @@ namespace UnityGameFramework.Runtime
         /// <summary>Returns the serial id of the sound; an unknown group logs a warning and plays nothing.</summary>
         public int PlaySound(string soundAssetName, string soundGroupName, int priority, PlaySoundParams playSoundParams, Entity bindingEntity, object userData)
         {
-            int serialId = ++m_Serial;
-            SoundGroup group = GetSoundGroup(soundGroupName);
-            if (group == null)
+            if (GetSoundGroup(soundGroupName) == null)
             {
                 Log.Warning("Play sound failure, sound group '{0}' does not exist.", soundGroupName);
-                return serialId;
             }
-            bool loop = playSoundParams != null && playSoundParams.Loop;
-            m_Playing.Add(serialId, new PlayingSound { AssetName = soundAssetName, Group = group, Loop = loop });
-            return serialId;
+            return ++m_Serial;
         }
 
-        public bool IsPlayingSound(int serialId)
+        /// <summary>Nothing plays, so there is nothing to stop.</summary>
+        public void StopSound(int serialId)
         {
-            return m_Playing.ContainsKey(serialId);
-        }
-
-        public bool StopSound(int serialId)
-        {
-            return m_Playing.Remove(serialId);
-        }
-
-        private void Update()
-        {
-            List<int> ended = null;
-            foreach (KeyValuePair<int, PlayingSound> sound in m_Playing)
-            {
-                if (!sound.Value.Loop)
-                {
-                    (ended ??= new List<int>()).Add(sound.Key);
-                }
-            }
-            if (ended != null)
-            {
-                foreach (int serialId in ended)
-                {
-                    m_Playing.Remove(serialId);
-                }
-            }
         }
     }
 }

@@ -7,9 +7,7 @@ namespace GameFramework
 {
     public class GameFrameworkException : Exception
     {
-        public GameFrameworkException() { }
         public GameFrameworkException(string message) : base(message) { }
-        public GameFrameworkException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     /// <summary>An object that the reference pool hands out again after Clear.</summary>
@@ -80,7 +78,6 @@ namespace GameFramework
             {
                 string ToJson(object obj);
                 T ToObject<T>(string json);
-                object ToObject(Type objectType, string json);
             }
 
             private static IJsonHelper s_JsonHelper;
@@ -100,11 +97,6 @@ namespace GameFramework
                 return Helper.ToObject<T>(json);
             }
 
-            public static object ToObject(Type objectType, string json)
-            {
-                return Helper.ToObject(objectType, json);
-            }
-
             private static IJsonHelper Helper
             {
                 get
@@ -119,19 +111,9 @@ namespace GameFramework
         }
     }
 
-    /// <summary>A named value kept by a state machine (SetData/GetData).</summary>
+    /// <summary>A named value handed to a state machine (SetData); the game never reads one back.</summary>
     public abstract class Variable
     {
-        public abstract Type Type { get; }
-        public abstract object GetValue();
-    }
-
-    public abstract class Variable<T> : Variable
-    {
-        public T Value { get; set; }
-        public override Type Type => typeof(T);
-        public override object GetValue() => Value;
-        public override string ToString() => Value == null ? "<Null>" : Value.ToString();
     }
 }
 
@@ -140,16 +122,11 @@ namespace UnityGameFramework.Runtime
     using GameFramework;
     using GameFramework.Event;
 
-    public sealed class VarInt : Variable<int>
+    public sealed class VarInt : Variable
     {
         public static implicit operator VarInt(int value)
         {
-            return new VarInt { Value = value };
-        }
-
-        public static implicit operator int(VarInt value)
-        {
-            return value.Value;
+            return new VarInt();
         }
     }
 
@@ -212,29 +189,18 @@ namespace UnityGameFramework.Runtime
     public static class Log
     {
         public static void Debug(string message) => UnityEngine.Debug.Log(message);
-        public static void Debug(string format, object arg0) => Debug(Utility.Text.Format(format, arg0));
-        public static void Debug(string format, object arg0, object arg1) => Debug(Utility.Text.Format(format, arg0, arg1));
-        public static void Debug(string format, object arg0, object arg1, object arg2) => Debug(Utility.Text.Format(format, arg0, arg1, arg2));
 
         public static void Info(string message) => UnityEngine.Debug.Log(message);
         public static void Info(string format, object arg0) => Info(Utility.Text.Format(format, arg0));
-        public static void Info(string format, object arg0, object arg1) => Info(Utility.Text.Format(format, arg0, arg1));
-        public static void Info(string format, object arg0, object arg1, object arg2) => Info(Utility.Text.Format(format, arg0, arg1, arg2));
 
         public static void Warning(string message) => UnityEngine.Debug.Log("Warning: " + message);
         public static void Warning(string format, object arg0) => Warning(Utility.Text.Format(format, arg0));
         public static void Warning(string format, object arg0, object arg1) => Warning(Utility.Text.Format(format, arg0, arg1));
-        public static void Warning(string format, object arg0, object arg1, object arg2) => Warning(Utility.Text.Format(format, arg0, arg1, arg2));
 
         public static void Error(string message) => UnityEngine.Debug.Log("Error: " + message);
         public static void Error(string format, object arg0) => Error(Utility.Text.Format(format, arg0));
         public static void Error(string format, object arg0, object arg1) => Error(Utility.Text.Format(format, arg0, arg1));
         public static void Error(string format, object arg0, object arg1, object arg2) => Error(Utility.Text.Format(format, arg0, arg1, arg2));
-
-        public static void Fatal(string message) => UnityEngine.Debug.Log("Fatal: " + message);
-        public static void Fatal(string format, object arg0) => Fatal(Utility.Text.Format(format, arg0));
-        public static void Fatal(string format, object arg0, object arg1) => Fatal(Utility.Text.Format(format, arg0, arg1));
-        public static void Fatal(string format, object arg0, object arg1, object arg2) => Fatal(Utility.Text.Format(format, arg0, arg1, arg2));
     }
 
     public static class UnityExtension

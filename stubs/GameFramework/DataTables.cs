@@ -56,7 +56,6 @@ namespace GameFramework.Localization
 {
     public enum Language
     {
-        Unspecified = 0,
         English,
         German,
     }
@@ -166,7 +165,6 @@ namespace UnityGameFramework.Runtime
 
             LoadDataTableSuccessEventArgs e = ReferencePool.Acquire<LoadDataTableSuccessEventArgs>();
             e.DataTableName = info.Name;
-            e.DataTableAssetName = assetName;
             e.UserData = info.UserData;
             GameEntry.Fire(this, e);
         }
@@ -195,13 +193,7 @@ namespace UnityGameFramework.Runtime
                 new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailure), new TextLoadInfo { Name = configName, UserData = userData });
         }
 
-        public string GetString(string configName) => GetValue(configName);
-
         public int GetInt(string configName) => int.Parse(GetValue(configName), CultureInfo.InvariantCulture);
-
-        public float GetFloat(string configName) => float.Parse(GetValue(configName), CultureInfo.InvariantCulture);
-
-        public bool GetBool(string configName) => bool.Parse(GetValue(configName));
 
         private string GetValue(string configName)
         {
@@ -230,7 +222,6 @@ namespace UnityGameFramework.Runtime
 
             LoadConfigSuccessEventArgs e = ReferencePool.Acquire<LoadConfigSuccessEventArgs>();
             e.ConfigName = info.Name;
-            e.ConfigAssetName = assetName;
             e.UserData = info.UserData;
             GameEntry.Fire(this, e);
         }
@@ -270,11 +261,6 @@ namespace UnityGameFramework.Runtime
             return m_Strings.TryGetValue(key, out string value) ? value : "<NoKey>" + key;
         }
 
-        public string GetString(string key, params object[] args)
-        {
-            return m_Strings.TryGetValue(key, out string value) ? string.Format(value, args) : "<NoKey>" + key;
-        }
-
         private void OnLoadSuccess(string assetName, object asset, float duration, object userData)
         {
             TextLoadInfo info = (TextLoadInfo)userData;
@@ -293,7 +279,6 @@ namespace UnityGameFramework.Runtime
 
             LoadDictionarySuccessEventArgs e = ReferencePool.Acquire<LoadDictionarySuccessEventArgs>();
             e.DictionaryName = info.Name;
-            e.DictionaryAssetName = assetName;
             e.UserData = info.UserData;
             GameEntry.Fire(this, e);
         }

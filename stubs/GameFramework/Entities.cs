@@ -7,12 +7,9 @@ namespace GameFramework.Entity
 {
     internal enum EntityStatus
     {
-        WillInit,
-        Inited,
         WillShow,
         Showed,
         WillHide,
-        Hidden,
     }
 }
 
@@ -31,26 +28,14 @@ namespace UnityGameFramework.Runtime
 
         public Entity Entity { get; private set; }
 
-        public string Name
-        {
-            get => gameObject.name;
-            set => gameObject.name = value;
-        }
-
         /// <summary>True while the entity is shown.</summary>
         public bool Available => m_Available;
 
-        /// <summary>Shows or hides the entity's object; only while the entity is shown.</summary>
+        /// <summary>Shows or hides the entity's object; set only while the entity is shown.</summary>
         public bool Visible
         {
-            get => m_Available && m_Visible;
             set
             {
-                if (!m_Available)
-                {
-                    Log.Warning("Entity '{0}' is not available.", Name);
-                    return;
-                }
                 if (m_Visible == value)
                 {
                     return;
@@ -82,19 +67,10 @@ namespace UnityGameFramework.Runtime
         /// <summary>On the parent, when a child is attached to it.</summary>
         protected virtual void OnAttached(EntityLogic childEntity, Transform parentTransform, object userData) { }
 
-        /// <summary>On the parent, when a child is detached from it.</summary>
-        protected virtual void OnDetached(EntityLogic childEntity, object userData) { }
-
         /// <summary>On the child, after the parent's OnAttached: moves it under the parent's transform.</summary>
         protected virtual void OnAttachTo(EntityLogic parentEntity, Transform parentTransform, object userData)
         {
             CachedTransform.SetParent(parentTransform);
-        }
-
-        /// <summary>On the child, after the parent's OnDetached: moves it back under its group.</summary>
-        protected virtual void OnDetachFrom(EntityLogic parentEntity, object userData)
-        {
-            CachedTransform.SetParent(m_OriginalTransform);
         }
 
         protected virtual void OnUpdate(float elapseSeconds, float realElapseSeconds) { }
@@ -111,9 +87,9 @@ namespace UnityGameFramework.Runtime
         internal void InternalShow(object userData) => OnShow(userData);
         internal void InternalHide(object userData) => OnHide(userData);
         internal void InternalAttached(EntityLogic child, Transform parentTransform, object userData) => OnAttached(child, parentTransform, userData);
-        internal void InternalDetached(EntityLogic child, object userData) => OnDetached(child, userData);
         internal void InternalAttachTo(EntityLogic parent, Transform parentTransform, object userData) => OnAttachTo(parent, parentTransform, userData);
-        internal void InternalDetachFrom(EntityLogic parent, object userData) => OnDetachFrom(parent, userData);
+        /// <summary>On the child, when it is detached from its parent: moves it back under its group.</summary>
+        internal void InternalDetachFrom() => CachedTransform.SetParent(m_OriginalTransform);
         internal void InternalUpdate(float elapseSeconds, float realElapseSeconds) => OnUpdate(elapseSeconds, realElapseSeconds);
     }
 
@@ -230,7 +206,7 @@ namespace UnityGameFramework.Runtime
 
         /// <summary>
         /// Shows the entity now when a hidden instance of the asset is kept, else on a later frame: the logic component
-        /// gets OnInit (once) and OnShow(userData), then ShowEntitySuccessEventArgs is fired.
+        /// gets OnInit (once) and OnShow(userData).
         /// </summary>
         public void ShowEntity(int entityId, Type entityLogicType, string entityAssetName, string entityGroupName, int priority, object userData)
         {
@@ -306,15 +282,6 @@ namespace UnityGameFramework.Runtime
             InternalHideEntity(info, userData);
         }
 
-        public void HideEntity(Entity entity, object userData = null)
-        {
-            if (entity == null)
-            {
-                throw new GameFrameworkException("Entity is invalid.");
-            }
-            HideEntity(entity.Id, userData);
-        }
-
         /// <summary>Calls the parent's OnAttached, then the child's OnAttachTo (which moves it under the parent).</summary>
         public void AttachEntity(int childEntityId, int parentEntityId, object userData = null)
         {
@@ -324,7 +291,7 @@ namespace UnityGameFramework.Runtime
             }
             EntityInfo child = GetAttachableInfo(childEntityId);
             EntityInfo parent = GetAttachableInfo(parentEntityId);
-            DetachEntity(childEntityId, userData);
+            DetachEntity(childEntityId);
             child.Parent = parent;
             parent.Children.Add(child);
             Transform parentTransform = parent.Entity.Logic.CachedTransform;
@@ -332,7 +299,7 @@ namespace UnityGameFramework.Runtime
             child.Entity.Logic.InternalAttachTo(parent.Entity.Logic, parentTransform, userData);
         }
 
-        public void DetachEntity(int childEntityId, object userData = null)
+        private void DetachEntity(int childEntityId)
         {
             if (!m_Infos.TryGetValue(childEntityId, out EntityInfo child))
             {
@@ -345,8 +312,7 @@ namespace UnityGameFramework.Runtime
             }
             parent.Children.Remove(child);
             child.Parent = null;
-            parent.Entity.Logic.InternalDetached(child.Entity.Logic, userData);
-            child.Entity.Logic.InternalDetachFrom(parent.Entity.Logic, userData);
+            child.Entity.Logic.InternalDetachFrom();
         }
 
         private EntityInfo GetAttachableInfo(int entityId)
@@ -367,20 +333,12 @@ namespace UnityGameFramework.Runtime
             // As the framework's entity helper does on every show: a reused instance comes back under its group.
             instance.transform.SetParent(group.Helper);
             Entity entity = instance.GetOrAddComponent<Entity>();
-            EntityInfo info = new EntityInfo(entity, group) { Status = EntityStatus.WillInit };
+            EntityInfo info = new EntityInfo(entity, group);
             m_Infos.Add(entityId, info);
             entity.OnInit(entityId, entityAssetName, entityLogicType, userData);
-            info.Status = EntityStatus.Inited;
             group.Entities.Add(entity);
-            info.Status = EntityStatus.WillShow;
             entity.Logic.InternalShow(userData);
             info.Status = EntityStatus.Showed;
-
-            ShowEntitySuccessEventArgs e = ReferencePool.Acquire<ShowEntitySuccessEventArgs>();
-            e.Entity = entity;
-            e.EntityLogicType = entityLogicType;
-            e.UserData = userData;
-            GameEntry.Fire(this, e);
         }
 
         private void InternalHideEntity(EntityInfo info, object userData)
@@ -394,10 +352,9 @@ namespace UnityGameFramework.Runtime
                 return;
             }
             Entity entity = info.Entity;
-            DetachEntity(entity.Id, userData);
+            DetachEntity(entity.Id);
             info.Status = EntityStatus.WillHide;
             entity.Logic.InternalHide(userData);
-            info.Status = EntityStatus.Hidden;
             info.Group.Entities.Remove(entity);
             m_Infos.Remove(entity.Id);
             m_Recycle.Enqueue(info);

@@ -91,9 +91,8 @@ namespace UnityGameFramework.Runtime
         public static readonly int EventId = typeof(LoadConfigSuccessEventArgs).GetHashCode();
         public override int Id => EventId;
         public string ConfigName { get; internal set; }
-        public string ConfigAssetName { get; internal set; }
         public object UserData { get; internal set; }
-        public override void Clear() { ConfigName = null; ConfigAssetName = null; UserData = null; }
+        public override void Clear() { ConfigName = null; UserData = null; }
     }
 
     public sealed class LoadConfigFailureEventArgs : GameEventArgs
@@ -112,9 +111,8 @@ namespace UnityGameFramework.Runtime
         public static readonly int EventId = typeof(LoadDataTableSuccessEventArgs).GetHashCode();
         public override int Id => EventId;
         public string DataTableName { get; internal set; }
-        public string DataTableAssetName { get; internal set; }
         public object UserData { get; internal set; }
-        public override void Clear() { DataTableName = null; DataTableAssetName = null; UserData = null; }
+        public override void Clear() { DataTableName = null; UserData = null; }
     }
 
     public sealed class LoadDataTableFailureEventArgs : GameEventArgs
@@ -133,9 +131,8 @@ namespace UnityGameFramework.Runtime
         public static readonly int EventId = typeof(LoadDictionarySuccessEventArgs).GetHashCode();
         public override int Id => EventId;
         public string DictionaryName { get; internal set; }
-        public string DictionaryAssetName { get; internal set; }
         public object UserData { get; internal set; }
-        public override void Clear() { DictionaryName = null; DictionaryAssetName = null; UserData = null; }
+        public override void Clear() { DictionaryName = null; UserData = null; }
     }
 
     public sealed class LoadDictionaryFailureEventArgs : GameEventArgs
@@ -153,18 +150,7 @@ namespace UnityGameFramework.Runtime
     {
         public static readonly int EventId = typeof(OpenUIFormSuccessEventArgs).GetHashCode();
         public override int Id => EventId;
-        public UIForm UIForm { get; internal set; }
         public object UserData { get; internal set; }
-        public override void Clear() { UIForm = null; UserData = null; }
-    }
-
-    public sealed class ShowEntitySuccessEventArgs : GameEventArgs
-    {
-        public static readonly int EventId = typeof(ShowEntitySuccessEventArgs).GetHashCode();
-        public override int Id => EventId;
-        public Entity Entity { get; internal set; }
-        public Type EntityLogicType { get; internal set; }
-        public object UserData { get; internal set; }
-        public override void Clear() { Entity = null; EntityLogicType = null; UserData = null; }
+        public override void Clear() { UserData = null; }
     }
 }

@@ -8,8 +8,6 @@ namespace GameFramework.Fsm
 {
     public interface IFsm<T> where T : class
     {
-        bool HasData(string name);
-        TData GetData<TData>(string name) where TData : Variable;
         void SetData<TData>(string name, TData data) where TData : Variable;
     }
 }
@@ -25,11 +23,9 @@ namespace GameFramework.Procedure
     /// <summary>One state of the procedure machine; the same instance is entered again each time the machine comes back to it.</summary>
     public abstract class ProcedureBase
     {
-        protected virtual void OnInit(IFsm<IProcedureManager> procedureOwner) { }
         protected virtual void OnEnter(IFsm<IProcedureManager> procedureOwner) { }
         protected virtual void OnUpdate(IFsm<IProcedureManager> procedureOwner, float elapseSeconds, float realElapseSeconds) { }
         protected virtual void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown) { }
-        protected virtual void OnDestroy(IFsm<IProcedureManager> procedureOwner) { }
 
         /// <summary>Leaves this procedure (OnLeave) and enters the given one (OnEnter).</summary>
         protected void ChangeState<TState>(IFsm<IProcedureManager> procedureOwner) where TState : ProcedureBase
@@ -46,18 +42,15 @@ namespace GameFramework.Procedure
             fsm.ChangeState(stateType);
         }
 
-        internal void InternalInit(IFsm<IProcedureManager> owner) => OnInit(owner);
         internal void InternalEnter(IFsm<IProcedureManager> owner) => OnEnter(owner);
         internal void InternalUpdate(IFsm<IProcedureManager> owner, float elapseSeconds, float realElapseSeconds) => OnUpdate(owner, elapseSeconds, realElapseSeconds);
         internal void InternalLeave(IFsm<IProcedureManager> owner, bool isShutdown) => OnLeave(owner, isShutdown);
-        internal void InternalDestroy(IFsm<IProcedureManager> owner) => OnDestroy(owner);
     }
 
-    /// <summary>The procedure machine: its states are the procedures, and it keeps the named data they share.</summary>
+    /// <summary>The procedure machine: its states are the procedures.</summary>
     internal sealed class ProcedureFsm : IFsm<IProcedureManager>, IProcedureManager
     {
         private readonly Dictionary<Type, ProcedureBase> m_Procedures = new Dictionary<Type, ProcedureBase>();
-        private readonly Dictionary<string, Variable> m_Data = new Dictionary<string, Variable>();
 
         public ProcedureFsm(IEnumerable<ProcedureBase> procedures)
         {
@@ -65,26 +58,13 @@ namespace GameFramework.Procedure
             {
                 m_Procedures.Add(procedure.GetType(), procedure);
             }
-            foreach (ProcedureBase procedure in m_Procedures.Values)
-            {
-                procedure.InternalInit(this);
-            }
         }
 
         public ProcedureBase CurrentProcedure { get; private set; }
 
-        public float CurrentProcedureTime { get; private set; }
-
-        public bool HasData(string name) => m_Data.ContainsKey(name);
-
-        public TData GetData<TData>(string name) where TData : Variable
-        {
-            return m_Data.TryGetValue(name, out Variable data) ? (TData)data : null;
-        }
-
+        /// <summary>No procedure of the game reads the data back, so nothing is kept.</summary>
         public void SetData<TData>(string name, TData data) where TData : Variable
         {
-            m_Data[name] = data;
         }
 
         public void Start(Type procedureType)
@@ -94,7 +74,6 @@ namespace GameFramework.Procedure
                 throw new GameFrameworkException("Procedure machine is already running.");
             }
             CurrentProcedure = GetProcedure(procedureType);
-            CurrentProcedureTime = 0f;
             CurrentProcedure.InternalEnter(this);
         }
 
@@ -102,7 +81,6 @@ namespace GameFramework.Procedure
         {
             ProcedureBase next = GetProcedure(procedureType);
             CurrentProcedure.InternalLeave(this, false);
-            CurrentProcedureTime = 0f;
             CurrentProcedure = next;
             next.InternalEnter(this);
         }
@@ -113,7 +91,6 @@ namespace GameFramework.Procedure
             {
                 return;
             }
-            CurrentProcedureTime += elapseSeconds;
             CurrentProcedure.InternalUpdate(this, elapseSeconds, realElapseSeconds);
         }
 
@@ -124,12 +101,7 @@ namespace GameFramework.Procedure
                 CurrentProcedure.InternalLeave(this, true);
                 CurrentProcedure = null;
             }
-            foreach (ProcedureBase procedure in m_Procedures.Values)
-            {
-                procedure.InternalDestroy(this);
-            }
             m_Procedures.Clear();
-            m_Data.Clear();
         }
 
         private ProcedureBase GetProcedure(Type procedureType)
@@ -145,7 +117,6 @@ namespace GameFramework.Procedure
 
 namespace UnityGameFramework.Runtime
 {
-    using GameFramework;
     using GameFramework.Procedure;
 
     /// <summary>
@@ -160,8 +131,6 @@ namespace UnityGameFramework.Runtime
         private ProcedureFsm m_Fsm;
 
         public ProcedureBase CurrentProcedure => m_Fsm?.CurrentProcedure;
-
-        public float CurrentProcedureTime => m_Fsm == null ? 0f : m_Fsm.CurrentProcedureTime;
 
         private void Start()
         {

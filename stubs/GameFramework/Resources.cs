@@ -7,7 +7,6 @@ namespace GameFramework.Resource
 {
     public enum LoadResourceStatus
     {
-        Success = 0,
         NotExist,
         AssetError,
     }

@@ -1,5 +1,4 @@
 // A replacement of the Game Framework: UI groups, forms and their logic.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,15 +6,10 @@ namespace GameFramework.UI
 {
     public interface IUIForm
     {
-        int SerialId { get; }
-        string UIFormAssetName { get; }
     }
 
     public interface IUIGroup
     {
-        string Name { get; }
-        int Depth { get; }
-        int UIFormCount { get; }
         bool HasUIForm(string uiFormAssetName);
         /// <summary>The open form of that asset in this group, or null.</summary>
         IUIForm GetUIForm(string uiFormAssetName);
@@ -31,31 +25,15 @@ namespace UnityGameFramework.Runtime
     /// <summary>The form's logic: a component on the root of the form's view.</summary>
     public abstract class UIFormLogic : MonoBehaviour
     {
-        private bool m_Available;
         private bool m_Visible;
 
         public UIForm UIForm { get; private set; }
 
-        public string Name
-        {
-            get => gameObject.name;
-            set => gameObject.name = value;
-        }
-
-        /// <summary>True while the form is open.</summary>
-        public bool Available => m_Available;
-
-        /// <summary>Shows or hides the form's object; only while the form is open.</summary>
+        /// <summary>Shows or hides the form's object; set only while the form is open.</summary>
         public bool Visible
         {
-            get => m_Available && m_Visible;
             set
             {
-                if (!m_Available)
-                {
-                    Log.Warning("UI form '{0}' is not available.", Name);
-                    return;
-                }
                 if (m_Visible == value)
                 {
                     return;
@@ -65,22 +43,18 @@ namespace UnityGameFramework.Runtime
             }
         }
 
-        public Transform CachedTransform { get; private set; }
-
         /// <summary>Once per instance of the view.</summary>
         protected virtual void OnInit(object userData) { }
 
         /// <summary>On every open, also of a reused instance.</summary>
         protected virtual void OnOpen(object userData)
         {
-            m_Available = true;
             Visible = true;
         }
 
         protected virtual void OnClose(object userData)
         {
             Visible = false;
-            m_Available = false;
         }
 
         /// <summary>A form above with PauseCoveredUIForm pauses this one: it is hidden and gets no OnUpdate.</summary>
@@ -94,9 +68,6 @@ namespace UnityGameFramework.Runtime
             Visible = true;
         }
 
-        /// <summary>Another form opened above this one in its group.</summary>
-        protected virtual void OnCover() { }
-
         /// <summary>This form became the top of its group again.</summary>
         protected virtual void OnReveal() { }
 
@@ -105,7 +76,6 @@ namespace UnityGameFramework.Runtime
         internal void InternalInit(UIForm uiForm, object userData)
         {
             UIForm = uiForm;
-            CachedTransform = transform;
             OnInit(userData);
         }
 
@@ -113,7 +83,6 @@ namespace UnityGameFramework.Runtime
         internal void InternalClose(object userData) => OnClose(userData);
         internal void InternalPause() => OnPause();
         internal void InternalResume() => OnResume();
-        internal void InternalCover() => OnCover();
         internal void InternalReveal() => OnReveal();
         internal void InternalUpdate(float elapseSeconds, float realElapseSeconds) => OnUpdate(elapseSeconds, realElapseSeconds);
     }
@@ -159,17 +128,14 @@ namespace UnityGameFramework.Runtime
         // The first form is the top of the group.
         private readonly List<UIFormInfo> m_Infos = new List<UIFormInfo>();
 
-        public UIGroup(string name, int depth, Transform helper)
+        public UIGroup(string name, Transform helper)
         {
             Name = name;
-            Depth = depth;
             Helper = helper;
         }
 
         public string Name { get; }
-        public int Depth { get; }
         public Transform Helper { get; }
-        public int UIFormCount => m_Infos.Count;
 
         public bool HasUIForm(string uiFormAssetName) => GetUIForm(uiFormAssetName) != null;
 
@@ -190,18 +156,13 @@ namespace UnityGameFramework.Runtime
             m_Infos.Insert(0, new UIFormInfo { UIForm = uiForm });
         }
 
-        /// <summary>Covers and pauses the form (when it isn't yet), then takes it out of the group.</summary>
+        /// <summary>Pauses the form (when it isn't yet), then takes it out of the group.</summary>
         public void RemoveUIForm(UIForm uiForm)
         {
             UIFormInfo info = m_Infos.Find(i => i.UIForm == uiForm);
             if (info == null)
             {
                 throw new GameFrameworkException(Utility.Text.Format("UI form '{0}' is not in group '{1}'.", uiForm.SerialId, Name));
-            }
-            if (!info.Covered)
-            {
-                info.Covered = true;
-                uiForm.Logic.InternalCover();
             }
             if (!info.Paused)
             {
@@ -229,12 +190,6 @@ namespace UnityGameFramework.Runtime
                 UIFormLogic logic = info.UIForm.Logic;
                 if (pause)
                 {
-                    if (!info.Covered)
-                    {
-                        info.Covered = true;
-                        logic.InternalCover();
-                        if (info.Removed) return;
-                    }
                     if (!info.Paused)
                     {
                         info.Paused = true;
@@ -254,25 +209,20 @@ namespace UnityGameFramework.Runtime
                     {
                         pause = true;
                     }
-                    if (cover)
+                }
+                if (cover)
+                {
+                    info.Covered = true;
+                }
+                else
+                {
+                    if (info.Covered)
                     {
-                        if (!info.Covered)
-                        {
-                            info.Covered = true;
-                            logic.InternalCover();
-                            if (info.Removed) return;
-                        }
+                        info.Covered = false;
+                        logic.InternalReveal();
+                        if (info.Removed) return;
                     }
-                    else
-                    {
-                        if (info.Covered)
-                        {
-                            info.Covered = false;
-                            logic.InternalReveal();
-                            if (info.Removed) return;
-                        }
-                        cover = true;
-                    }
+                    cover = true;
                 }
             }
         }
@@ -314,8 +264,6 @@ namespace UnityGameFramework.Runtime
         public Transform InstanceRoot;
 
         private readonly List<UIGroup> m_Groups = new List<UIGroup>();
-        private readonly Dictionary<int, string> m_Loading = new Dictionary<int, string>();
-        private readonly HashSet<int> m_ReleaseOnLoad = new HashSet<int>();
         private readonly Queue<UIForm> m_Recycle = new Queue<UIForm>();
         private InstancePool m_InstancePool;
         private int m_Serial;
@@ -339,7 +287,7 @@ namespace UnityGameFramework.Runtime
             }
             Transform helper = new GameObject("UI Group - " + uiGroupName).transform;
             helper.SetParent(InstanceRoot);
-            m_Groups.Add(new UIGroup(uiGroupName, depth, helper));
+            m_Groups.Add(new UIGroup(uiGroupName, helper));
             return true;
         }
 
@@ -367,7 +315,6 @@ namespace UnityGameFramework.Runtime
                 return serialId;
             }
 
-            m_Loading.Add(serialId, uiFormAssetName);
             GameEntry.GetComponent<ResourceComponent>().LoadAsset(uiFormAssetName, typeof(GameObject), priority,
                 new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailure),
                 new OpenInfo { SerialId = serialId, Group = group, PauseCoveredUIForm = pauseCoveredUIForm, UserData = userData });
@@ -404,23 +351,7 @@ namespace UnityGameFramework.Runtime
             return null;
         }
 
-        /// <summary>Closes the open form, or drops a form that is still loading.</summary>
-        public void CloseUIForm(int serialId, object userData = null)
-        {
-            if (m_Loading.Remove(serialId))
-            {
-                m_ReleaseOnLoad.Add(serialId);
-                return;
-            }
-            UIForm uiForm = GetUIForm(serialId);
-            if (uiForm == null)
-            {
-                throw new GameFrameworkException(Utility.Text.Format("Can not find UI form '{0}'.", serialId));
-            }
-            CloseUIForm(uiForm, userData);
-        }
-
-        /// <summary>OnCover/OnPause (when not yet), OnClose, then the group refreshes (the form below is revealed).</summary>
+        /// <summary>OnPause (when not yet), OnClose, then the group refreshes (the form below is revealed).</summary>
         public void CloseUIForm(UIForm uiForm, object userData = null)
         {
             if (uiForm == null)
@@ -443,7 +374,6 @@ namespace UnityGameFramework.Runtime
             group.Refresh();
 
             OpenUIFormSuccessEventArgs e = ReferencePool.Acquire<OpenUIFormSuccessEventArgs>();
-            e.UIForm = uiForm;
             e.UserData = userData;
             GameEntry.Fire(this, e);
         }
@@ -451,12 +381,6 @@ namespace UnityGameFramework.Runtime
         private void OnLoadSuccess(string assetName, object asset, float duration, object userData)
         {
             OpenInfo info = (OpenInfo)userData;
-            if (m_ReleaseOnLoad.Remove(info.SerialId))
-            {
-                return;
-            }
-            m_Loading.Remove(info.SerialId);
-
             GameObject template = (GameObject)asset;
             GameObject instance = UnityEngine.Object.Instantiate(template, info.Group.Helper);
             instance.name = template.name;
@@ -465,12 +389,6 @@ namespace UnityGameFramework.Runtime
 
         private void OnLoadFailure(string assetName, LoadResourceStatus status, string errorMessage, object userData)
         {
-            OpenInfo info = (OpenInfo)userData;
-            if (m_ReleaseOnLoad.Remove(info.SerialId))
-            {
-                return;
-            }
-            m_Loading.Remove(info.SerialId);
             Log.Error("Open UI form failure, asset name '{0}', error message '{1}'.", assetName, errorMessage);
         }
 

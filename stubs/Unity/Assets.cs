@@ -14,13 +14,6 @@ namespace UnityEditor
     {
         internal static readonly Dictionary<(string, Type), UnityEngine.Object> cache = new Dictionary<(string, Type), UnityEngine.Object>();
 
-        private static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv" };
-
-        public static T LoadAssetAtPath<T>(string assetPath) where T : UnityEngine.Object
-        {
-            return LoadAssetAtPath(assetPath, typeof(T)) as T;
-        }
-
         // assetPath is like "Assets/GameMain/DataTables/Scene.txt", read from the build output.
         public static UnityEngine.Object LoadAssetAtPath(string assetPath, Type type)
         {
@@ -29,7 +22,7 @@ namespace UnityEditor
             string file = Path.Combine(AppContext.BaseDirectory, assetPath);
             string ext = Path.GetExtension(assetPath).ToLowerInvariant();
             string name = Path.GetFileNameWithoutExtension(assetPath);
-            if (TextExtensions.Contains(ext))
+            if (ext == ".txt")
             {
                 asset = File.Exists(file) ? new TextAsset(File.ReadAllBytes(file)) { name = name } : null;
             }
@@ -52,9 +45,9 @@ namespace UnityEditor
             {
                 type = ext switch
                 {
-                    ".png" or ".jpg" or ".jpeg" or ".psd" or ".tga" => typeof(Sprite),
+                    ".png" => typeof(Sprite),
                     ".mat" => typeof(Material),
-                    ".ttf" or ".otf" or ".fontsettings" => typeof(Font),
+                    ".ttf" => typeof(Font),
                     _ => typeof(UnityEngine.Object),
                 };
             }
@@ -65,7 +58,7 @@ namespace UnityEditor
     }
 
     // Reads a view: one object per line, two spaces of indent per level, the first line the root; after the
-    // name come settings (pos=x,y,z  scale=x,y,z  inactive) and components (Type or Type(field=value, ...)).
+    // name come settings (pos=x,y,z  inactive) and components (Type or Type(field=value, ...)).
     // Serialized fields bind by name to the first descendant-or-self with that name. An event setting names a
     // tween id of the view to restart, or Type.Method to call on the first component of that type in the view.
     internal static class ViewReader
@@ -198,11 +191,6 @@ namespace UnityEditor
                 go.transform.localPosition = (Vector3)Convert(token.Substring(4), typeof(Vector3));
                 return;
             }
-            if (token.StartsWith("scale="))
-            {
-                go.transform.localScale = (Vector3)Convert(token.Substring(6), typeof(Vector3));
-                return;
-            }
             var type = FindType(ComponentName(token))
                        ?? throw new InvalidDataException("Unknown component " + token + " in view " + assetPath);
             var component = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
@@ -266,20 +254,12 @@ namespace UnityEditor
         {
             var inv = CultureInfo.InvariantCulture;
             if (type == typeof(string)) return value;
-            if (type == typeof(bool)) return value == "" || bool.Parse(value);
-            if (type.IsEnum) return Enum.Parse(type, value);
-            if (type == typeof(Color) && ColorUtility.TryParseHtmlString(value, out var color)) return color;
+            if (type == typeof(bool)) return bool.Parse(value);
             if (type == typeof(Vector2) || type == typeof(Vector3))
             {
                 var n = value.Split(',').Select(s => float.Parse(s.Trim(), inv)).ToArray();
                 var v = new Vector3(n[0], n.Length > 1 ? n[1] : 0, n.Length > 2 ? n[2] : 0);
                 return type == typeof(Vector2) ? (object)(Vector2)v : v;
-            }
-            if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
-            {
-                var placeholder = (UnityEngine.Object)Activator.CreateInstance(type, true);
-                placeholder.name = value;
-                return placeholder;
             }
             return System.Convert.ChangeType(value, type, inv);
         }

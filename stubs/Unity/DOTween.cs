@@ -15,7 +15,6 @@ namespace DG.Tweening
         public TweenCallback onKill;
 
         internal float duration;
-        internal int loops = 1;
         internal bool independentUpdate;
         internal float elapsed;
         internal bool playing, complete, killed;
@@ -71,7 +70,7 @@ namespace DG.Tweening
         internal void Advance(float scaled, float unscaled)
         {
             elapsed += independentUpdate ? unscaled : scaled;
-            if (loops >= 0 && elapsed >= duration * Math.Max(loops, 1)) Complete();
+            if (elapsed >= duration) Complete();
         }
 
         private static void Call(TweenCallback callback)
@@ -140,33 +139,24 @@ namespace DG.Tweening
         [NonSerialized] public Tween tween;
         public UnityEvent onPlay = new UnityEvent();
         public UnityEvent onComplete = new UnityEvent();
-
-        public abstract void DOPlay();
-
-        public abstract void DOPause();
-
-        public abstract void DORewind();
     }
 
-    // Settings come from the view: id, duration, loops (-1: never completes), autoPlay, isIndependentUpdate
-    // (runs while Time.timeScale is 0), and onPlay / onComplete naming the id of a tween of the view to restart.
+    // Settings come from the view: id, duration, isIndependentUpdate (runs while Time.timeScale is 0), and
+    // onPlay / onComplete naming the id of a tween of the view to restart.
     public class DOTweenAnimation : ABSAnimationComponent
     {
         public string id = "";
         public float duration;
-        public int loops = 1;
-        public bool autoPlay;
         public bool isIndependentUpdate;
         public bool isActive = true;
 
         private void Awake()
         {
             if (!isActive) return;
-            tween = new Tween { duration = duration, loops = loops, independentUpdate = isIndependentUpdate };
+            tween = new Tween { duration = duration, independentUpdate = isIndependentUpdate };
             tween.onPlay = onPlay.Invoke;
             tween.onComplete = onComplete.Invoke;
             TweenManager.tweens.Add(tween);
-            if (autoPlay) tween.Play();
         }
 
         private void OnDestroy()
@@ -182,17 +172,17 @@ namespace DG.Tweening
             }
         }
 
-        public override void DOPlay()
+        public void DOPlay()
         {
             foreach (var t in TweensOnObject(null)) t.Play();
         }
 
-        public override void DOPause()
+        public void DOPause()
         {
             foreach (var t in TweensOnObject(null)) t.Pause();
         }
 
-        public override void DORewind()
+        public void DORewind()
         {
             foreach (var t in TweensOnObject(null)) t.Rewind();
         }

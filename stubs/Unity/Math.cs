@@ -1,6 +1,5 @@
 // Stand-in for Unity: vectors, colours, rectangles, Mathf, Random and LayerMask.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -86,9 +85,6 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
         public float w;
 
         public static Quaternion identity => new Quaternion { w = 1 };
@@ -122,29 +118,13 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        private static readonly Dictionary<string, string> Names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "red", "#FF0000" }, { "green", "#00FF00" }, { "blue", "#0000FF" }, { "white", "#FFFFFF" }, { "black", "#000000" },
-            { "yellow", "#FFFF00" }, { "cyan", "#00FFFF" }, { "magenta", "#FF00FF" }, { "gray", "#808080" }, { "grey", "#808080" },
-        };
-
-        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name.
+        // "#RRGGBB", the form the game passes.
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = new Color(0, 0, 0, 0);
-            if (string.IsNullOrEmpty(htmlString)) return false;
-            if (Names.TryGetValue(htmlString, out var named)) htmlString = named;
-            if (htmlString[0] != '#') return false;
-            string hex = htmlString.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                string wide = "";
-                foreach (char ch in hex) wide += new string(ch, 2);
-                hex = wide;
-            }
-            if (hex.Length == 6) hex += "FF";
-            if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
-            color = new Color((v >> 24 & 255) / 255f, (v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
+            if (htmlString == null || htmlString.Length != 7 || htmlString[0] != '#'
+                || !uint.TryParse(htmlString.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
+            color = new Color((v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
             return true;
         }
     }

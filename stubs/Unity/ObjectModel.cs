@@ -67,11 +67,6 @@ namespace UnityEngine
             return !(x == y);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return !IsNull(o);
-        }
-
         public override bool Equals(object other)
         {
             if (other == null) return destroyed;
@@ -377,23 +372,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [SerializeField] private bool m_Enabled = true;
-
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set
-            {
-                if (m_Enabled == value) return;
-                m_Enabled = value;
-                if (this is MonoBehaviour mb && gameObject != null && gameObject.Live && mb.awoken)
-                {
-                    Player.Invoke(mb, value ? "OnEnable" : "OnDisable");
-                }
-            }
-        }
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.Live;
+        public bool isActiveAndEnabled => gameObject != null && gameObject.Live;
     }
 
     public class MonoBehaviour : Behaviour

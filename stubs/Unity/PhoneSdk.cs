@@ -1,5 +1,4 @@
 // Stand-in for the phone's ad, billing and analytics SDK behind AndroidJavaObject.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,10 +50,6 @@ namespace UnityEngine
         public static void SendToBackground(int seconds)
         {
             Player.Log("SDK background " + seconds);
-            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationFocus", false);
-            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationPause", true);
-            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationPause", false);
-            foreach (var mb in Player.LiveBehaviours()) Player.Invoke(mb, "OnApplicationFocus", true);
             Answer("BackgroundBonus", seconds.ToString());
         }
 
@@ -71,16 +66,7 @@ namespace UnityEngine
                     if (Paid)
                     {
                         owned.Add(productId);
-                        Answer("OnProductBought", JsonUtility.ToJson(new Purchase
-                        {
-                            orderId = "order." + productId,
-                            packageName = "com.burgeridle",
-                            productId = productId,
-                            purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                            purchaseState = 0,
-                            developerPayload = "",
-                            purchaseToken = "token." + productId,
-                        }));
+                        Answer("OnProductBought", JsonUtility.ToJson(new Purchase { productId = productId }));
                     }
                     else
                     {
@@ -120,15 +106,10 @@ namespace UnityEngine
             Paid = false;
         }
 
+        // The purchase record; the game reads only its product id.
         private class Purchase
         {
-            public string orderId;
-            public string packageName;
             public string productId;
-            public long purchaseTime;
-            public int purchaseState;
-            public string developerPayload;
-            public string purchaseToken;
         }
     }
 }

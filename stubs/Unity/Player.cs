@@ -30,11 +30,10 @@ namespace UnityEngine
 
         private static readonly List<Entry> fixedUpdates = new List<Entry>();
         private static readonly List<Entry> updates = new List<Entry>();
-        private static readonly List<Entry> lateUpdates = new List<Entry>();
         private static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         private static readonly List<Object> toDestroy = new List<Object>();
 
-        // One frame of 1/30 s: input, Start, FixedUpdate, Update, coroutines, tweens, LateUpdate, end of frame.
+        // One frame of 1/30 s: input, Start, FixedUpdate, Update, coroutines, tweens, end of frame.
         public static void Frame()
         {
             ProcessDestroys();
@@ -44,7 +43,6 @@ namespace UnityEngine
             Time.delta = Step * Time.timeScale;
             lastDelta = Time.delta;
             Time.timeD += Time.delta;
-            Time.unscaledD += Step;
             Input.BeginFrame();
             PhoneSdk.Deliver();
             RunStarts();
@@ -67,8 +65,6 @@ namespace UnityEngine
             Coroutines.Run(false);
             ProcessDestroys();
             DG.Tweening.TweenManager.Update(Time.delta, Step);
-            ProcessDestroys();
-            RunList(lateUpdates);
             ProcessDestroys();
             inEndOfFrame = true;
             Coroutines.Run(true);
@@ -96,7 +92,6 @@ namespace UnityEngine
             Scene.roots.Clear();
             fixedUpdates.Clear();
             updates.Clear();
-            lateUpdates.Clear();
             toStart.Clear();
             toDestroy.Clear();
             Coroutines.all.Clear();
@@ -104,7 +99,7 @@ namespace UnityEngine
             frameCount = 0;
             fixedAccumulator = 0;
             lastDelta = 0;
-            Time.timeD = Time.unscaledD = 0;
+            Time.timeD = 0;
             Time.delta = Time.unscaledDelta = 0;
             Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
@@ -115,10 +110,9 @@ namespace UnityEngine
             Exceptions.Clear();
         }
 
-        // The app quits: OnApplicationQuit, then PlayerPrefs are saved.
+        // The app quits: PlayerPrefs are saved.
         public static void Quit()
         {
-            foreach (var mb in LiveBehaviours()) Invoke(mb, "OnApplicationQuit");
             PlayerPrefs.Save();
         }
 
@@ -186,10 +180,10 @@ namespace UnityEngine
             return list;
         }
 
-        internal static object Invoke(MonoBehaviour mb, string message, params object[] args)
+        internal static void Invoke(MonoBehaviour mb, string message)
         {
-            var m = Lifecycle.FindMethod(mb.GetType(), message, args.Length);
-            return m == null ? null : Invoke(mb, m, args.Length == 0 ? null : args);
+            var m = Lifecycle.FindMethod(mb.GetType(), message, 0);
+            if (m != null) Invoke(mb, m, null);
         }
 
         internal static object Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
@@ -205,7 +199,7 @@ namespace UnityEngine
             }
         }
 
-        // Awake (once) and OnEnable of a component whose object is live.
+        // Awake (once) of a component whose object is live.
         internal static void Wake(Component c)
         {
             if (!(c is MonoBehaviour mb) || mb.destroyed) return;
@@ -215,7 +209,6 @@ namespace UnityEngine
                 Register(mb);
                 Invoke(mb, "Awake");
             }
-            if (mb.enabled && !mb.destroyed && mb.gameObject.Live) Invoke(mb, "OnEnable");
         }
 
         private static void Register(MonoBehaviour mb)
@@ -223,7 +216,6 @@ namespace UnityEngine
             toStart.Add(mb);
             AddEntry(fixedUpdates, mb, "FixedUpdate");
             AddEntry(updates, mb, "Update");
-            AddEntry(lateUpdates, mb, "LateUpdate");
         }
 
         private static void AddEntry(List<Entry> list, MonoBehaviour mb, string message)
@@ -291,7 +283,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb && mb.awoken)
                 {
-                    if (mb.enabled) Invoke(mb, "OnDisable");
+                    Invoke(mb, "OnDisable");
                     Coroutines.StopOwner(mb);
                 }
             }
@@ -361,7 +353,7 @@ namespace UnityEngine
             if (c.destroyed || c is Transform || c.gameObject == null) return;
             if (c is MonoBehaviour mb && mb.awoken)
             {
-                if (mb.enabled && mb.gameObject.Live) Invoke(mb, "OnDisable");
+                if (mb.gameObject.Live) Invoke(mb, "OnDisable");
                 Invoke(mb, "OnDestroy");
                 Coroutines.StopOwner(mb);
             }
@@ -423,12 +415,11 @@ namespace UnityEngine
         internal int kind;
         internal int frame;
         internal double time;
-        internal Coroutine waitFor;
     }
 
     internal static class Coroutines
     {
-        private const int NextFrame = 0, Seconds = 1, EndOfFrame = 2, Nested = 3;
+        private const int NextFrame = 0, Seconds = 1, EndOfFrame = 2;
         internal static readonly List<Coroutine> all = new List<Coroutine>();
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
@@ -473,10 +464,6 @@ namespace UnityEngine
                     co.kind = EndOfFrame;
                     co.frame = Player.inFrame && !Player.inEndOfFrame ? Player.frameCount : Player.frameCount + 1;
                     break;
-                case Coroutine other:
-                    co.kind = Nested;
-                    co.waitFor = other;
-                    break;
                 default:
                     co.kind = NextFrame;
                     co.frame = Player.frameCount + 1;
@@ -494,8 +481,7 @@ namespace UnityEngine
                 bool ready = endOfFrame
                     ? co.kind == EndOfFrame && co.frame <= Player.frameCount
                     : co.kind == NextFrame && co.frame <= Player.frameCount
-                      || co.kind == Seconds && co.frame <= Player.frameCount && Time.timeD + 1e-6 >= co.time
-                      || co.kind == Nested && (co.waitFor == null || co.waitFor.done);
+                      || co.kind == Seconds && co.frame <= Player.frameCount && Time.timeD + 1e-6 >= co.time;
                 if (ready) Step(co);
             }
             all.RemoveAll(c => c.done);
@@ -520,7 +506,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double timeD, unscaledD;
+        internal static double timeD;
         internal static float delta, unscaledDelta;
         internal static bool inFixed;
 
@@ -534,10 +520,6 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime => unscaledDelta;
 
-        public static float unscaledTime => (float)unscaledD;
-
-        public static float realtimeSinceStartup => (float)unscaledD;
-
         public static int frameCount => Player.frameCount;
     }
 
@@ -546,16 +528,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Player.Log(message?.ToString() ?? "Null");
-        }
-
-        public static void LogWarning(object message)
-        {
-            Player.Log("Warning: " + (message?.ToString() ?? "Null"));
-        }
-
-        public static void LogError(object message)
-        {
-            Player.Log("Error: " + (message?.ToString() ?? "Null"));
         }
     }
 
@@ -569,17 +541,13 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
     }
 
     public struct Touch
     {
-        public TouchPhase phase { get; set; }
+        public TouchPhase phase { get; }
 
-        public Vector2 position { get; set; }
+        public Vector2 position { get; }
     }
 
     // A mouse: a press (from Player.Tap or Player.Click) is seen for one frame; touches are not supported.

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public sealed class Sprite : Object
     {
-        public Rect rect { get; set; }
+        public Rect rect { get; }
     }
 
     public sealed class Font : Object
@@ -29,10 +29,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset()
-        {
-        }
-
         internal TextAsset(byte[] bytes)
         {
             this.bytes = bytes;
@@ -46,8 +42,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] m_Materials = { new Material() };
-        private int m_SortingOrder;
-        private string m_SortingLayerName = "Default";
 
         public Material material
         {
@@ -65,53 +59,23 @@ namespace UnityEngine
             set { m_Materials = (Material[])value.Clone(); }
         }
 
-        public int sortingOrder
-        {
-            get { return m_SortingOrder; }
-            set { m_SortingOrder = value; }
-        }
+        public int sortingOrder { get; set; }
 
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = value; }
-        }
+        public string sortingLayerName { get; set; }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
-        private Sprite m_Sprite;
-        private Color m_Color = Color.white;
-        private Vector2 m_Size;
+        public Sprite sprite { get; set; }
 
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
+        public Color color { get; set; }
 
-        public Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
-
-        public Vector2 size
-        {
-            get { return m_Size; }
-            set { m_Size = value; }
-        }
+        public Vector2 size { get; set; }
     }
 
     public sealed class TextMesh : Component
     {
-        private string m_Text = "";
-
-        public string text
-        {
-            get { return m_Text; }
-            set { m_Text = value; }
-        }
+        public string text { get; set; }
     }
 
     // A particle effect counts as finished at once.
@@ -132,7 +96,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; }
 
-        public float speed { get; set; } = 1f;
+        public float speed { get; set; }
 
         public float time { get; set; }
     }
@@ -196,13 +160,7 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        private float m_ScaleFactor = 1f;
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set { m_ScaleFactor = value; }
-        }
+        public float scaleFactor => 1f;
 
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
     }
@@ -237,7 +195,7 @@ namespace UnityEngine
                 foreach (var root in Scene.roots.ToArray())
                 {
                     var cam = root.GetComponentInChildren<Camera>();
-                    if (cam != null && cam.enabled) return cam;
+                    if (cam != null) return cam;
                 }
                 return new GameObject("Main Camera").AddComponent<Camera>();
             }
@@ -257,11 +215,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
+    // The namespace is only named by a using directive of the game.
     public enum ShadowCastingMode
     {
-        Off,
-        On,
-        TwoSided,
-        ShadowsOnly
     }
 }

@@ -87,11 +87,7 @@ namespace UnityEngine.EventSystems
     {
         private static EventSystem s_Current;
 
-        public static EventSystem current
-        {
-            get { return s_Current ??= new EventSystem(); }
-            set { s_Current = value; }
-        }
+        public static EventSystem current => s_Current ??= new EventSystem();
 
         public bool IsPointerOverGameObject()
         {
@@ -112,13 +108,7 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        [SerializeField] private Color m_Color = Color.white;
-
-        public virtual Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
+        public Color color { get; set; }
 
         public RectTransform rectTransform => transform as RectTransform;
     }
@@ -129,14 +119,9 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
 
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
+        public Sprite sprite { get; set; }
 
         public float fillAmount
         {
@@ -154,8 +139,6 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set { m_Text = value; }
         }
-
-        public Font font { get; set; }
     }
 
     public class Selectable : UIBehaviour
@@ -177,11 +160,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     public class Slider : Selectable
@@ -200,12 +179,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        [SerializeField] private float m_VerticalNormalizedPosition = 1f;
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_VerticalNormalizedPosition; }
-            set { m_VerticalNormalizedPosition = value; }
-        }
+        public float verticalNormalizedPosition { get; set; }
     }
 }
