@@ -81,21 +81,38 @@ namespace BurgerIdle
                     GameEntry.PersistentData.SetCoinCount(GameEntry.PersistentData.GetCoinCount() - (BigInteger)pair.Second);
                     GameEntry.PersistentData.SetLevelLockState(sceneId, false);
                     FireCommonEvent(CommonEventType.CoinsSpent, null);
+                    SendSceneUnlock(sceneId, "coin");
                     break;
                 case SceneItemEvent.SceneItemEventType.UnlockByDiamond:
                     GameEntry.PersistentData.SetDiamondCount(GameEntry.PersistentData.GetDiamondCount() - (int)pair.Second);
                     GameEntry.PersistentData.SetLevelLockState(sceneId, false);
                     FireCommonEvent(CommonEventType.DiamondChanged, null);
+                    SendSceneUnlock(sceneId, "diamond");
                     break;
                 case SceneItemEvent.SceneItemEventType.UnlockByAd:
                     GameEntry.PersistentData.SetLevelLockState(sceneId, false);
+                    SendSceneUnlock(sceneId, "ad");
                     break;
                 case SceneItemEvent.SceneItemEventType.GetReward:
                     PayTreasure((DRTreasure)pair.Second);
                     GameEntry.PersistentData.SetBoxReward((int)((DRTreasure)pair.Second).TreasureType, sceneId);
                     FireCommonEvent(CommonEventType.GotTreasureReward, null);
+                    NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                    sdkManager.TreasureReward.sceneId = sceneId;
+                    sdkManager.TreasureReward.treasureType = (int)((DRTreasure)pair.Second).TreasureType;
+                    sdkManager.TreasureReward.playerlevel = GameEntry.PersistentData.GetPlayerLevel();
+                    sdkManager.SendEvent(SDKStatisticsEventType.TreasureReward);
                     break;
             }
+        }
+
+        private void SendSceneUnlock(int sceneId, string method)
+        {
+            NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+            sdkManager.SceneUnlock.level = GameEntry.PersistentData.GetPlayerLevel();
+            sdkManager.SceneUnlock.scene = sceneId;
+            sdkManager.SceneUnlock.method = method;
+            sdkManager.SendEvent(SDKStatisticsEventType.SceneUnlock);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace BurgerIdle.Tests
         private static readonly Regex Event = new Regex(@"^SDK SendCustomEvent\((\w+), (\{.*\})\)$");
 
         /// <summary>Runs the test with the SDK stand-in's lines collected.</summary>
-        private static List<string> Collect(Action run)
+        internal static List<string> Collect(Action run)
         {
             var lines = new List<string>();
             Player.Log = line => lines.Add(line);

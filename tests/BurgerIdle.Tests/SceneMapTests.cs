@@ -96,7 +96,8 @@ namespace BurgerIdle.Tests
                 Assert.Equal(i + "/3", Text(Card2 + "/ImgRightLocked/AdUnlockCont/CountText"));
                 Assert.True(GameEntry.PersistentData.GetLevelLockState(2));
             }
-            Click(Card2 + "/ImgRightLocked/AdUnlockCont/UnlockButton");
+            var lines = AnalyticsTests.Collect(() => Click(Card2 + "/ImgRightLocked/AdUnlockCont/UnlockButton"));
+            Assert.Contains("SDK SendCustomEvent(scene_unlock, {\"level\":5,\"scene\":2,\"method\":\"ad\"})", lines);
             Assert.False(GameEntry.PersistentData.GetLevelLockState(2));
             Assert.Null(GameObject.Find(Card2 + "/ImgRightLocked"));
             Assert.Equal("10", GameEntry.PersistentData.GetDiamondCount().ToString());
