@@ -1,3 +1,4 @@
+using UnityEngine.UI;
 using UnityGameFramework.Runtime;
 
 namespace BurgerIdle
@@ -8,6 +9,19 @@ namespace BurgerIdle
     /// </summary>
     public abstract class UGuiForm : UIFormLogic
     {
+        /// <summary>
+        /// The view's texts that are dictionary keys show in the language of the time the instance is made;
+        /// a language change releases the unused instances, so the next open makes the form anew.
+        /// </summary>
+        protected override void OnInit(object userData)
+        {
+            base.OnInit(userData);
+            foreach (Text text in GetComponentsInChildren<Text>(true))
+            {
+                text.text = LocalizeFormatHelper.GetLocalizedString(text.text);
+            }
+        }
+
         public void Close()
         {
             GameEntry.UI.CloseUIForm(this);
