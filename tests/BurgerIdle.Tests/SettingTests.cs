@@ -7,6 +7,8 @@ namespace BurgerIdle.Tests
 {
     public class SettingTests
     {
+        private const string BurgerBoard = "GameBackground1/Line1/Left/Board/Board_BG/Canvas/Button_OpenData";
+
         private static string Text(string path)
         {
             return GameObject.Find(path).GetComponent<Text>().text;
@@ -24,6 +26,11 @@ namespace BurgerIdle.Tests
             string save = GameRun.NewSave();
             GameRun.StartToMain(save);
             Player.Run(1f);
+            // An English instance of the burger form is kept closed when the language changes.
+            Assert.True(Player.Click(BurgerBoard));
+            Player.Run(1f);
+            Assert.True(Player.Click("BurgerForm/Panel_Frame/CloseButton"));
+            Player.Run(1f);
             Assert.True(Player.Click("GameForm/PanelTop/ImgTopPanel/SettingButton"));
             Player.Run(1f);
             Assert.True(Shown("LangList/English/ImgCheck"));
@@ -40,6 +47,9 @@ namespace BurgerIdle.Tests
             Assert.True(Player.Click("SettingForm/CloseButton"));
             Player.Run(1f);
             Assert.Equal("St.1", Text("GameForm/PanelBottom/Panel_Price/Close_Image/Image_lock/Text"));
+            Assert.True(Player.Click(BurgerBoard));
+            Player.Run(1f);
+            Assert.Equal("St.1", Text("BurgerForm/Panel_Frame/LevelText"));
             Assert.Empty(Player.Exceptions);
             Player.Quit();
 
