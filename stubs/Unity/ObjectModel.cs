@@ -207,21 +207,27 @@ namespace UnityEngine
         // (a leading '/' ties the path to a root).
         public static GameObject Find(string name)
         {
+            return Find(name, go => true);
+        }
+
+        // The first active object at that path that also passes the test.
+        internal static GameObject Find(string name, Predicate<GameObject> test)
+        {
             foreach (var root in Scene.roots.ToArray())
             {
-                var found = FindIn(root.transform, name);
+                var found = FindIn(root.transform, name, test);
                 if (found != null) return found;
             }
             return null;
         }
 
-        private static GameObject FindIn(Transform t, string path)
+        private static GameObject FindIn(Transform t, string path, Predicate<GameObject> test)
         {
             if (!t.gameObject.m_Active || t.gameObject.destroyed) return null;
-            if (PathMatches(t, path)) return t.gameObject;
+            if (PathMatches(t, path) && test(t.gameObject)) return t.gameObject;
             foreach (var child in t.children)
             {
-                var found = FindIn(child, path);
+                var found = FindIn(child, path, test);
                 if (found != null) return found;
             }
             return null;
@@ -368,6 +374,9 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
+        // Rects have no size here: a view names the earlier sibling this one lies over, as a full-size
+        // raycast-target image over it does in Unity (RectTransform(over=NAME)).
+        internal string over;
     }
 
     public class Behaviour : Component

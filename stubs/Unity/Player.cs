@@ -116,13 +116,12 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        // Clicks the UI Button of the active object at that path (GameObject.Find-style) if it is interactable.
+        // Clicks the UI Button of the first active object at that path (GameObject.Find-style) that a player can click.
         public static bool Click(string path)
         {
-            var go = GameObject.Find(path);
+            var go = GameObject.Find(path, CanClick);
             if (go == null) return false;
             var button = go.GetComponent<UI.Button>();
-            if (button == null || !button.interactable || !button.isActiveAndEnabled) return false;
             Input.Press(go.transform.position, go);
             try
             {
@@ -131,6 +130,25 @@ namespace UnityEngine
             catch (Exception e)
             {
                 LogException(e);
+            }
+            return true;
+        }
+
+        // An active, interactable button within reach: a click goes to the topmost raycast target, so a button is
+        // out of reach while something scaled to zero holds it, or while a shown later sibling of it or of one of
+        // its parents lies over it.
+        public static bool CanClick(GameObject go)
+        {
+            var button = go.GetComponent<UI.Button>();
+            if (button == null || !button.interactable || !button.isActiveAndEnabled) return false;
+            if (go.transform.lossyScale.x == 0 || go.transform.lossyScale.y == 0) return false;
+            for (var t = go.transform; t.parent != null; t = t.parent)
+            {
+                var siblings = t.parent.children;
+                for (int i = siblings.IndexOf(t) + 1; i < siblings.Count; i++)
+                {
+                    if (siblings[i].gameObject.activeSelf && siblings[i] is RectTransform r && r.over == t.name) return false;
+                }
             }
             return true;
         }
