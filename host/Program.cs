@@ -89,7 +89,7 @@ namespace BurgerIdle.Host
                 Text text = child.GetComponent<Text>();
                 if (text != null) state += " text=\"" + text.text + "\"";
                 Button button = child.GetComponent<Button>();
-                if (button != null) state += button.interactable ? " [button]" : " [button, disabled]";
+                if (button != null) state += !button.interactable ? " [button, disabled]" : Player.CanClick(child.gameObject) ? " [button]" : " [button, out of reach]";
                 Slider slider = child.GetComponent<Slider>();
                 if (slider != null) state += " slider=" + slider.value.ToString("0.##", CultureInfo.InvariantCulture);
                 Image image = child.GetComponent<Image>();
