@@ -1551,6 +1551,7 @@ namespace BurgerIdle
             UpdateSpeedButton();
             UpdateCustomerButton();
             UpdateLockLevelText();
+            UpdateLevelText();
         }
 
         private void UpdateLevelText()

@@ -47,6 +47,7 @@ namespace BurgerIdle.Tests
             Assert.True(Player.Click("SettingForm/CloseButton"));
             Player.Run(1f);
             Assert.Equal("St.1", Text("GameForm/PanelBottom/Panel_Price/Close_Image/Image_lock/Text"));
+            Assert.Equal("Stufe 0", Text("GameForm/Panel_Top_Data/Panel_Level/levelText"));
             Assert.True(Player.Click(BurgerBoard));
             Player.Run(1f);
             Assert.Equal("St.1", Text("BurgerForm/Panel_Frame/LevelText"));
