@@ -94,12 +94,13 @@ namespace BurgerIdle
                     SendSceneUnlock(sceneId, "ad");
                     break;
                 case SceneItemEvent.SceneItemEventType.GetReward:
-                    PayTreasure((DRTreasure)pair.Second);
-                    GameEntry.PersistentData.SetBoxReward((int)((DRTreasure)pair.Second).TreasureType, sceneId);
+                    DRTreasure treasure = (DRTreasure)pair.Second;
+                    PayTreasure(treasure);
+                    GameEntry.PersistentData.SetBoxReward((int)treasure.TreasureType, sceneId);
                     FireCommonEvent(CommonEventType.GotTreasureReward, null);
                     NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
                     sdkManager.TreasureReward.sceneId = sceneId;
-                    sdkManager.TreasureReward.treasureType = (int)((DRTreasure)pair.Second).TreasureType;
+                    sdkManager.TreasureReward.treasureType = (int)treasure.TreasureType;
                     sdkManager.TreasureReward.playerlevel = GameEntry.PersistentData.GetPlayerLevel();
                     sdkManager.SendEvent(SDKStatisticsEventType.TreasureReward);
                     break;
