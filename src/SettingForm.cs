@@ -94,9 +94,7 @@ namespace BurgerIdle
             {
                 return;
             }
-            CommonEvent changed = ReferencePool.Acquire<CommonEvent>();
-            changed.EventType = CommonEventType.ChangeLanguage;
-            GameEntry.Event.Fire(this, changed);
+            FireCommonEvent(CommonEventType.ChangeLanguage);
         }
     }
 }

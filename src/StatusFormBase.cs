@@ -1,5 +1,4 @@
 using System.Collections;
-using GameFramework;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -70,13 +69,6 @@ namespace BurgerIdle
             PlayEffect();
             StartCoroutine(AddDiamondCo(0.5f, orgDiamond, diff));
             FireCommonEvent(CommonEventType.DiamondChanged);
-        }
-
-        protected void FireCommonEvent(CommonEventType type)
-        {
-            CommonEvent evt = ReferencePool.Acquire<CommonEvent>();
-            evt.EventType = type;
-            GameEntry.Event.Fire(this, evt);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace BurgerIdle
             }));
             GameEntry.Event.Subscribe(SceneItemEvent.EventId, OnSceneItemEvent);
 
-            FireCommonEvent(CommonEventType.SwitchFormShown, null);
+            FireCommonEvent(CommonEventType.SwitchFormShown);
             SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
             guideEvent.Type = GuideEventType.MapFormOpen;
             GameEntry.Event.Fire(this, guideEvent);
@@ -80,13 +80,13 @@ namespace BurgerIdle
                 case SceneItemEvent.SceneItemEventType.UnlockByCoins:
                     GameEntry.PersistentData.SetCoinCount(GameEntry.PersistentData.GetCoinCount() - (BigInteger)pair.Second);
                     GameEntry.PersistentData.SetLevelLockState(sceneId, false);
-                    FireCommonEvent(CommonEventType.CoinsSpent, null);
+                    FireCommonEvent(CommonEventType.CoinsSpent);
                     SendSceneUnlock(sceneId, "coin");
                     break;
                 case SceneItemEvent.SceneItemEventType.UnlockByDiamond:
                     GameEntry.PersistentData.SetDiamondCount(GameEntry.PersistentData.GetDiamondCount() - (int)pair.Second);
                     GameEntry.PersistentData.SetLevelLockState(sceneId, false);
-                    FireCommonEvent(CommonEventType.DiamondChanged, null);
+                    FireCommonEvent(CommonEventType.DiamondChanged);
                     SendSceneUnlock(sceneId, "diamond");
                     break;
                 case SceneItemEvent.SceneItemEventType.UnlockByAd:
@@ -97,7 +97,7 @@ namespace BurgerIdle
                     DRTreasure treasure = (DRTreasure)pair.Second;
                     PayTreasure(treasure);
                     GameEntry.PersistentData.SetBoxReward((int)treasure.TreasureType, sceneId);
-                    FireCommonEvent(CommonEventType.GotTreasureReward, null);
+                    FireCommonEvent(CommonEventType.GotTreasureReward);
                     NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
                     sdkManager.TreasureReward.sceneId = sceneId;
                     sdkManager.TreasureReward.treasureType = (int)treasure.TreasureType;
@@ -126,25 +126,17 @@ namespace BurgerIdle
             {
                 case RewardType.Coin:
                     GameEntry.PersistentData.SetCoinCount(GameEntry.PersistentData.GetCoinCount() + (BigInteger)treasure.RewardValue);
-                    FireCommonEvent(CommonEventType.CoinsSpent, null);
+                    FireCommonEvent(CommonEventType.CoinsSpent);
                     break;
                 case RewardType.Diamond:
                     GameEntry.PersistentData.SetDiamondCount(GameEntry.PersistentData.GetDiamondCount() + treasure.RewardValue);
-                    FireCommonEvent(CommonEventType.DiamondChanged, null);
+                    FireCommonEvent(CommonEventType.DiamondChanged);
                     break;
                 case RewardType.Props:
                     DRChallengeItem item = GameEntry.DataTable.GetDataTable<DRChallengeItem>().GetDataRow(treasure.RewardValue);
                     GameEntry.PersistentData.SetPropertyCount(item.Type, GameEntry.PersistentData.GetPropertyCount(item.Type) + 1);
                     break;
             }
-        }
-
-        private void FireCommonEvent(CommonEventType type, object extraData)
-        {
-            CommonEvent commonEvent = ReferencePool.Acquire<CommonEvent>();
-            commonEvent.EventType = type;
-            commonEvent.ExtraData = extraData;
-            GameEntry.Event.Fire(this, commonEvent);
         }
     }
 }

@@ -32,9 +32,7 @@ namespace BurgerIdle
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
                 guideEvent.Type = GuideEventType.TaskFormClose;
                 GameEntry.Event.Fire(this, guideEvent);
-                CommonEvent closing = ReferencePool.Acquire<CommonEvent>();
-                closing.EventType = CommonEventType.TaskFormClosing;
-                GameEntry.Event.Fire(this, closing);
+                FireCommonEvent(CommonEventType.TaskFormClosing);
                 Close();
             });
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((a, b, c, d) =>
@@ -91,18 +89,18 @@ namespace BurgerIdle
         public void Claim(DRTask task)
         {
             PlaySound(Constant.Sound.TaskCoin);
-            CommonEvent changed = ReferencePool.Acquire<CommonEvent>();
+            CommonEventType changed;
             if (task.RewardType == TaskRewardType.Coin)
             {
                 GameEntry.PersistentData.SetCoinCount(GameEntry.PersistentData.GetCoinCount() + task.RewardAmount);
                 // Sent by another form than GameForm, CoinsSpent makes ProcedureMain show the new
                 // coin count.
-                changed.EventType = CommonEventType.CoinsSpent;
+                changed = CommonEventType.CoinsSpent;
             }
             else
             {
                 GameEntry.PersistentData.SetDiamondCount(GameEntry.PersistentData.GetDiamondCount() + task.RewardAmount.ToInt());
-                changed.EventType = CommonEventType.DiamondChanged;
+                changed = CommonEventType.DiamondChanged;
             }
             DRTask next = task.NextTask();
             GameEntry.PersistentData.SetCurrentTaskId(task.TaskType, next != null ? next.Id : -1);
@@ -110,7 +108,7 @@ namespace BurgerIdle
             TaskItemEvent taskEvent = ReferencePool.Acquire<TaskItemEvent>();
             taskEvent.Task = task;
             GameEntry.Event.Fire(this, taskEvent);
-            GameEntry.Event.Fire(this, changed);
+            FireCommonEvent(changed);
 
             NORTETECManager sdk = Global.SDKManager.GetComponent<NORTETECManager>();
             sdk.Task.type = (int)task.TaskType;

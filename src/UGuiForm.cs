@@ -1,3 +1,4 @@
+using GameFramework;
 using UnityEngine.UI;
 using UnityGameFramework.Runtime;
 
@@ -25,6 +26,14 @@ namespace BurgerIdle
         public void Close()
         {
             GameEntry.UI.CloseUIForm(this);
+        }
+
+        protected void FireCommonEvent(CommonEventType type, object extraData = null)
+        {
+            CommonEvent evt = ReferencePool.Acquire<CommonEvent>();
+            evt.EventType = type;
+            evt.ExtraData = extraData;
+            GameEntry.Event.Fire(this, evt);
         }
 
         /// <summary>
