@@ -79,6 +79,7 @@ namespace BurgerIdle
             
             PanelWin.SetActive(false);
             ImageLose.SetActive(false);
+            ChallengesClearPanel.SetActive(false);
             if (flag == 1)
             {
                 PanelFrame.SetActive(true);

@@ -177,6 +177,28 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
+        public void TheAllClearPanelGoesWhenTheNextSceneHasAChallenge()
+        {
+            GameRun.StartToMain(Save("int\tPlayer_Level\t5\nint\tScene_1_Boss\t2\nint\tLevel_2\t0\n"));
+            Player.Run(1f);
+            Assert.True(Player.Click(BossButton));
+            Player.Run(1f);
+            Assert.True(Active("BossForm/Content/ChallengesClearPanel"));
+            Assert.True(Player.Click("BossForm/CloseButton"));
+            Player.Run(0.5f);
+
+            Assert.True(Player.Click("SwitchSceneButton"));
+            Player.Run(0.5f);
+            Assert.True(Player.Click("SwitchSceneForm/Content/Scene2/ItemButton"));
+            Player.Run(1.5f);
+            Assert.True(Player.Click(BossButton));
+            Player.Run(1f);
+            Assert.True(Active("BossForm/Content/StartImage"));
+            Assert.False(Active("BossForm/Content/ChallengesClearPanel"));
+            Assert.Empty(Player.Exceptions);
+        }
+
+        [Fact]
         public void TheCollectionListsBeatenAndUnbeatenBossesPerScene()
         {
             GameRun.StartToMain(Save("int\tScene_1_Boss\t2\n"));
