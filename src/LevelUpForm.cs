@@ -158,6 +158,8 @@ namespace BurgerIdle
 
         private void AnimationClose()
         {
+            CloseButton.onClick.RemoveAllListeners();
+            AdButton.onClick.RemoveAllListeners();
             DOTweenAnimation[] animations = GetComponentsInChildren<DOTweenAnimation>();
             DOTweenAnimation shadowOut = animations.FirstOrDefault(p => p.id == "Shadow_Out");
             // The form closes only when the shadow-out tween completes, and only Frame_Out is

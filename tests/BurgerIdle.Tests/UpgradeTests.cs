@@ -161,5 +161,19 @@ namespace BurgerIdle.Tests
             Assert.Null(GameObject.Find(levelButton));
             Assert.Empty(Player.Exceptions);
         }
+
+        [Fact]
+        public void ASecondTapOnCloseWhileTheLevelUpFormClosesPaysNoMore()
+        {
+            GameRun.StartToMain(Save("string TotalScore 500"));
+            Assert.True(Player.Click("GameForm/Panel_Top_Data/Panel_Level/Image_Button"));
+            Player.Run(0.5f);
+            int before = Coins();
+            Assert.True(Player.Click("LevelUpForm/CloseButton"));
+            Player.Click("LevelUpForm/CloseButton");
+
+            Assert.Equal(before + 20, Coins());
+            Assert.Empty(Player.Exceptions);
+        }
     }
 }
