@@ -128,6 +128,8 @@ namespace BurgerIdle
 
         private void AnimationClose()
         {
+            CloseButton.onClick.RemoveAllListeners();
+            AdButton.onClick.RemoveAllListeners();
             DOTweenAnimation[] animations = GetComponentsInChildren<DOTweenAnimation>();
             DOTweenAnimation shadowOut = animations.FirstOrDefault(p => p.id == "Shadow_Out");
             shadowOut.tween.OnComplete(() =>

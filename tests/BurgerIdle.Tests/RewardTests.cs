@@ -74,6 +74,20 @@ namespace BurgerIdle.Tests
             Assert.Empty(Player.Exceptions);
         }
 
+        [Fact]
+        public void ASecondTapOnCloseWhileTheOfflineFormClosesPaysNoMore()
+        {
+            GameRun.StartToMain(Save("int Player_Level 1"));
+            PhoneSdk.SendToBackground(1800);
+            Player.Run(1f);
+            Numeric before = Coins();
+            Assert.True(Player.Click("OfflineForm/CloseButton"));
+            Player.Click("OfflineForm/CloseButton");
+
+            Assert.Equal(before + 50, Coins());
+            Assert.Empty(Player.Exceptions);
+        }
+
         // The cap is Offline_Reward minutes; the bought duty manager and a boost running when the player left multiply.
         [Theory]
         [InlineData(1800, 1, "", 50)]
