@@ -71,7 +71,7 @@ namespace BurgerIdle
                 GameEntry.Sound.PlaySound(5);
 
                 DRParam r = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Offline");
-                int fac = int.Parse(r.Value);
+                int fac = r != null ? int.Parse(r.Value) : times;
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
                 PlaySound(2);
                 GameEntry.PersistentData.SetCoinCount(coins + count);
