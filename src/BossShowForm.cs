@@ -18,6 +18,9 @@ namespace BurgerIdle
         public Transform BossShadeContainer;
         public Transform BossContainer;
         public Text TxtBossName;
+
+        GameObject DynShade;
+        GameObject DynBoss;
         
         protected override void OnInit(object userData)
         {
@@ -33,15 +36,15 @@ namespace BurgerIdle
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(bossShade), typeof(GameObject), new LoadAssetCallbacks(
                 (assetName, asset, duration, data) =>
                 {
-                    // The instances are never destroyed in OnClose, so each open adds another
-                    // child to the containers.
-                    Instantiate(asset as GameObject, BossShadeContainer);                   
+                    // Both instances are destroyed in OnClose, so the next open does not stack
+                    // another copy in the containers.
+                    DynShade = Instantiate(asset as GameObject, BossShadeContainer);                   
                 }));
             
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(chanllenge.UIPrefab), typeof(GameObject), new LoadAssetCallbacks(
                 (assetName, asset, duration, data) =>
                 {
-                    Instantiate(asset as GameObject, BossContainer);
+                    DynBoss = Instantiate(asset as GameObject, BossContainer);
                 }));
             
              var doTweenAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
@@ -72,6 +75,15 @@ namespace BurgerIdle
             foreach (var doTweenAni in doTweenAnis)
             {
                 doTweenAni.DORewind();
+            }
+
+            if (DynShade != null)
+            {
+                Destroy(DynShade);
+            }
+            if (DynBoss != null)
+            {
+                Destroy(DynBoss);
             }
         }
 

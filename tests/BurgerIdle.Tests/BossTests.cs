@@ -125,6 +125,28 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
+        public void AFinalBossRetriedAfterALossShowsOneBossInItsIntro()
+        {
+            StartChallenge("int\tScene_1_Boss\t1\n");
+            Assert.True(Player.Click(TopData + "PauseButton"));
+            Player.Run(1f);
+            Assert.True(Player.Click("PauseForm/Frame/QuiteButton"));
+            Assert.True(RunUntil(() => GameRun.Form<BossForm>() != null, 5f));
+            Assert.True(Player.Click("BossForm/CloseButton"));
+            Player.Run(1f);
+
+            // The cooldown after the loss has passed.
+            GameEntry.PersistentData.SetStringValue("BossTime", "2020-01-01 00:00:00");
+            Assert.True(Player.Click(BossButton));
+            Player.Run(1f);
+            Assert.True(Player.Click("BossForm/Content/StartImage/StartButton"));
+            Player.Run(0.5f);
+            Assert.Equal(1, GameObject.Find("BossShowForm/BossShadeContainer").transform.childCount);
+            Assert.Equal(1, GameObject.Find("BossShowForm/BossContainer").transform.childCount);
+            Assert.Empty(Player.Exceptions);
+        }
+
+        [Fact]
         public void APowerUpSpendsAnItemRunsForItsEffectAndCoolsDown()
         {
             StartChallenge("int\tProperty_2\t2\n");
