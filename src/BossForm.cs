@@ -137,13 +137,17 @@ namespace BurgerIdle
                 ChallengesClearPanel.SetActive(true);
             }
 
+            if (DynBoss != null)
+            {
+                Destroy(DynBoss);
+            }
             if (challenge.FinalBoss)
             {
                 PanelBigBoss.SetActive(true);
                 PanelSmallBoss.SetActive(false);
 
                 // The boss prefab loads asynchronously, so DynBoss is set only once the callback
-                // runs. Closing before that point leaves nothing for OnClose to destroy.
+                // runs. A boss that comes in after the form closed is destroyed on the next open.
                 GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(challenge.UIPrefab), typeof(GameObject), new LoadAssetCallbacks((assetName, asset, duration, data) =>
                 {
                     DynBoss = Instantiate(asset as GameObject, BigBossImage.transform);
