@@ -358,7 +358,7 @@ namespace BurgerIdle
             }
             
             WaitImage.gameObject.SetActive(false);
-            StartImage.gameObject.SetActive(true);
+            StartImage.gameObject.SetActive(!ChallengesClearPanel.activeSelf);
         }
 
         private void AnimateClose(int flag = 0)
