@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -203,15 +202,14 @@ namespace BurgerIdle.Tests
         public void TheAllClearPanelGoesWhenTheNextSceneHasAChallenge()
         {
             GameRun.StartToMain(Save("int\tPlayer_Level\t5\nint\tScene_1_Boss\t2\nint\tLevel_2\t0\n"));
-            DateTime claimed = DateTime.Now.AddSeconds(-58);
-            GameEntry.PersistentData.SetStringValue("BossTime", claimed.ToString("yyyy-MM-dd HH:mm:ss"));
+            GameEntry.PersistentData.SetPrevBossTime();
             Player.Run(1f);
             Assert.True(Player.Click(BossButton));
             Player.Run(1f);
             Assert.True(Active("BossForm/Content/ChallengesClearPanel"));
 
             // The cooldown runs out while the all-clear form is open: it still offers no start.
-            Thread.Sleep(DateTime.Parse(claimed.ToString("yyyy-MM-dd HH:mm:ss")).AddSeconds(61) - DateTime.Now);
+            GameEntry.PersistentData.SetStringValue("BossTime", "2020-01-01 00:00:00");
             Player.Run(0.5f);
             Assert.False(Active("BossForm/Content/StartImage"));
             Assert.True(Player.Click("BossForm/CloseButton"));
