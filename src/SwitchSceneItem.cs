@@ -344,10 +344,10 @@ namespace BurgerIdle
                 else if (starCount >= starCountForSilverBox)
                 {
 
-                    // Below 23 stars the golden box stays disabled and closed, and its container
-                    // keeps whatever visibility it already has.
+                    // Below 23 stars the golden box stays disabled and closed, its container shown.
                     GoldenBoxButton.interactable = false;
                     GoldenBoxOpen.SetActive(false);
+                    GoldenBoxButton.transform.parent.gameObject.SetActive(true);
                     bool gotReward = GameEntry.PersistentData.GotBoxReward(2, mScene.Id);
                     if (!gotReward)
                     {
@@ -372,8 +372,10 @@ namespace BurgerIdle
                 {
                     GoldenBoxButton.interactable = false;
                     GoldenBoxOpen.SetActive(false);
+                    GoldenBoxButton.transform.parent.gameObject.SetActive(true);
                     SilverBoxButton.interactable = false;
                     SilverBoxOpen.SetActive(false);
+                    SilverBoxButton.transform.parent.gameObject.SetActive(true);
 
                     bool gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
                     if (!gotReward)
@@ -387,11 +389,16 @@ namespace BurgerIdle
                 }
                 else
                 {
-                    // Under 7 stars every box is disabled; open and container visibility are left
-                    // as they are.
+                    // Under 7 stars every box is disabled and closed, its container shown.
                     CopperBoxButton.interactable = false;
+                    CopperBoxOpen.SetActive(false);
+                    CopperBoxButton.transform.parent.gameObject.SetActive(true);
                     SilverBoxButton.interactable = false;
+                    SilverBoxOpen.SetActive(false);
+                    SilverBoxButton.transform.parent.gameObject.SetActive(true);
                     GoldenBoxButton.interactable = false;
+                    GoldenBoxOpen.SetActive(false);
+                    GoldenBoxButton.transform.parent.gameObject.SetActive(true);
                 }
             }
             else
@@ -401,10 +408,13 @@ namespace BurgerIdle
                 StarCountText.text = string.Format("1/23");
                 CopperBoxButton.interactable = false;
                 CopperBoxOpen.SetActive(false);
+                CopperBoxButton.transform.parent.gameObject.SetActive(true);
                 SilverBoxButton.interactable = false;
                 SilverBoxOpen.SetActive(false);
+                SilverBoxButton.transform.parent.gameObject.SetActive(true);
                 GoldenBoxButton.interactable = false;
                 GoldenBoxOpen.SetActive(false);
+                GoldenBoxButton.transform.parent.gameObject.SetActive(true);
             }
 
             // Scene 1 uses its own plate layout with separate image slots, including two VIP

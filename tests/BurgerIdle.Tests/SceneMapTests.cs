@@ -152,6 +152,19 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
+        public void ACardReboundToASceneWithFewerStarsShowsItsBoxesClosed()
+        {
+            StartWith(p => { Stars(p, 10, 5); p.SetBoxReward(1, 1); p.SetLevelLockState(2, false); });
+            OpenMap();
+            Assert.NotNull(GameObject.Find("Scene1/CopperBoxOpen"));
+
+            GameObject.Find("Scene1").GetComponent<SwitchSceneItem>().SetData(2);
+            Assert.Equal("1/23", Text("Scene1/StarCountText"));
+            Assert.Null(GameObject.Find("Scene1/CopperBoxOpen"));
+            Assert.NotNull(GameObject.Find("Scene1/CopperBox/CopperBoxButton"));
+        }
+
+        [Fact]
         public void SilverBoxPaysDiamondsAndGoldenBoxAProp()
         {
             StartWith(p => Stars(p, 10, 10, 10, 10, 10, 5));
