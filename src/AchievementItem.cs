@@ -149,7 +149,7 @@ namespace BurgerIdle
 
         /// <summary>
         /// With isInit false and isButtonClick false, the refresh updates only progress and panel
-        /// visibility, not images or reward text.
+        /// visibility, and the trophy image and reward text of a claimable level.
         /// </summary>
         private void _RefreshAllUI(bool isInit = false, bool isButtonClick = false)
         {
@@ -198,7 +198,7 @@ namespace BurgerIdle
                 AchievementMaxTransform.gameObject.SetActive(false);
                 AchievementLockTransform.gameObject.SetActive(!showUnlock);
                 AchievementUnLockAnimation.gameObject.SetActive(showUnlock);
-                if (isInit || isButtonClick)
+                if (isInit || isButtonClick || showUnlock)
                 {
                     if (showUnlock)
                     {

@@ -76,6 +76,20 @@ namespace BurgerIdle.Tests
             Assert.Equal(2, Saved(AchievementType.TotalBurgerCount).level);
         }
 
+        [Fact]
+        public void ALevelReachedWhileTheFormIsOpenShowsItsTrophyAndReward()
+        {
+            GameRun.StartToMain(SaveAtLevel(5));
+            Player.Click("AchievementButton");
+            Player.Run(0.5f);
+            AchievementInstance.Instance._AddAchievementCount(AchievementType.TotalBurgerCount, 150);
+            Player.Run(0.5f);
+
+            Transform row = GameObject.Find("Item_Achieve(Clone)").transform;
+            Assert.Equal("100", row.Find("AchievementUnLockAnimation/AchievementUnLockTransform/AchievementRewardUnLockText").GetComponent<Text>().text);
+            Assert.NotNull(row.Find("AchievementUnLockAnimation/AchievementUnLockTransform/AchievementUnLockImage").GetComponent<Image>().sprite);
+        }
+
         /// <summary>Claims the first claimable row shown and returns the coins it paid.</summary>
         private static BigInteger ClaimFirst()
         {
