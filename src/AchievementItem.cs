@@ -227,11 +227,19 @@ namespace BurgerIdle
                 GameEntry.Resource.LoadAsset(path, typeof(Sprite), new LoadAssetCallbacks(delegate (string a, object b, float c, object d)
                 {
                     // Unity's == null is also true for a destroyed Image. Hidden or destroyed
-                    // images are skipped, and that sprite is not cached.
+                    // images are skipped. The sprite is cached, so the form unloads it on close,
+                    // unless the row is gone or the path is cached already; then it is unloaded now.
                     if (!(image == null) && image.gameObject.activeInHierarchy)
                     {
                         image.sprite = (b as Sprite);
+                    }
+                    if (!(image == null) && _Parent.GetSprite(path) == null)
+                    {
                         _Parent.AddSprite(path, b as Sprite);
+                    }
+                    else
+                    {
+                        GameEntry.Resource.UnloadAsset(b);
                     }
                 }));
             }
