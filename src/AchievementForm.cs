@@ -212,8 +212,8 @@ namespace BurgerIdle
         }
 
         /// <summary>
-        /// Every sprite in the cache is unloaded on close, so the cache is rebuilt on the next
-        /// open.
+        /// Every sprite in the cache and the item template are unloaded on close, so both are
+        /// loaded again on the next open.
         /// </summary>
         protected override void OnClose(object userData)
         {
@@ -229,6 +229,11 @@ namespace BurgerIdle
                 GameEntry.Resource.UnloadAsset(ppp.Value);
             }
             _AchievementSprites.Clear();
+            if (_ItemInstance != null)
+            {
+                GameEntry.Resource.UnloadAsset(_ItemInstance);
+                _ItemInstance = null;
+            }
         }
 
         private void _OnAchievementSystemEvent(object sender, GameEventArgs e)
