@@ -1633,11 +1633,11 @@ namespace BurgerIdle
 
         private void UpdateCoinText()
         {
-            // StopCoroutine is passed a new enumerator instance here.
-            StopCoroutine(UpdateCoinsCo(0.5f));
+            // Started and stopped by name, so the running count-up is the one stopped.
+            StopCoroutine("UpdateCoinsCo");
             // The new coroutine captures startCoinCnt before the next line overwrites it, so this
             // order must stay.
-            StartCoroutine(UpdateCoinsCo(0.5f));
+            StartCoroutine("UpdateCoinsCo", 0.5f);
             startCoinCnt = GameEntry.PersistentData.GetCoinCount();
         }
 
