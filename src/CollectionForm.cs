@@ -23,6 +23,7 @@ namespace BurgerIdle
         public Transform[] SmallBosses7;
         public Transform[] SmallBosses8;
         private List<GameObject> mCachedObjects = new List<GameObject>();
+        private List<object> mLoadedAssets = new List<object>();
         protected override void OnInit(object userData)
         {
             base.OnInit(userData);
@@ -97,6 +98,7 @@ namespace BurgerIdle
                 GameObject prefabObject = (GameObject)asset;
                 var go = Instantiate(prefabObject, o.transform);
                 mCachedObjects.Add(go);
+                mLoadedAssets.Add(asset);
             }));
 
             if (isBigBoss)
@@ -135,6 +137,11 @@ namespace BurgerIdle
                 Destroy(mCachedObjects[i]);
             }
             mCachedObjects.Clear();
+            foreach (var asset in mLoadedAssets)
+            {
+                GameEntry.Resource.UnloadAsset(asset);
+            }
+            mLoadedAssets.Clear();
         }
     }
 }
