@@ -95,6 +95,12 @@ namespace BurgerIdle
             string prefabName = prefab + (isActive ? "" : (isBigBoss ? "_Block" : "_Shade"));
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(prefabName), typeof(GameObject), new LoadAssetCallbacks((assetName, asset, duration, userData) =>
             {
+                // A load that lands after the form has closed is released, not shown.
+                if (!gameObject.activeSelf)
+                {
+                    GameEntry.Resource.UnloadAsset(asset);
+                    return;
+                }
                 GameObject prefabObject = (GameObject)asset;
                 var go = Instantiate(prefabObject, o.transform);
                 mCachedObjects.Add(go);
