@@ -374,11 +374,9 @@ namespace BurgerIdle
                     // (12 - 10) / (25 - 10) ≈ 0.13. Equal neighbouring star levels would divide by
                     // zero in integer arithmetic before the float cast applies.
                     LevelSlider.value = (float)(burgerLevel - ss[currentStarIndex]) / (ll - ss[currentStarIndex]);
-                    // Only true if burgerLevel reached the next star's level without
-                    // currentStarIndex moving past it. With the current lookup, a level that
-                    // reaches a star lands on that star's index, so this condition never holds as
-                    // computed.
-                    if (buttonClicked && burgerLevel - ll == 0)
+                    // True when the click has just reached the current star's level, as a level
+                    // that reaches a star lands on that star's index.
+                    if (buttonClicked && burgerLevel - ss[currentStarIndex] == 0)
                     {
                         PlaySound(3);
                         var upImg = LevelSlider.transform.parent.Find("Image_Upgrade").gameObject;
