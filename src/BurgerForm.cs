@@ -228,9 +228,9 @@ namespace BurgerIdle
                 (assetName, asset, duration, userData) =>
                 {
                     GameObject bo = asset as GameObject;
-                    // The load is asynchronous and the form may have been closed or torn down by
-                    // the time the callback runs.
-                    if (BurgerCont != null)
+                    // The load is asynchronous and the form may have been closed, torn down or
+                    // switched to another burger by the time the callback runs.
+                    if (BurgerCont != null && gameObject.activeSelf && pb.BurgerId == mBurger.Id)
                     {
                         GameObject bi = Instantiate(bo, BurgerCont.transform);
                         dynamicBurgerList.Add(bi);
@@ -252,7 +252,11 @@ namespace BurgerIdle
         private IEnumerator LoadBurgerImageCo(DRBurgerPrefab pb)
         {
             yield return new WaitForSeconds(0.8f);
-            LoadBurgerImg(pb, false);
+            // A burger switched to meanwhile keeps its own image.
+            if (pb.BurgerId == mBurger.Id)
+            {
+                LoadBurgerImg(pb, false);
+            }
         }
 
         private void UpdateUI(bool isInit, bool buttonClicked = false)
