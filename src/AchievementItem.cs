@@ -149,7 +149,7 @@ namespace BurgerIdle
 
         /// <summary>
         /// With isInit false and isButtonClick false, the refresh updates only progress and panel
-        /// visibility, not images or reward text.
+        /// visibility, and the trophy image and reward text of a claimable level.
         /// </summary>
         private void _RefreshAllUI(bool isInit = false, bool isButtonClick = false)
         {
@@ -198,7 +198,7 @@ namespace BurgerIdle
                 AchievementMaxTransform.gameObject.SetActive(false);
                 AchievementLockTransform.gameObject.SetActive(!showUnlock);
                 AchievementUnLockAnimation.gameObject.SetActive(showUnlock);
-                if (isInit || isButtonClick)
+                if (isInit || isButtonClick || showUnlock)
                 {
                     if (showUnlock)
                     {
@@ -227,11 +227,19 @@ namespace BurgerIdle
                 GameEntry.Resource.LoadAsset(path, typeof(Sprite), new LoadAssetCallbacks(delegate (string a, object b, float c, object d)
                 {
                     // Unity's == null is also true for a destroyed Image. Hidden or destroyed
-                    // images are skipped, and that sprite is not cached.
+                    // images are skipped. The sprite is cached, so the form unloads it on close,
+                    // unless the row is gone or the path is cached already; then it is unloaded now.
                     if (!(image == null) && image.gameObject.activeInHierarchy)
                     {
                         image.sprite = (b as Sprite);
+                    }
+                    if (!(image == null) && _Parent.GetSprite(path) == null)
+                    {
                         _Parent.AddSprite(path, b as Sprite);
+                    }
+                    else
+                    {
+                        GameEntry.Resource.UnloadAsset(b);
                     }
                 }));
             }

@@ -228,9 +228,9 @@ namespace BurgerIdle
                 (assetName, asset, duration, userData) =>
                 {
                     GameObject bo = asset as GameObject;
-                    // The load is asynchronous and the form may have been closed or torn down by
-                    // the time the callback runs.
-                    if (BurgerCont != null)
+                    // The load is asynchronous and the form may have been closed, torn down or
+                    // switched to another burger by the time the callback runs.
+                    if (BurgerCont != null && gameObject.activeSelf && pb.BurgerId == mBurger.Id)
                     {
                         GameObject bi = Instantiate(bo, BurgerCont.transform);
                         dynamicBurgerList.Add(bi);
@@ -252,7 +252,11 @@ namespace BurgerIdle
         private IEnumerator LoadBurgerImageCo(DRBurgerPrefab pb)
         {
             yield return new WaitForSeconds(0.8f);
-            LoadBurgerImg(pb, false);
+            // A burger switched to meanwhile keeps its own image.
+            if (pb.BurgerId == mBurger.Id)
+            {
+                LoadBurgerImg(pb, false);
+            }
         }
 
         private void UpdateUI(bool isInit, bool buttonClicked = false)
@@ -374,11 +378,9 @@ namespace BurgerIdle
                     // (12 - 10) / (25 - 10) ≈ 0.13. Equal neighbouring star levels would divide by
                     // zero in integer arithmetic before the float cast applies.
                     LevelSlider.value = (float)(burgerLevel - ss[currentStarIndex]) / (ll - ss[currentStarIndex]);
-                    // Only true if burgerLevel reached the next star's level without
-                    // currentStarIndex moving past it. With the current lookup, a level that
-                    // reaches a star lands on that star's index, so this condition never holds as
-                    // computed.
-                    if (buttonClicked && burgerLevel - ll == 0)
+                    // True when the click has just reached the current star's level, as a level
+                    // that reaches a star lands on that star's index.
+                    if (buttonClicked && burgerLevel - ss[currentStarIndex] == 0)
                     {
                         PlaySound(3);
                         var upImg = LevelSlider.transform.parent.Find("Image_Upgrade").gameObject;

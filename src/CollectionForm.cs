@@ -23,6 +23,7 @@ namespace BurgerIdle
         public Transform[] SmallBosses7;
         public Transform[] SmallBosses8;
         private List<GameObject> mCachedObjects = new List<GameObject>();
+        private List<object> mLoadedAssets = new List<object>();
         protected override void OnInit(object userData)
         {
             base.OnInit(userData);
@@ -94,9 +95,16 @@ namespace BurgerIdle
             string prefabName = prefab + (isActive ? "" : (isBigBoss ? "_Block" : "_Shade"));
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(prefabName), typeof(GameObject), new LoadAssetCallbacks((assetName, asset, duration, userData) =>
             {
+                // A load that lands after the form has closed is released, not shown.
+                if (!gameObject.activeSelf)
+                {
+                    GameEntry.Resource.UnloadAsset(asset);
+                    return;
+                }
                 GameObject prefabObject = (GameObject)asset;
                 var go = Instantiate(prefabObject, o.transform);
                 mCachedObjects.Add(go);
+                mLoadedAssets.Add(asset);
             }));
 
             if (isBigBoss)
@@ -135,6 +143,11 @@ namespace BurgerIdle
                 Destroy(mCachedObjects[i]);
             }
             mCachedObjects.Clear();
+            foreach (var asset in mLoadedAssets)
+            {
+                GameEntry.Resource.UnloadAsset(asset);
+            }
+            mLoadedAssets.Clear();
         }
     }
 }
