@@ -128,9 +128,8 @@ namespace BurgerIdle
 				return;
 
 			SpriteRenderer sr = GetComponent<SpriteRenderer>();
-			// Scaled by the fixed step even though this runs in Update, so belt speed follows
-			// frame rate.
-			float delta = (VipSpeed > 1f ? VipSpeed : Speed) * Time.fixedDeltaTime;
+			// Speed is in units per second, scaled by the frame's time.
+			float delta = (VipSpeed > 1f ? VipSpeed : Speed) * Time.deltaTime;
 
 			if (Direction == ConveyorDirection.DownToUp)
 			{

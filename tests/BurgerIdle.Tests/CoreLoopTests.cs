@@ -33,6 +33,21 @@ namespace BurgerIdle.Tests
             Assert.Empty(Player.Exceptions);
         }
 
+        [Fact]
+        public void TheMainBeltCarriesAPlateItsSpeedInUnitsPerSecond()
+        {
+            GameRun.StartToMain();
+            Plate plate = null;
+            GameRun.RunUntil(() => (plate = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Plate>().FirstOrDefault(p => p.MainConveyorFlag)) != null, 40);
+            // Up the vertical belt, then along the side belt towards its customer.
+            GameRun.RunUntil(() => plate.transform.position.x != 0, 5);
+            float x = plate.transform.position.x;
+
+            Player.Run(0.5f);
+
+            Assert.Equal(BurgerUtility.BurgerConveyorSpeed() * 0.5f, Math.Abs(plate.transform.position.x - x), 2);
+        }
+
         /// <summary>Seconds from the belt's pieces starting to move until the belt is empty, and until its boost is over.</summary>
         private static (float Making, float Boost) MakeFirstBurger(bool tap)
         {
