@@ -372,7 +372,10 @@ namespace BurgerIdle
 					movingDelayCnt = 0;
 				}
 			}
+		}
 
+		void Update()
+		{
 			if (Input.touchSupported)
 			{
 				if (Input.touches.Length > 0)

@@ -77,6 +77,7 @@ namespace BurgerIdle.Tests
             Assert.InRange(boost, touchSpeedUp, touchSpeedUp + 0.2f);
             Player.Run(0.5f);
             Assert.True(GuideInstance.Instance.HasPassGuide(GuideStepEnum.ClickConveyor));
+            Assert.Equal(new BigInteger(1), AchievementInstance.Instance.GetAchievement(AchievementType.TotalUseSpeedUpCount).Count());
         }
 
         [Theory]
