@@ -62,7 +62,11 @@ namespace BurgerIdle
         protected override void OnHide(object userData)
         {
             base.OnHide(userData);
-            // Only the list is cleared; the point GameObjects stay as children of this entity.
+            // The point GameObjects go with the list, so the next show builds a fresh set.
+            foreach (Transform point in m_Points)
+            {
+                Destroy(point.gameObject);
+            }
             m_Points.Clear();
         }
     }
