@@ -124,7 +124,7 @@ namespace BurgerIdle
 			}
 			else
 			{
-				Vector3 pos = transform.position + new Vector3(sr.size.x / 2 - resWidth, -0.2f, 0);
+				Vector3 pos = transform.position + new Vector3(sr.size.x / 2 + resWidth, -0.2f, 0);
 				foreach (Pair<int, int> item in mChildList)
 				{
 					PutResource(item.First, item.Second, pos);
