@@ -376,6 +376,7 @@ namespace BurgerIdle
             if (pressCor != null)
             {
                 StopCoroutine(pressCor);
+                Cont.transform.localScale = new Vector3(1, 1, 1);
             }
 
             if (VipBurgerObject != null)
