@@ -18,8 +18,8 @@ namespace BurgerIdle
     public class Plate : Entity
     {
         /// <summary>
-        /// Number of AddResource calls since the last ResetPlate; it drives the vertical offset of
-        /// each new piece, so it is counted before the piece is shown.
+        /// Number of AddResource calls since the last ResetPlate; it sets the height at which each
+        /// new piece is shown.
         /// </summary>
         private int resourceAddedCount;
         private List<HamBurgResourceBase> ChildResources;
@@ -231,9 +231,9 @@ namespace BurgerIdle
                 Vector3 pos = new Vector3(0, 0.06f, -1f);
                 if (!isBaseClass)
                 {
-                    // The count was already incremented in AddResource, so the first piece above
-                    // the bottom (count 2) sits at 0.06 + 0.09 = 0.15.
-                    pos.y = pos.y + (resourceAddedCount - 1) * 0.09f;
+                    // Each piece sits 0.09 above the pieces already stacked, so the first piece
+                    // above the bottom sits at 0.06 + 0.09 = 0.15.
+                    pos.y = pos.y + ChildResources.Count * 0.09f;
                 }
                 entity.transform.localPosition = pos;
                 HamBurgResourceBase hamburgRes = (HamBurgResourceBase) entity;
