@@ -54,7 +54,7 @@ namespace BurgerIdle
 			float orgx = plate.transform.position.x;
 			while (time < PlateGetInDuration)
 			{
-				time += Time.fixedDeltaTime;
+				time += Time.deltaTime;
 				// Slides from the side to the centre line over PlateGetInDuration.
 				float x = Mathf.Lerp(orgx, 0, time / PlateGetInDuration);
 				plate.transform.position = new Vector3(x, plate.transform.position.y, plate.transform.position.z);
