@@ -78,13 +78,13 @@ namespace BurgerIdle
 
         public void UseGoldenProperty()
         {
-            StartCoroutine(GoldenPropertyCo());
+            StopCoroutine("GoldenPropertyCo");
+            StartCoroutine("GoldenPropertyCo");
         }
         
         /// <summary>
         /// While the flag is set, every plate is golden. It lasts Effect seconds from the
-        /// GolderBuger challenge item row. Each call starts its own coroutine, and whichever
-        /// finishes first clears the flag.
+        /// GolderBuger challenge item row. A call during a use restarts the period.
         /// </summary>
         IEnumerator GoldenPropertyCo()
         {
