@@ -54,7 +54,7 @@ namespace BurgerIdle
 			float orgx = plate.transform.position.x;
 			while (time < PlateGetInDuration)
 			{
-				time += Time.fixedDeltaTime;
+				time += Time.deltaTime;
 				// Slides from the side to the centre line over PlateGetInDuration.
 				float x = Mathf.Lerp(orgx, 0, time / PlateGetInDuration);
 				plate.transform.position = new Vector3(x, plate.transform.position.y, plate.transform.position.z);
@@ -128,9 +128,8 @@ namespace BurgerIdle
 				return;
 
 			SpriteRenderer sr = GetComponent<SpriteRenderer>();
-			// Scaled by the fixed step even though this runs in Update, so belt speed follows
-			// frame rate.
-			float delta = (VipSpeed > 1f ? VipSpeed : Speed) * Time.fixedDeltaTime;
+			// Speed is in units per second, scaled by the frame's time.
+			float delta = (VipSpeed > 1f ? VipSpeed : Speed) * Time.deltaTime;
 
 			if (Direction == ConveyorDirection.DownToUp)
 			{
