@@ -108,13 +108,13 @@ namespace BurgerIdle
             }
             else
             {
-                // Each type must have saved JSON; a type added to the table after the first save
-                // has none to load.
+                // A type added to the table after the first save has no saved JSON and starts
+                // from a fresh record.
                 for (var i = 1; i <= allDataRows.Length; i++)
                 {
                     var type = _IntToEnum (i);
                     var achievementData = GameEntry.PersistentData.GetAchievementData (type);
-                    var achievement = Utility.Json.ToObject<Achievement> (achievementData);
+                    var achievement = achievementData == null ? new Achievement (i, "0", 0) : Utility.Json.ToObject<Achievement> (achievementData);
                     _Achievements.Add (type, achievement);
                 }
             }

@@ -76,6 +76,26 @@ namespace BurgerIdle.Tests
             Assert.Equal(2, Saved(AchievementType.TotalBurgerCount).level);
         }
 
+        [Fact]
+        public void ARowAddedToTheTableAfterTheLastSaveStartsFromZero()
+        {
+            // A save from before the table's last row was added.
+            string save = SaveAtLevel(5);
+            for (int i = 1; i < (int)AchievementType.TotalPassAllAchievementCount; i++)
+            {
+                File.AppendAllText(save, "string\t" + (AchievementType)i + "\t{\"id\":" + i + ",\"level\":0,\"val\":\"0\"}\n");
+            }
+            GameRun.StartToMain(save);
+            Assert.True(Player.Click("AchievementButton"));
+            Player.Run(0.5f);
+            Assert.True(Player.Click("AchievementForm/ChallengeButton"));
+            Player.Run(0.5f);
+
+            Assert.NotNull(GameRun.Form<AchievementForm>());
+            Assert.Equal("0", AchievementInstance.Instance.GetAchievement(AchievementType.TotalPassAllAchievementCount).val);
+            Assert.Empty(Player.Exceptions);
+        }
+
         /// <summary>Claims the first claimable row shown and returns the coins it paid.</summary>
         private static BigInteger ClaimFirst()
         {
