@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -318,7 +319,7 @@ namespace BurgerIdle
             var param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Customer_Movement");
             if(param != null)
             {
-                Speed = float.Parse(param.Value);
+                Speed = float.Parse(param.Value, CultureInfo.InvariantCulture);
             }
 
             IsVip = o.IsVip;

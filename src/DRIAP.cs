@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 
 namespace BurgerIdle
@@ -31,9 +32,8 @@ namespace BurgerIdle
 
             Id = int.Parse(dataDatas[index++]);
             ProductId = dataDatas[index++];
-            // float.Parse uses the current culture, so a decimal comma or point in the table
-            // depends on the device locale.
-            Price = float.Parse(dataDatas[index++]);
+            // Read with the decimal point the table stores, whatever the device locale.
+            Price = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
         }
         
         void AvoidJIT()

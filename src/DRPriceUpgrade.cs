@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 using UnityGameFramework.Runtime;
 
@@ -49,8 +50,8 @@ namespace BurgerIdle
         }
 
         /// <summary>
-        /// A per-scene price upgrade step. The three float columns use culture-dependent
-        /// float.Parse.
+        /// A per-scene price upgrade step. The three float columns are read with a decimal point,
+        /// whatever the device locale.
         /// </summary>
         public void ParseDataRow(string dataRowText)
         {
@@ -62,9 +63,9 @@ namespace BurgerIdle
             SceneId = int.Parse(dataDatas[index++]);
             Level = int.Parse(dataDatas[index++]);
             Price = new BigInteger(dataDatas[index++]);
-            PriceFactor = float.Parse(dataDatas[index++]);
-            GoldenBurger = float.Parse(dataDatas[index++]);
-            UpgradePercentage = float.Parse(dataDatas[index++]);
+            PriceFactor = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
+            GoldenBurger = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
+            UpgradePercentage = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
         }
         
         void AvoidJIT()

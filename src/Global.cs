@@ -3,6 +3,7 @@ using System.Linq;
 using GameFramework;
 using GameFramework.Event;
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 namespace BurgerIdle
@@ -213,7 +214,7 @@ namespace BurgerIdle
             int level = int.Parse(dr.Value);
 
             dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "FreshGift_Show_Ratio");
-            float ratio = float.Parse(dr.Value);
+            float ratio = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             // The player must be strictly above the level, then the gift shows with probability
             // ratio, since Range(0,1) ≤ ratio.
             if (GameEntry.PersistentData.GetPlayerLevel() > level)

@@ -33,6 +33,22 @@ namespace BurgerIdle.Tests
             Assert.Empty(Player.Exceptions);
         }
 
+        [Fact]
+        public void UnderADecimalCommaACustomerWalksAtTheTablesPace()
+        {
+            using (GameRun.Culture("de-DE"))
+            {
+                GameRun.StartToMain();
+                Customer customer = null;
+                GameRun.RunUntil(() => (customer = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Customer>().FirstOrDefault()) != null, 40);
+                float x = customer.transform.position.x;
+                Player.Run(1f);
+
+                // Customer_Movement is 0.02 a frame: 0.6 in a second.
+                Assert.InRange(Math.Abs(customer.transform.position.x - x), 0.5f, 0.61f);
+            }
+        }
+
         /// <summary>Seconds from the belt's pieces starting to move until the belt is empty, and until its boost is over.</summary>
         private static (float Making, float Boost) MakeFirstBurger(bool tap)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -99,6 +100,29 @@ namespace BurgerIdle.Tests
                 }
             }
             throw new Xunit.Sdk.XunitException("not reached within " + seconds + " s of game time");
+        }
+
+        /// <summary>Runs the game under that culture, as on a phone set to its locale, until the result is disposed.</summary>
+        public static IDisposable Culture(string name)
+        {
+            var restore = new CultureRestore(CultureInfo.CurrentCulture);
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            return restore;
+        }
+
+        private sealed class CultureRestore : IDisposable
+        {
+            private readonly CultureInfo culture;
+
+            public CultureRestore(CultureInfo culture)
+            {
+                this.culture = culture;
+            }
+
+            public void Dispose()
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>The open form of that type, or null.</summary>

@@ -208,6 +208,25 @@ namespace BurgerIdle.Tests
             Assert.Empty(Player.Exceptions);
         }
 
+        // The table's dotted ratio and price read the same on a phone set to a decimal-comma locale.
+        [Fact]
+        public void UnderADecimalCommaTheFreshGiftKeepsItsOddsAndPrice()
+        {
+            using (GameRun.Culture("de-DE"))
+            {
+                GameRun.StartToMain(Save("int Player_Level 3"));
+                UnityEngine.Random.InitState(2);
+                int returns = 0;
+                for (; returns < 10 && GameRun.Form<FreshGift>() == null; returns++)
+                {
+                    PhoneSdk.SendToBackground(30);
+                    Player.Run(1.5f);
+                }
+                Assert.InRange(returns, 2, 9);
+                Assert.Equal("$4,99", GameObject.Find("FreshGift/BuyButton/Text").GetComponent<Text>().text);
+            }
+        }
+
         // Nothing earned offline leads to the fresh gift; the billing stand-in pays only when told to.
         [Theory]
         [InlineData(false)]

@@ -107,6 +107,16 @@ namespace BurgerIdle.Tests
             Assert.Equal(granted, Saved(key));
         }
 
+        [Fact]
+        public void UnderADecimalCommaAStorePriceReadsAsInTheTable()
+        {
+            using (GameRun.Culture("de-DE"))
+            {
+                OpenShop(10);
+                Assert.Equal("$2,99", Label("Lobby/BuyButton/PriceText"));
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -98,6 +98,19 @@ namespace BurgerIdle.Tests
             Assert.Empty(Player.Exceptions);
         }
 
+        [Fact]
+        public void UnderADecimalCommaThePriceUpgradeKeepsItsFactors()
+        {
+            using (GameRun.Culture("de-DE"))
+            {
+                GameRun.StartToMain(Save("int Player_Level 1", "string CoinCount 1000"));
+                Assert.True(Player.Click("GameForm/PanelBottom/Panel_Price/PriceButtonCont/PriceUpgradeButton"));
+
+                Assert.Equal("x1,2", Text("GameForm/PanelBottom/Panel_Price/PriceButtonCont/BurgerPriceFactorText"));
+                Assert.Equal("Golden 12%", Text("GameForm/PanelBottom/Panel_Price/PriceButtonCont/GoldenBurgerFactorText"));
+            }
+        }
+
         // Too few coins or no next level: the click changes nothing; at the last level the max panel shows.
         [Theory]
         [InlineData("Price/PriceButtonCont/PriceUpgradeButton", "UpgradePriceLevel_1", 0, 29)]
