@@ -373,10 +373,10 @@ namespace BurgerIdle
                     }
 
                     System.DateTime today = System.DateTime.Now;
-                    // Builds the day key by joining the year and the day-of-year as digits, e.g.
-                    // 2024 and day 5 give 20245, day 45 gives 202445. It counts one login
+                    // Builds the day key by joining the year and the three-digit day-of-year, e.g.
+                    // 2024 and day 5 give 2024005, day 45 gives 2024045. It counts one login
                     // achievement for each new key that is larger than the saved one.
-                    int day = int.Parse(string.Format("{0}{1}", today.Year, today.DayOfYear));
+                    int day = int.Parse(string.Format("{0}{1:000}", today.Year, today.DayOfYear));
                     int saveDay = GameEntry.PersistentData.GetIntValue("_AchievementLoginSaveKey", -1);
                     if(day > saveDay)
                     {
