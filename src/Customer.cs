@@ -415,8 +415,8 @@ namespace BurgerIdle
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
-                // Only sex 2 uses a back-hair layer. For sex 1 it is cleared, because a pooled
-                // entity may still hold one from a previous visit.
+                // Only sex 2 uses a back-hair layer. Otherwise, or for a hair without one, it is
+                // cleared, because a pooled entity may still hold one from a previous visit.
                 if (sex == 2)
                 {
                     if (lists3.ElementAt(ix3).SecondImage != null)
@@ -427,6 +427,9 @@ namespace BurgerIdle
                             var sr = obj.GetComponent<SpriteRenderer>();
                             sr.sprite = sp;
                         });
+                    } else
+                    {
+                        transform.Find("Head/HairBack").GetComponent<SpriteRenderer>().sprite = null;
                     }
                 } else
                 {
