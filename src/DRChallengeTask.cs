@@ -88,14 +88,14 @@ namespace BurgerIdle
 
             int totalWeight = targetTasks.Sum(p => p.Weight);
             // The upper bound is exclusive in the int overload of Random.Range, so rand runs from
-            // 0 to totalWeight inclusive. A value of 0 always picks the first task. If no task is
-            // eligible, the total is 0 and nothing is returned, so the result is null.
-            int rand = UnityEngine.Random.Range(0, totalWeight+1);
+            // 0 to totalWeight - 1 and each task takes as many values as its weight. If no task
+            // is eligible, or all weigh 0, nothing is returned, so the result is null.
+            int rand = UnityEngine.Random.Range(0, totalWeight);
             int cur = 0;
             foreach (var task in targetTasks)
             {
                 cur += task.Weight;
-                if (rand <= cur)
+                if (rand < cur)
                 {
                     return task;
                 }
