@@ -413,9 +413,9 @@ namespace BurgerIdle
         {
             if (JavaObject == null)
             {
-                JavaObject = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                JavaObject = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
             }
-			return JavaObject.GetStatic<AndroidJavaObject>("currentActivity");
+			return JavaObject;
         }
 
         public void SendEvent(SDKStatisticsEventType type)
