@@ -199,6 +199,11 @@ namespace BurgerIdle
                 var count = 0;
                 foreach (var drBurger in allBurgers)
                 {
+                    if (drBurger.IsAdvBurger == 1)
+                    {
+                        continue;
+                    }
+
                     var level = GameEntry.PersistentData.GetBurgerLevel (drBurger.Id);
                     if (level >= 50)
                     {
