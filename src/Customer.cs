@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -318,7 +319,7 @@ namespace BurgerIdle
             var param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Customer_Movement");
             if(param != null)
             {
-                Speed = float.Parse(param.Value);
+                Speed = float.Parse(param.Value, CultureInfo.InvariantCulture);
             }
 
             IsVip = o.IsVip;
@@ -414,8 +415,8 @@ namespace BurgerIdle
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
-                // Only sex 2 uses a back-hair layer. For sex 1 it is cleared, because a pooled
-                // entity may still hold one from a previous visit.
+                // Only sex 2 uses a back-hair layer. Otherwise, or for a hair without one, it is
+                // cleared, because a pooled entity may still hold one from a previous visit.
                 if (sex == 2)
                 {
                     if (lists3.ElementAt(ix3).SecondImage != null)
@@ -426,6 +427,9 @@ namespace BurgerIdle
                             var sr = obj.GetComponent<SpriteRenderer>();
                             sr.sprite = sp;
                         });
+                    } else
+                    {
+                        transform.Find("Head/HairBack").GetComponent<SpriteRenderer>().sprite = null;
                     }
                 } else
                 {
