@@ -2,6 +2,7 @@ using DG.Tweening;
 using GameFramework;
 using GameFramework.Event;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using UnityEngine;
@@ -119,7 +120,7 @@ namespace BurgerIdle
                 var param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow((p) => p.Name == "GoldenBurger");
                 if (param != null)
                 {
-                    radio = decimal.Parse(param.Value);
+                    radio = decimal.Parse(param.Value, CultureInfo.InvariantCulture);
                 }
                 // The ratio becomes an integer in thousandths before BigInteger math, so it is
                 // kept to three decimals. Example: ratio 2.5 and price 40 give 2500*40/1000 = 100.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using System.Numerics;
 
@@ -150,7 +151,7 @@ namespace BurgerIdle
                 var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Price_Multiple");
                 if (dr != null)
                 {
-                    return float.Parse(dr.Value);
+                    return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
                     return 1.0f; ;
@@ -179,7 +180,7 @@ namespace BurgerIdle
                 var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Price_GoldenRatio");
                 if (dr != null)
                 {
-                    return float.Parse(dr.Value);
+                    return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
                     return 0.1f; ;
@@ -202,7 +203,7 @@ namespace BurgerIdle
             var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Conveyer_Speed");
             if (dr != null)
             {
-                speed = float.Parse(dr.Value);
+                speed = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
 
             var level = GameEntry.PersistentData.GetSpeedLevel(0);
@@ -213,7 +214,7 @@ namespace BurgerIdle
                 dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Speed_Conveyer");
                 if (dr != null)
                 {
-                    speedFactor = float.Parse(dr.Value);
+                    speedFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -236,7 +237,7 @@ namespace BurgerIdle
             var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Conveyer_Spacing");
             if (dr != null)
             {
-                speed = float.Parse(dr.Value);
+                speed = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
 
             var level = GameEntry.PersistentData.GetSpeedLevel(0);
@@ -247,7 +248,7 @@ namespace BurgerIdle
                 dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Speed_Spacing");
                 if (dr != null)
                 {
-                    speedFactor = float.Parse(dr.Value);
+                    speedFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -278,7 +279,7 @@ namespace BurgerIdle
             {
                 var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Customer_Frequency");
                 // At level 0 this row must exist; there is no null check here.
-                Ratio = float.Parse(dr.Value);
+                Ratio = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -334,7 +335,7 @@ namespace BurgerIdle
             var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Operation_SpeedUp");
             if (dr != null)
             {
-                Speedx = float.Parse(dr.Value);
+                Speedx = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
             return Speedx;
         }
@@ -353,7 +354,7 @@ namespace BurgerIdle
                 var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "GoldenBurger");
                 if (dr != null)
                 {
-                    golden = decimal.Parse(dr.Value);
+                    golden = decimal.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
 
                 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using GameFramework.DataTable;
 using UnityGameFramework.Runtime;
@@ -198,7 +199,7 @@ namespace BurgerIdle
             TimeRelLevel = Array.ConvertAll<string, int>(timeRelLevelTexts, int.Parse);
             string makingTimeText = dataDatas[index++];
             string[] makingTimeTexts = makingTimeText.Split(',');
-            MakingTime = System.Array.ConvertAll<string, float>(makingTimeTexts, float.Parse);
+            MakingTime = System.Array.ConvertAll<string, float>(makingTimeTexts, s => float.Parse(s, CultureInfo.InvariantCulture));
             string upgradeCostText = dataDatas[index++];
             string[] upgradeCostTexts = upgradeCostText.Split(',');
             UpgradeCost = new BigInteger[upgradeCostTexts.Length];

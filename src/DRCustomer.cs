@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 
 namespace BurgerIdle
@@ -85,9 +86,9 @@ namespace BurgerIdle
             Id = int.Parse(dataDatas[index++]);
             IsVip = bool.Parse(dataDatas[index++]);
             ImagePath = dataDatas[index++];
-            MakingTime = float.Parse(dataDatas[index++]);
+            MakingTime = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
             BurgerCount = int.Parse(dataDatas[index++]);
-            VipSpeed = float.Parse(dataDatas[index++]);
+            VipSpeed = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
             EntityId = int.Parse(dataDatas[index++]);
             EatAnimation = dataDatas[index++];
             GetPtAnimation = dataDatas[index++];

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 using UnityGameFramework.Runtime;
 
@@ -58,9 +59,9 @@ namespace BurgerIdle
             SceneId = int.Parse(dataDatas[index++]);
             Level = int.Parse(dataDatas[index++]);
             Price = new BigInteger(dataDatas[index++]);
-            IdleCustomerFactor = float.Parse(dataDatas[index++]);
+            IdleCustomerFactor = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
             CustomerSpace = int.Parse(dataDatas[index++]);
-            UpgradePercentage = float.Parse(dataDatas[index++]);
+            UpgradePercentage = float.Parse(dataDatas[index++], CultureInfo.InvariantCulture);
         }
         
         void AvoidJIT()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 
 namespace BurgerIdle
@@ -54,10 +55,10 @@ namespace BurgerIdle
             SceneId = int.Parse(data[index++]);
             Level = int.Parse(data[index++]);
             Price = new BigInteger(data[index++]);
-            ConveyorSpeedFactor = float.Parse(data[index++]);
+            ConveyorSpeedFactor = float.Parse(data[index++], CultureInfo.InvariantCulture);
             // Read as an integer, so a fractional value in this column fails to parse.
             BurgerSpaceFactor = int.Parse(data[index++]);
-            UpgradePercentage = float.Parse(data[index++]);
+            UpgradePercentage = float.Parse(data[index++], CultureInfo.InvariantCulture);
         }
 
         private void AvoidJIT()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 
 namespace BurgerIdle
@@ -40,7 +41,7 @@ namespace BurgerIdle
             AssetName = data[index++];
             Priority = int.Parse(data[index++]);
             // Volume is stored as written; it is not clamped here.
-            Volume = float.Parse(data[index++]);
+            Volume = float.Parse(data[index++], CultureInfo.InvariantCulture);
         }
 
         private void AvoidJIT()

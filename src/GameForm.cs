@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Linq;
 using System.Numerics;
@@ -1165,7 +1166,7 @@ namespace BurgerIdle
                 CustomerUpgradePrice.text = customerUpgrade.Price.CustomString();
                 CustomerUpgradeSlider.value = 0.0f;
                 DRParam dr = paramTable.GetDataRow(p => p.Name == "Defalut_Customer_Frequency");
-                decimal freq = decimal.Parse(dr.Value);
+                decimal freq = decimal.Parse(dr.Value, CultureInfo.InvariantCulture);
                 string fmt = LocalizeFormatHelper.GetLocalizedString(customerFrequencyFormat);
                 CustomerFrequencyText.text = LocalizeFormatHelper.FormatValue(fmt, freq, "#,###.##");
                 dr = paramTable.GetDataRow(p => p.Name == "Defalut_Customer_Number");
@@ -1288,7 +1289,7 @@ namespace BurgerIdle
                 SpeedUpgradePriceText.text = speedUpgrade.Price.CustomString();
                 SpacingSlider.value = 0.0f;
                 DRParam dr = paramTable.GetDataRow(p => p.Name == "Defalut_Speed_Conveyer");
-                float speedFactor = float.Parse(dr.Value);
+                float speedFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 SpeedFactorText.text = $"x{speedFactor:F1}";
                 dr = paramTable.GetDataRow(p => p.Name == "Defalut_Speed_Spacing");
                 var space = int.Parse(dr.Value);
@@ -1477,10 +1478,10 @@ namespace BurgerIdle
                 var priceUpgrade = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>()
                                            .GetDataRow(p => p.SceneId == sceneId && p.Level == 1);
                 DRParam dr = paramTable.GetDataRow(p => p.Name == "Defalut_Price_Multiple");
-                var mul = float.Parse(dr.Value);
+                var mul = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 BurgerPriceFactorText.text = $"x{mul:F1}";
                 dr = paramTable.GetDataRow(p => p.Name == "Defalut_Price_GoldenRatio");
-                mul = float.Parse(dr.Value);
+                mul = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 var fmt = LocalizeFormatHelper.GetLocalizedString(upgradeGoldenFormat);
                 // Golden-burger chance is stored as a fraction and shown as a whole percent.
                 // Example: 0.15 shows 15.

@@ -99,7 +99,7 @@ namespace BurgerIdle.Tests
         }
 
         [Fact]
-        public void UnderADecimalCommaThePriceUpgradeKeepsItsFactors()
+        public void UnderADecimalCommaThePriceAndSpeedUpgradesKeepTheirFactors()
         {
             using (GameRun.Culture("de-DE"))
             {
@@ -108,6 +108,8 @@ namespace BurgerIdle.Tests
 
                 Assert.Equal("x1,2", Text("GameForm/PanelBottom/Panel_Price/PriceButtonCont/BurgerPriceFactorText"));
                 Assert.Equal("Golden 12%", Text("GameForm/PanelBottom/Panel_Price/PriceButtonCont/GoldenBurgerFactorText"));
+                Assert.True(Player.Click("GameForm/PanelBottom/Panel_Speed/SpeedButtonCont/SpeedUpgradeButton"));
+                Assert.Equal("x1,2", Text("GameForm/PanelBottom/Panel_Speed/SpeedButtonCont/SpeedFactorText"));
             }
         }
 
