@@ -26,19 +26,22 @@ namespace BurgerIdle.Tests
             Assert.Equal(pay.ToString(), PlayerPrefs.GetString("TotalScore"));
             Assert.Equal(GameEntry.PersistentData.GetCoinCount().ToString(), PlayerPrefs.GetString("CoinCount"));
 
-            Customer served = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Customer>().Single(c => c.GetLeavingFlag());
+            Customer served = Loaded<Customer>().Single(c => c.GetLeavingFlag());
             int id = served.Id;
             GameRun.RunUntil(() => GameEntry.Entity.GetEntity(id) == null, 30);
             Assert.Equal(GameEntry.PersistentData.GetCoinCount().ToString(), GameObject.Find("coinCntText").GetComponent<Text>().text);
             Assert.Empty(Player.Exceptions);
         }
 
+        /// <summary>The shown entities whose logic is of that type.</summary>
+        private static IEnumerable<T> Loaded<T>() => GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<T>();
+
         [Fact]
         public void TheMainBeltCarriesAPlateItsSpeedInUnitsPerSecond()
         {
             GameRun.StartToMain();
             Plate plate = null;
-            GameRun.RunUntil(() => (plate = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Plate>().FirstOrDefault(p => p.MainConveyorFlag)) != null, 40);
+            GameRun.RunUntil(() => (plate = Loaded<Plate>().FirstOrDefault(p => p.MainConveyorFlag)) != null, 40);
             // Up the vertical belt, then along the side belt towards its customer.
             GameRun.RunUntil(() => plate.transform.position.x != 0, 5);
             float x = plate.transform.position.x;
@@ -55,7 +58,7 @@ namespace BurgerIdle.Tests
             {
                 GameRun.StartToMain();
                 Customer customer = null;
-                GameRun.RunUntil(() => (customer = GameEntry.Entity.GetAllLoadedEntities().Select(e => e.Logic).OfType<Customer>().FirstOrDefault()) != null, 40);
+                GameRun.RunUntil(() => (customer = Loaded<Customer>().FirstOrDefault()) != null, 40);
                 float x = customer.transform.position.x;
                 Player.Run(1f);
 
