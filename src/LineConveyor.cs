@@ -140,8 +140,7 @@ namespace BurgerIdle
 			// Takes the first VIP customer row; with no such row vipCus is null and the next line
 			// throws.
 			var vipCus = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRows(p => {
-				bool flag = true;
-				return p.IsVip == flag;
+				return p.IsVip;
 			}).FirstOrDefault();
 
 			vipSp = distance / vipCus.MakingTime / 60;
@@ -210,14 +209,14 @@ namespace BurgerIdle
 				}
 
 				// Only the lead piece decides arrival, because all pieces move at the same rate.
-				UnityGameFramework.Runtime.Entity tmp = GameEntry.Entity.GetEntity(mChildList[0].First);
+				UnityGameFramework.Runtime.Entity lead = GameEntry.Entity.GetEntity(mChildList[0].First);
 				if (Direction == ConveyorDirection.LeftToRight)
 				{
 				    if (preMoving)
 				    {
 					    // Pre-move stops 0.15 short of the end point, then the delay in
 					    // FixedUpdate holds for 15 steps before normal movement.
-					    if (tmp.transform.position.x >= tagPos.x - 0.15f)
+					    if (lead.transform.position.x >= tagPos.x - 0.15f)
 					    {
 				       	    preMoving = false;
 				       	    delay = true;
@@ -225,7 +224,7 @@ namespace BurgerIdle
 				    }
 				    else 
 				    {
-						if (tmp.transform.position.x >= tagPos.x)
+						if (lead.transform.position.x >= tagPos.x)
 				    	{
 				        	RemoveFirstRes();
 				    	}
@@ -235,7 +234,7 @@ namespace BurgerIdle
 				{
 				    if (preMoving)
 				    {
-					    if (tmp.transform.position.x <= tagPos.x + 0.15f)
+					    if (lead.transform.position.x <= tagPos.x + 0.15f)
 					    {
 						    preMoving = false;
 						    delay = true;
@@ -243,7 +242,7 @@ namespace BurgerIdle
 					}
 					else
 					{
-						if (tmp.transform.position.x <= tagPos.x)
+						if (lead.transform.position.x <= tagPos.x)
 				    	{
 				        	RemoveFirstRes();
 				    	}
