@@ -901,8 +901,7 @@ namespace BurgerIdle
 
         /// <summary>
         /// Returns true when no ordinary seat is free. A person at seat 3 does not take an ordinary
-        /// seat, so reaching max with key 3 present still leaves room. Callers store this in a
-        /// variable named hasRoom, but true means full.
+        /// seat, so reaching max with key 3 present still leaves room.
         /// </summary>
         bool NoRoomForCommonCustomer()
         {
@@ -972,8 +971,8 @@ namespace BurgerIdle
                     // so a full room just waits another interval.
                     while (challenge.SubRoleCount > Global.ChallengeCommonUserCnt)
                     {
-                        bool hasRoom = NoRoomForCommonCustomer();
-                        if (!hasRoom)
+                        bool noRoom = NoRoomForCommonCustomer();
+                        if (!noRoom)
                         {
                             ShowCustomer(challenge);
                             ++Global.ChallengeCommonUserCnt;
@@ -992,8 +991,8 @@ namespace BurgerIdle
                     float second = 60 / ratio;
                     yield return new WaitForSeconds(customerFlag == -1 ? 0 : second);
 
-                    bool hasRoom = NoRoomForCommonCustomer();
-                    if (!hasRoom)
+                    bool noRoom = NoRoomForCommonCustomer();
+                    if (!noRoom)
                     {
                         ShowCustomer(null);
                     }
