@@ -829,27 +829,27 @@ namespace BurgerIdle
                 indexList.Remove(m_Persons.Keys.ElementAt(i));
             }
             int randomIdxAt = UnityEngine.Random.Range(0, indexList.Count);
-            int customIndex = indexList[randomIdxAt];
+            int seatIndex = indexList[randomIdxAt];
 
             // Random 0-1
-            DRCustomer huaner = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRows(p => p.IsVip == false).FirstOrDefault();
-            float customFlag = UnityEngine.Random.Range(0.0f, 1.0f);
+            DRCustomer commonCustomer = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRows(p => p.IsVip == false).FirstOrDefault();
+            float rand = UnityEngine.Random.Range(0.0f, 1.0f);
 
             DRChallengeTask task = null;
             if (challenge != null)
             {
                 List<int> unlockedWorkstationIDs = new List<int>(6);
                 List<int> productableStar = new List<int>(6);
-                DRBurger[] scenes = GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == mScene.Id && p.IsAdvBurger == 0);
+                DRBurger[] burgers = GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == mScene.Id && p.IsAdvBurger == 0);
                 // The position in this scene list stands for the station index when checking
                 // unlock state, so it relies on the rows coming back in station order.
-                for (int i = 0; i < scenes.Length; ++i)
+                for (int i = 0; i < burgers.Length; ++i)
                 {
                     if (GameEntry.PersistentData.WorkStationIsUnlock(i, mScene.Id))
                     {
-                        unlockedWorkstationIDs.Add(scenes[i].Id);
+                        unlockedWorkstationIDs.Add(burgers[i].Id);
                     }
-                    productableStar.Add(scenes[i].BurgerStar());
+                    productableStar.Add(burgers[i].BurgerStar());
                 }
                 task = DRChallengeTask.Pick(challenge.Id, productableStar, unlockedWorkstationIDs);
                 // If no challenge task fits what is unlocked, nobody is spawned, though the caller
@@ -859,29 +859,29 @@ namespace BurgerIdle
 
             // Even odds between the two ordinary customer models (entity types 30 and 34). Both
             // use the first non-VIP customer row for data.
-            if (customFlag < 0.5f)
+            if (rand < 0.5f)
             {
-                CustomerData custom1 = new CustomerData(GameEntry.Entity.GenerateSerialId(),
-                    30, this.Id, false, huaner.Id, customIndex);
-                custom1.ChallengeTask = challenge == null ? null : task;
-                GameEntry.Entity.ShowCustomer(custom1);
+                CustomerData customerData = new CustomerData(GameEntry.Entity.GenerateSerialId(),
+                    30, this.Id, false, commonCustomer.Id, seatIndex);
+                customerData.ChallengeTask = challenge == null ? null : task;
+                GameEntry.Entity.ShowCustomer(customerData);
             }
             else
             {
-                CustomerData custom2 = new CustomerData(GameEntry.Entity.GenerateSerialId(),
-                    34, this.Id, false, huaner.Id, customIndex);
-                custom2.ChallengeTask = challenge == null ? null : task;
-                GameEntry.Entity.ShowCustomer(custom2);
+                CustomerData customerData = new CustomerData(GameEntry.Entity.GenerateSerialId(),
+                    34, this.Id, false, commonCustomer.Id, seatIndex);
+                customerData.ChallengeTask = challenge == null ? null : task;
+                GameEntry.Entity.ShowCustomer(customerData);
             }
         }
 
         public void ShowVipCustomer()
         {
             int currentSceneId = mScene.Id;
-            float customFlag = UnityEngine.Random.Range(0.0f, 1.0f);
+            float rand = UnityEngine.Random.Range(0.0f, 1.0f);
             DRCustomer[] customers = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRows(p => p.IsVip == true && p.ShowFlag <= currentSceneId);
             // Same clamp as the bonus burger pick: a roll of 1.0 would land one past the end.
-            int index = (int)(customFlag * customers.Length);
+            int index = (int)(rand * customers.Length);
             if (index == customers.Length)
             {
                 index--;
@@ -1649,10 +1649,10 @@ namespace BurgerIdle
                 var t1 = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
                 string lockedFormat = LocalizeFormatHelper.GetLocalizedString(WorkTableLockedFormat);
                 int currentSceneId = mScene.Id;
-                var scenes = from p1 in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p1.Id select p1;
-                if (i < scenes.Count())
+                var sceneBurgers = from p1 in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p1.Id select p1;
+                if (i < sceneBurgers.Count())
                 {
-                    var burger = scenes.ElementAt(i);
+                    var burger = sceneBurgers.ElementAt(i);
                     t1.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
                 }
 
@@ -1776,10 +1776,10 @@ namespace BurgerIdle
                     var t = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
                     string lockedFormat = LocalizeFormatHelper.GetLocalizedString(WorkTableLockedFormat);
                     int currentSceneId = mScene.Id;
-                    var scenes = from p in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p.Id select p;
-                    if (i < scenes.Count())
+                    var sceneBurgers = from p in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p.Id select p;
+                    if (i < sceneBurgers.Count())
                     {
-                        DRBurger burger = scenes.ElementAt(i);
+                        DRBurger burger = sceneBurgers.ElementAt(i);
                         t.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
                     }
 
