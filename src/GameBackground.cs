@@ -1020,7 +1020,6 @@ namespace BurgerIdle
 
             // sometimes the plate can't present in conveyor because of the top conveyor could be busy.
             List<Pair<WorkStation, Plate>> NeedRemove = new List<Pair<WorkStation, Plate>>(m_plateList.Count);
-            int pIndex = 0;
             foreach (var pair in m_plateList)
             {
                 // A plate stays in m_plateList until the vertical conveyor accepts it. Only then
@@ -1031,7 +1030,6 @@ namespace BurgerIdle
                 {
                     NeedRemove.Add(pair);
                 }
-                ++pIndex;
             }
 
             foreach (var pair in NeedRemove)
@@ -1571,13 +1569,11 @@ namespace BurgerIdle
                 DRBurger burger = burgers.ElementAt(index);
                 int level = GameEntry.PersistentData.GetBurgerLevel(burger.Id);
                 var innerMaterials = burger.GetInnerMaterials();
-                int[] levels = new int[innerMaterials.Count];
                 int maxAvailableIndex = 0;
                 // The scan runs from the top index down and stops at the first affordable
                 // material. If none is affordable, it stays at 0, which is one star.
                 for (int i = innerMaterials.Count - 1; i >= 0; --i)
                 {
-                    levels[i] = innerMaterials[i].Level;
                     if (innerMaterials[i].Level <= level)
                     {
                         maxAvailableIndex = i;
