@@ -1581,12 +1581,12 @@ namespace BurgerIdle
                     }
                 }
 
-                SpriteRenderer levelStartImage = m_WorkStations[index].transform.parent.Find("Board/Board_BG/Unlock/Board_Lable").GetComponent<SpriteRenderer>();
+                SpriteRenderer levelStarImage = m_WorkStations[index].transform.parent.Find("Board/Board_BG/Unlock/Board_Lable").GetComponent<SpriteRenderer>();
                 GameEntry.Resource.LoadAsset(AssetUtility.GetSceneTextureAssets(LevelStarImageNames[maxAvailableIndex]), typeof(Sprite), new GameFramework.Resource.LoadAssetCallbacks(
                     (assetName, asset, duration, userData) =>
                     {
                         Sprite sprite = asset as Sprite;
-                        levelStartImage.sprite = sprite;
+                        levelStarImage.sprite = sprite;
                     }));
 
                 string text = string.Format("LV{0}", level);
