@@ -475,7 +475,7 @@ namespace BurgerIdle
 
                 // Customer type 30 draws from the ShortBody parts; every other type draws from
                 // TallBody.
-                if (o.TypeId == 30)
+                if (o.TypeId == Constant.EntityData.ShortCustomer)
                 {
                     var lists6 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.ShortBody
                                                                                         && (p.Sex == 0 || p.Sex == sex)

@@ -97,9 +97,9 @@ namespace BurgerIdle
             // resource type.
             switch (typeId)
             {
-                case 100:
+                case Constant.EntityData.HamburgBottom:
                     return typeof(HamburgBottom);
-                case 101:
+                case Constant.EntityData.HamburgTop:
                     return typeof(HamburgTop);
                 default:
                     return typeof(HamBurgResourceBase);

@@ -589,7 +589,7 @@ namespace BurgerIdle
         private void GenerateVipBurger()
         {
             this.PlateId = GameEntry.Entity.GenerateSerialId();
-            PlateData plateData = new PlateData(this.PlateId, 102, 0, false);
+            PlateData plateData = new PlateData(this.PlateId, Constant.EntityData.Plate, 0, false);
             plateData.IsVip = true;
             plateData.CustomerIndex = 3;
             // Spawned off screen at y = -10 until it is queued.
@@ -862,14 +862,14 @@ namespace BurgerIdle
             if (rand < 0.5f)
             {
                 CustomerData customerData = new CustomerData(GameEntry.Entity.GenerateSerialId(),
-                    30, this.Id, false, commonCustomer.Id, seatIndex);
+                    Constant.EntityData.ShortCustomer, this.Id, false, commonCustomer.Id, seatIndex);
                 customerData.ChallengeTask = challenge == null ? null : task;
                 GameEntry.Entity.ShowCustomer(customerData);
             }
             else
             {
                 CustomerData customerData = new CustomerData(GameEntry.Entity.GenerateSerialId(),
-                    34, this.Id, false, commonCustomer.Id, seatIndex);
+                    Constant.EntityData.TallCustomer, this.Id, false, commonCustomer.Id, seatIndex);
                 customerData.ChallengeTask = challenge == null ? null : task;
                 GameEntry.Entity.ShowCustomer(customerData);
             }
@@ -1790,7 +1790,7 @@ namespace BurgerIdle
                 btn.onClick.RemoveAllListeners();
                 btn.onClick.AddListener(() =>
                 {
-                    GameEntry.Sound.PlaySound(5, null, null);
+                    GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap, null, null);
                     if (Global.InChallenge || Global.BurgerFormOpened)
                     {
                         return;
@@ -1814,7 +1814,7 @@ namespace BurgerIdle
                             GameObject closed = station.transform.Find("S_WorkTableClosed_BG").gameObject;
                             DOTweenAnimation closedAnimations = closed.GetComponent<DOTweenAnimation>();
                             closedAnimations.DOPlayById("WorkTable_In");
-                            GameEntry.Sound.PlaySound(10, null, null);
+                            GameEntry.Sound.PlaySound(Constant.Sound.WorkStationUnlock, null, null);
                             GameObject chi = station.transform.Find("Chief").gameObject;
                             DOTweenAnimation chiefAnimation = chi.GetComponent<DOTweenAnimation>();
                             // The unlock is only persisted when the chef tween finishes, so the

@@ -266,9 +266,14 @@ namespace BurgerIdle
         /// </summary>
         private bool IsBurgerTop(int typeId)
         {
-            return typeId == 301 || typeId == 201 || typeId == 501 || typeId == 101 || typeId == 401 || typeId == 90001
-                   || typeId == 601 || typeId == 90011 || typeId == 90021 || typeId == 90031 || typeId == 90041
-                   || typeId == 90051 || typeId == 90071 || typeId == 90061 || typeId == 701 || typeId == 801;
+            return typeId == Constant.EntityData.ButterHamburgTop || typeId == Constant.EntityData.CrackHamburgTop
+                   || typeId == Constant.EntityData.CuiPiHamburgTop || typeId == Constant.EntityData.HamburgTop
+                   || typeId == Constant.EntityData.WheatHamburgTop || typeId == Constant.EntityData.AdvHamburgTop1
+                   || typeId == Constant.EntityData.PuddingHamburgTop || typeId == Constant.EntityData.AdvHamburgTop2
+                   || typeId == Constant.EntityData.AdvHamburgTop3 || typeId == Constant.EntityData.AdvHamburgTop4
+                   || typeId == Constant.EntityData.AdvHamburgTop5 || typeId == Constant.EntityData.AdvHamburgTop6
+                   || typeId == Constant.EntityData.AdvHamburgTop8 || typeId == Constant.EntityData.AdvHamburgTop7
+                   || typeId == Constant.EntityData.FarmerTop || typeId == Constant.EntityData.BunTop;
         }
 
         private void SetGlowStrength(float s)
@@ -361,7 +366,7 @@ namespace BurgerIdle
 
         private void InitHamburgBottom()
         {
-            AddResource(100);
+            AddResource(Constant.EntityData.HamburgBottom);
         }
 
         public void PlaySuccessEffect()
@@ -437,7 +442,7 @@ namespace BurgerIdle
             int sId = EntityExtension.GenerateSerialId(GameEntry.Entity);
             HamburgResourceDataBase data = new HamburgResourceDataBase(sId, typeId, Id);
             // Type 100 is the bottom piece and always sits at the base offset, whatever the count.
-            if (typeId == 100)
+            if (typeId == Constant.EntityData.HamburgBottom)
             {
                 data.Position = new Vector3(transform.position.x, transform.position.y + 0.06f, -1f);
             }
@@ -453,8 +458,9 @@ namespace BurgerIdle
             if (IsBurgerTop(typeId))
             {
                 // These top ids end a burger as non golden even if the plate was shown as golden.
-                if (typeId == 90001 || typeId == 90011 || typeId == 90021 || typeId == 90031 || typeId == 90041 ||
-                    typeId == 90051 || typeId == 90061 || typeId == 90071)
+                if (typeId == Constant.EntityData.AdvHamburgTop1 || typeId == Constant.EntityData.AdvHamburgTop2 || typeId == Constant.EntityData.AdvHamburgTop3 ||
+                    typeId == Constant.EntityData.AdvHamburgTop4 || typeId == Constant.EntityData.AdvHamburgTop5 || typeId == Constant.EntityData.AdvHamburgTop6 ||
+                    typeId == Constant.EntityData.AdvHamburgTop7 || typeId == Constant.EntityData.AdvHamburgTop8)
                 {
                     IsGolden = false;
                 }
@@ -493,7 +499,7 @@ namespace BurgerIdle
                 HamBurgResourceBase topEntity = ChildResources[ChildResources.Count - 1];
                 if (!flagShown && IsBurgerTop(topEntity.ResourceTypeId))
                 {
-                    FlagData flagData = new FlagData(EntityExtension.GenerateSerialId(GameEntry.Entity), 13, Id);
+                    FlagData flagData = new FlagData(EntityExtension.GenerateSerialId(GameEntry.Entity), Constant.EntityData.FlagId, Id);
                     Vector3 pos = topEntity.transform.position;
                     SpriteRenderer sprite = topEntity.GetComponent<SpriteRenderer>();
                     float c = sprite.size.y;

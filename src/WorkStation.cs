@@ -160,7 +160,7 @@ namespace BurgerIdle
             // The plate sits 21% of the sprite height above the station, e.g. a sprite height of 2
             // gives +0.42.
             Vector3 position = new Vector3(this.transform.position.x,this.transform.position.y + sp.size.y * 0.21F,this.transform.position.z);
-            GameEntry.Entity.ShowPlate(new PlateData(plateId, 102, 0, isGoldenBurger) { Position = position ,CustomerIndex = index});        
+            GameEntry.Entity.ShowPlate(new PlateData(plateId, Constant.EntityData.Plate, 0, isGoldenBurger) { Position = position ,CustomerIndex = index});        
         }
 
         /// <summary>
