@@ -60,7 +60,6 @@ namespace BurgerIdle
         /// Bobbing direction. It flips whenever the Y target of orgPos ±0.1 is reached.
         /// </summary>
         bool uping = false;
-        float lerpX = 0.0f;
         /// <summary>
         /// True when the customer entered from the left (x &lt;= 0). Walking customers leave by the
         /// opposite side from where they came in.
@@ -75,9 +74,9 @@ namespace BurgerIdle
         /// </summary>
         IEnumerator ChangeImageCo()
         {
-            var obj = (GameObject)transform.Find("Head/Face/Eye").gameObject;
+            var obj = transform.Find("Head/Face/Eye").gameObject;
             var sr = obj.GetComponent<SpriteRenderer>();
-            var obj2 = (GameObject)transform.Find("Head/Face/Mouth").gameObject;
+            var obj2 = transform.Find("Head/Face/Mouth").gameObject;
             var sr2 = obj2.GetComponent<SpriteRenderer>();
 
             if (mouth2 != null)
@@ -159,9 +158,9 @@ namespace BurgerIdle
                         }
                         else
                         {
-                            var obj = (GameObject)transform.Find("Head/Face/Eye").gameObject;
+                            var obj = transform.Find("Head/Face/Eye").gameObject;
                             var sr = obj.GetComponent<SpriteRenderer>();
-                            var obj2 = (GameObject)transform.Find("Head/Face/Mouth").gameObject;
+                            var obj2 = transform.Find("Head/Face/Mouth").gameObject;
                             var sr2 = obj2.GetComponent<SpriteRenderer>();
 
                             if (mouth2 != null)
@@ -307,8 +306,7 @@ namespace BurgerIdle
 
             CustomerData o = (CustomerData)userData;
             ChallengeTask = o.ChallengeTask;
-            DRCustomer drCustomer = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRow(o.DRCustomerId);
-            DRCustomer = drCustomer;
+            DRCustomer = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRow(o.DRCustomerId);
             if (ChallengeTask != null)
             {
                 // Counts each challenge customer that is actually shown.
@@ -377,7 +375,7 @@ namespace BurgerIdle
                 eyePart = lists1.ElementAt(ix1);
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(eyePart.Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Head/Face/Eye").gameObject;
+                    var obj = transform.Find("Head/Face/Eye").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     eye1 = sp;
                     sr.sprite = sp;
@@ -398,7 +396,7 @@ namespace BurgerIdle
 
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(lists2.ElementAt(ix2).Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Head/Face").gameObject;
+                    var obj = transform.Find("Head/Face").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
@@ -411,7 +409,7 @@ namespace BurgerIdle
 
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(lists3.ElementAt(ix3).Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Head/HairFront").gameObject;
+                    var obj = transform.Find("Head/HairFront").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
@@ -423,7 +421,7 @@ namespace BurgerIdle
                     {
                         ItemResourceHelper.SharedInstance().LoadCustomerRes(lists3.ElementAt(ix3).SecondImage, (sp) =>
                         {
-                            var obj = (GameObject)transform.Find("Head/HairBack").gameObject;
+                            var obj = transform.Find("Head/HairBack").gameObject;
                             var sr = obj.GetComponent<SpriteRenderer>();
                             sr.sprite = sp;
                         });
@@ -433,7 +431,7 @@ namespace BurgerIdle
                     }
                 } else
                 {
-                    var obj = (GameObject)transform.Find("Head/HairBack").gameObject;
+                    var obj = transform.Find("Head/HairBack").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = null;
                 }
@@ -446,7 +444,7 @@ namespace BurgerIdle
 
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(lists4.ElementAt(ix4).Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Head/Face/Eyebow").gameObject;
+                    var obj = transform.Find("Head/Face/Eyebow").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
@@ -460,7 +458,7 @@ namespace BurgerIdle
                 mouthPart = lists5.ElementAt(ix5);
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(mouthPart.Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Head/Face/Mouth").gameObject;
+                    var obj = transform.Find("Head/Face/Mouth").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     mouth1 = sp;
                     sr.sprite = sp;
@@ -485,7 +483,7 @@ namespace BurgerIdle
 
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(lists6.ElementAt(ix6).Image, (sp) =>
                     {
-						var obj = (GameObject)transform.Find("Body/BodyMain").gameObject;
+						var obj = transform.Find("Body/BodyMain").gameObject;
 						var sr = obj.GetComponent<SpriteRenderer>();
 						sr.sprite = sp;
                     
@@ -501,7 +499,7 @@ namespace BurgerIdle
 
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(lists6.ElementAt(ix6).Image, (sp) =>
                     {
-						var obj = (GameObject)transform.Find("Body/BodyMain").gameObject;
+						var obj = transform.Find("Body/BodyMain").gameObject;
 						var sr = obj.GetComponent<SpriteRenderer>();
 						sr.sprite = sp;
                     });
@@ -515,7 +513,7 @@ namespace BurgerIdle
 
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(lists7.ElementAt(ix7).Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Body/Clothes").gameObject;
+                    var obj = transform.Find("Body/Clothes").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
@@ -528,7 +526,7 @@ namespace BurgerIdle
 
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(lists8.ElementAt(ix8).Image, (sp) =>
                 {
-                    var obj = (GameObject)transform.Find("Body/Trousers").gameObject;
+                    var obj = transform.Find("Body/Trousers").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
@@ -536,7 +534,7 @@ namespace BurgerIdle
                 // Necklace, glasses and headwear each appear with 50% chance. Each sprite is
                 // cleared first so a pooled entity does not keep one from its last visit.
                 float rnd3 = UnityEngine.Random.Range(0f, 1f);
-                var objNeck = (GameObject)transform.Find("Body/Neckless").gameObject;
+                var objNeck = transform.Find("Body/Neckless").gameObject;
                 var obrNeck = objNeck.GetComponent<SpriteRenderer>();
                 obrNeck.sprite = null;
                 if (rnd3 < 0.5f)
@@ -550,13 +548,13 @@ namespace BurgerIdle
                     
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(lists9.ElementAt(ix9).Image, (sp) =>
                     {
-                        var obj = (GameObject)transform.Find("Body/Neckless").gameObject;
+                        var obj = transform.Find("Body/Neckless").gameObject;
                         var sr = obj.GetComponent<SpriteRenderer>();
                         sr.sprite = sp;
                     });
                 }
 
-                var objGlass = (GameObject)transform.Find("Head/Face/Glasses").gameObject;
+                var objGlass = transform.Find("Head/Face/Glasses").gameObject;
                 var obrGlass = objGlass.GetComponent<SpriteRenderer>();
                 obrGlass.sprite = null;
                 rnd3 = UnityEngine.Random.Range(0f, 1f);
@@ -570,13 +568,13 @@ namespace BurgerIdle
                     
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(lists10.ElementAt(ix10).Image, (sp) =>
                     {
-                        var obj = (GameObject)transform.Find("Head/Face/Glasses").gameObject;
+                        var obj = transform.Find("Head/Face/Glasses").gameObject;
                         var sr = obj.GetComponent<SpriteRenderer>();
                         sr.sprite = sp;
                     });
                 }
 
-                var objHead = (GameObject)transform.Find("Head/HeadDecoration").gameObject;
+                var objHead = transform.Find("Head/HeadDecoration").gameObject;
                 var obrHead = objHead.GetComponent<SpriteRenderer>();
                 obrHead.sprite = null;
                 rnd3 = UnityEngine.Random.Range(0f, 1f);
@@ -593,7 +591,7 @@ namespace BurgerIdle
 
                         ItemResourceHelper.SharedInstance().LoadCustomerRes(lists11.ElementAt(ix11).Image, (sp) =>
                         {
-                            var obj = (GameObject)transform.Find("Head/HeadDecoration").gameObject;
+                            var obj = transform.Find("Head/HeadDecoration").gameObject;
                             var sr = obj.GetComponent<SpriteRenderer>();
                             sr.sprite = sp;
                         });
