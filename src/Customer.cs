@@ -146,9 +146,9 @@ namespace BurgerIdle
                     // finish loading, tick nothing.
                     if (wantBurgerList != null && wantBurgerList.Count > gotBurgerCount)
                     {
-                        GameObject o = wantBurgerList.ElementAt(gotBurgerCount);
-                        var I = o.transform.Find("Image_Finish");
-                        I.gameObject.SetActive(true);
+                        GameObject item = wantBurgerList.ElementAt(gotBurgerCount);
+                        var finishMark = item.transform.Find("Image_Finish");
+                        finishMark.gameObject.SetActive(true);
 
                         // Every burger except the last gives a short blink. The last burger leaves
                         // the changed face showing.
@@ -304,9 +304,9 @@ namespace BurgerIdle
             eye2 = null;
             eye1 = null;
 
-            CustomerData o = (CustomerData)userData;
-            ChallengeTask = o.ChallengeTask;
-            DRCustomer = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRow(o.DRCustomerId);
+            CustomerData customerData = (CustomerData)userData;
+            ChallengeTask = customerData.ChallengeTask;
+            DRCustomer = GameEntry.DataTable.GetDataTable<DRCustomer>().GetDataRow(customerData.DRCustomerId);
             if (ChallengeTask != null)
             {
                 // Counts each challenge customer that is actually shown.
@@ -320,7 +320,7 @@ namespace BurgerIdle
                 Speed = float.Parse(param.Value, CultureInfo.InvariantCulture);
             }
 
-            IsVip = o.IsVip;
+            IsVip = customerData.IsVip;
             // VIPs skip random looks and demand panels. They play "VIP_In", and their resting
             // position is taken only once that tween completes.
             if (IsVip)
@@ -473,7 +473,7 @@ namespace BurgerIdle
 
                 // Customer type 30 draws from the ShortBody parts; every other type draws from
                 // TallBody.
-                if (o.TypeId == Constant.EntityData.ShortCustomer)
+                if (customerData.TypeId == Constant.EntityData.ShortCustomer)
                 {
                     var lists6 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.ShortBody
                                                                                         && (p.Sex == 0 || p.Sex == sex)
@@ -600,7 +600,7 @@ namespace BurgerIdle
 
                 // Seats 0–2 are entered from the left (negative X) and higher seats from the
                 // right. The spawn X is mirrored if it lies on the wrong side.
-                if (o.SeatIndex < 3)
+                if (customerData.SeatIndex < 3)
                 {
                     if (transform.position.x > 0)
                     {
@@ -628,7 +628,7 @@ namespace BurgerIdle
 
                 orgPos = transform.position;
                 // Walking customers move along X toward their seat.
-                SetTargetPosition(BurgerUtility.CustomerIndexToPos(o.SeatIndex));
+                SetTargetPosition(BurgerUtility.CustomerIndexToPos(customerData.SeatIndex));
 
                 // load burger demand panel
                 if (ChallengeTask == null)
@@ -665,9 +665,9 @@ namespace BurgerIdle
                 wantBurgerList = new List<GameObject>(WantBurgerCount);
             }
             // Also drives the comparison against seat index 3 above.
-            CustomerIndex = o.SeatIndex;
+            CustomerIndex = customerData.SeatIndex;
 
-            GameEntry.Entity.AttachEntity(Id, o.ParentId);
+            GameEntry.Entity.AttachEntity(Id, customerData.ParentId);
         }
 
         public void GoSeat()
