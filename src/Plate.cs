@@ -134,8 +134,8 @@ namespace BurgerIdle
             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("P_Release_Plate"),
                 new LoadAssetCallbacks(delegate (string a, System.Object b, float c, System.Object d)
                 {
-                    GameObject staticB = b as GameObject;
-                    releaseParticle = GameObject.Instantiate(staticB, transform);
+                    GameObject prefab = b as GameObject;
+                    releaseParticle = GameObject.Instantiate(prefab, transform);
                     releaseParticle.transform.localPosition = new Vector3(0, 0, 0);
                 })
             );
@@ -227,9 +227,9 @@ namespace BurgerIdle
 
             if (entity is HamBurgResourceBase)
             {
-                bool isBaseClass = entity is HamburgBottom;
+                bool isBottom = entity is HamburgBottom;
                 Vector3 pos = new Vector3(0, 0.06f, -1f);
-                if (!isBaseClass)
+                if (!isBottom)
                 {
                     // Each piece sits 0.09 above the pieces already stacked, so the first piece
                     // above the bottom sits at 0.06 + 0.09 = 0.15.
@@ -241,8 +241,7 @@ namespace BurgerIdle
 
                 // The top piece skips the make animation, leaving the squash in PressCo to finish
                 // the stack.
-                bool notHamTop = !(entity is HamburgTop);
-                if (notHamTop)
+                if (!(entity is HamburgTop))
                 {
                     DOTweenAnimation anim = hamburgRes.GetComponent<DOTweenAnimation>();
                     anim.DORestartById("Burger_Make");
@@ -332,9 +331,9 @@ namespace BurgerIdle
                 return;
             }
 
-            Material ttMat = (Material) asset;
+            Material glowMat = (Material) asset;
             curGlowStrength = 0.05f;
-            ttMat.SetFloat("_GlowStrength", curGlowStrength);
+            glowMat.SetFloat("_GlowStrength", curGlowStrength);
             Material[] mtls = GetComponent<Renderer>().materials;
             // Only the first original material is kept, and ResetMat restores it onto every piece
             // and the flag as well.
@@ -343,19 +342,19 @@ namespace BurgerIdle
                 defaultMat = mtls[0];
             }
 
-            mtls[0] = ttMat;
+            mtls[0] = glowMat;
             GetComponent<Renderer>().materials = mtls;
             foreach (HamBurgResourceBase resource in ChildResources)
             {
                 Material[] sMat = resource.GetComponent<Renderer>().materials;
-                sMat[0] = ttMat;
+                sMat[0] = glowMat;
                 resource.GetComponent<Renderer>().materials = sMat;
             }
 
             if (flag != null)
             {
                 mtls = flag.GetComponent<Renderer>().materials;
-                mtls[0] = ttMat;
+                mtls[0] = glowMat;
                 flag.GetComponent<Renderer>().materials = mtls;
             }
 
@@ -502,10 +501,10 @@ namespace BurgerIdle
                     FlagData flagData = new FlagData(EntityExtension.GenerateSerialId(GameEntry.Entity), Constant.EntityData.FlagId, Id);
                     Vector3 pos = topEntity.transform.position;
                     SpriteRenderer sprite = topEntity.GetComponent<SpriteRenderer>();
-                    float c = sprite.size.y;
+                    float topHeight = sprite.size.y;
                     // The flag starts 1 unit above the top piece and drops to 1.1 times the top
                     // sprite height above it.
-                    flagTarget = pos + new Vector3(0, c * 1.1f, 0);
+                    flagTarget = pos + new Vector3(0, topHeight * 1.1f, 0);
                     flagData.Position = pos + new Vector3(0, 1f, 0);
                     EntityExtension.ShowFlag(GameEntry.Entity, flagData);
                     flagShown = true;
@@ -533,13 +532,13 @@ namespace BurgerIdle
                             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("P_Burger_Perfect"),
                                 new LoadAssetCallbacks(delegate(string a, System.Object b, float c, System.Object d)
                                 {
-                                    GameObject staticB = b as GameObject;
+                                    GameObject prefab = b as GameObject;
                                     if (flag != null)
                                     {
-                                        GameObject staticFlag = GameObject.Instantiate(staticB);
-                                        goldenParticle = staticFlag;
-                                        staticFlag.transform.position = flag.transform.position;
-                                        ParticleSystem ps = staticFlag.GetComponent<ParticleSystem>();
+                                        GameObject effect = GameObject.Instantiate(prefab);
+                                        goldenParticle = effect;
+                                        effect.transform.position = flag.transform.position;
+                                        ParticleSystem ps = effect.GetComponent<ParticleSystem>();
                                         ps.Play();
                                     }
                                 })
