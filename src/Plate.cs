@@ -32,21 +32,17 @@ namespace BurgerIdle
         /// </summary>
         private GameObject Cont;
 
-        private bool decrease;
         private Flag flag;
         private bool flagShown;
         private Vector3 flagTarget;
         private bool flagPlayAnim;
         private GameObject perParticle;
         private GameObject sucParticle;
-        private float effectSpeed = 2.0f;
         private float flagSpeed = 0.4f;
         public bool IsGolden { get; set; }
         private bool addedGlowMat = false;
         private Material defaultMat;
 
-        private const float glowDuration = 0.3f;
-        private const float maxGlowStrength = 0.3f;
         private float curGlowStrength = 0f;
 
         public List<HamBurgResourceBase> GetChildResources()
@@ -371,7 +367,6 @@ namespace BurgerIdle
         public void PlaySuccessEffect()
         {
             flagPlayAnim = true;
-            decrease = false;
         }
 
         protected override void OnHide(object userData)
