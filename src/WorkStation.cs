@@ -27,7 +27,7 @@ namespace BurgerIdle
         /// Burgers made so far for the index-3 customer at the head; reset to 0 when that customer
         /// is removed.
         /// </summary>
-        int vipBurgerCntFlag = 0;
+        int vipBurgersMade = 0;
         bool playingHurry = false;
         DRBurger Burger;
 
@@ -59,7 +59,7 @@ namespace BurgerIdle
             mPlate = null;
             plateId = 0;
 
-            vipBurgerCntFlag = 0;
+            vipBurgersMade = 0;
 
             playingHurry = false;
             burgerMaking = false;
@@ -90,7 +90,7 @@ namespace BurgerIdle
         {
             UsingGoldenProperty = true;
             var dr = GameEntry.DataTable.GetDataTable<DRChallengeItem>().GetDataRow(p => p.Type == PropertyType.GolderBuger);
-            yield return new WaitForSeconds((float)dr.Effect);
+            yield return new WaitForSeconds(dr.Effect);
             UsingGoldenProperty = false;
         }
 
@@ -118,8 +118,8 @@ namespace BurgerIdle
                 if (!isGoldenBurger)
                 {
                     float percent = BurgerUtility.GoldenBurgerRatio();
-                    float ratio = UnityEngine.Random.Range(0, 1.0F);
-                    if (ratio <= percent)
+                    float roll = UnityEngine.Random.Range(0, 1.0F);
+                    if (roll <= percent)
                     {
                         isGoldenBurger = true;
                     }
@@ -400,8 +400,8 @@ namespace BurgerIdle
         void OnBurgerDone(System.Object sender, GameEventArgs e)
         {
             // Only the plate this station spawned triggers WantQueueEvent.
-            var bd = sender as Plate;
-            if (bd != null && bd.Id == plateId)
+            var plate = sender as Plate;
+            if (plate != null && plate.Id == plateId)
             {
                 WantQueueEvent burgerEvent = ReferencePool.Acquire<WantQueueEvent>();
                 GameEntry.Event.Fire(this, burgerEvent);
@@ -455,11 +455,11 @@ namespace BurgerIdle
             {
                 if (dataFirst.Second.IsBoss() == false)
                 {
-                    vipBurgerCntFlag++;
-                    if (vipBurgerCntFlag == (VipLevelupBurgerCnt == 0? VipInnerBurgerCnt : VipLevelupBurgerCnt)) //生成汉堡数量达到会员设置数量
+                    vipBurgersMade++;
+                    if (vipBurgersMade == (VipLevelupBurgerCnt == 0? VipInnerBurgerCnt : VipLevelupBurgerCnt)) //生成汉堡数量达到会员设置数量
                     {
                         personList.RemoveAt(0);
-                        vipBurgerCntFlag = 0;
+                        vipBurgersMade = 0;
                     }
                 }
             }
