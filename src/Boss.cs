@@ -116,15 +116,15 @@ namespace BurgerIdle
             if (isGolden)
             {
                 // The default multiplier is 2 when the "GoldenBurger" parameter row is missing.
-                var radio = 2.0m;
+                var ratio = 2.0m;
                 var param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow((p) => p.Name == "GoldenBurger");
                 if (param != null)
                 {
-                    radio = decimal.Parse(param.Value, CultureInfo.InvariantCulture);
+                    ratio = decimal.Parse(param.Value, CultureInfo.InvariantCulture);
                 }
                 // The ratio becomes an integer in thousandths before BigInteger math, so it is
                 // kept to three decimals. Example: ratio 2.5 and price 40 give 2500*40/1000 = 100.
-                var extra = (BigInteger)(int)(radio * 1000) * burger.BurgerPrice() / 1000;
+                var extra = (BigInteger)(int)(ratio * 1000) * burger.BurgerPrice() / 1000;
                 gotValue += extra;
             }
             else if (burger.IsAdvBurger == 1)
