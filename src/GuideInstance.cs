@@ -18,7 +18,7 @@ namespace BurgerIdle
         public static readonly GuideInstance Instance = new GuideInstance();
         private readonly Dictionary<GuideStepEnum, GameObject> _GameObjects = new Dictionary<GuideStepEnum, GameObject>();
         private readonly string _GuideSaveKey = "Guide_{0}";
-        private int _Param_1; //辅助参数
+        private int _CheckOutCount; //辅助参数
 
         private ProcedureMain _procedureMain;
 
@@ -149,8 +149,8 @@ namespace BurgerIdle
 
                 case GuideEventType.AdFormOpen:
                     if (HasPassGuide(GuideStepEnum.PlayerToAd)) return;
-                    var AdForm = (UGuiForm) eventArgs.Data;
-                    _CreateGuideHandFormUI(GuideStepEnum.PlayerToAd_Done, AdForm.UIForm.SerialId, "Panel_Frame/Image_Button_AD/Button", new Vector3(0, -110), true);
+                    var adForm = (UGuiForm) eventArgs.Data;
+                    _CreateGuideHandFormUI(GuideStepEnum.PlayerToAd_Done, adForm.UIForm.SerialId, "Panel_Frame/Image_Button_AD/Button", new Vector3(0, -110), true);
                     break;
                 case GuideEventType.AdFormClose:
                     if (HasPassGuide(GuideStepEnum.PlayerToAd)) return;
@@ -190,12 +190,12 @@ namespace BurgerIdle
             // Counts checkouts since the last reset in _CheckGameFormShow. The first checkout
             // shows the burger level-up hand, and the third passes ClickConveyor. Later checkouts
             // match neither count.
-            _Param_1++;
+            _CheckOutCount++;
             //处理工作台引导步骤进度
-            if (!HasPassGuide(GuideStepEnum.ClickConveyor) && _Param_1 == 3)
+            if (!HasPassGuide(GuideStepEnum.ClickConveyor) && _CheckOutCount == 3)
                 PassGuide(GuideStepEnum.ClickConveyor);
 
-            if (!HasPassGuide(GuideStepEnum.BurgerLevelUp) && _Param_1 == 1)
+            if (!HasPassGuide(GuideStepEnum.BurgerLevelUp) && _CheckOutCount == 1)
                 _CreateGuideHandFormWorkStation(GuideStepEnum.BurgerLevelUp, _procedureMain.GetGameForm().UIForm.SerialId, 0, new Vector3(-190, 150));
         }
 
@@ -254,7 +254,7 @@ namespace BurgerIdle
             if (!HasPassGuide(GuideStepEnum.ClickConveyor))
             {
                 //Param归零
-                _Param_1 = 0;
+                _CheckOutCount = 0;
                 // Resets the checkout counter so the three checkouts are counted from when this
                 // hand appears.
                 _CreateGuideHandFormWorkStation(GuideStepEnum.ClickConveyor, _procedureMain.GetGameForm().UIForm.SerialId, 0, Vector3.zero);
@@ -294,8 +294,8 @@ namespace BurgerIdle
                     // checks repeat. Only the first loaded instance is kept, and the others are
                     // never instantiated.
                     if (_GameObjects.ContainsKey(stepEnum)) return;
-                    var asset1 = asset as GameObject;
-                    var gameObject = Object.Instantiate(asset1);
+                    var handPrefab = asset as GameObject;
+                    var gameObject = Object.Instantiate(handPrefab);
                     gameObject.transform.SetParent(gameform.transform, false);
                     gameObject.transform.position = pos + offset;
                     _GameObjects.Add(stepEnum, gameObject);
@@ -316,8 +316,8 @@ namespace BurgerIdle
                 {
                     if (_GameObjects.ContainsKey(stepEnum)) return;
 
-                    var asset1 = asset as GameObject;
-                    var gameObject = Object.Instantiate(asset1);
+                    var handPrefab = asset as GameObject;
+                    var gameObject = Object.Instantiate(handPrefab);
                     // As a sibling of the node under the same parent, the hand moves with scrolled
                     // content such as the task list. The offset is applied in local coordinates,
                     // and z is ignored.
