@@ -40,8 +40,8 @@ namespace BurgerIdle
                 return;
             }
             string pathType = GetPathByLogicType(logicType);
-            string assname = pathType == null ? drEntity.AssetName	 : pathType + drEntity.AssetName;
-            entityComponent.ShowEntity(data.Id, logicType, AssetUtility.GetEntityAsset(assname), entityGroup, priority, data);
+            string assetName = pathType == null ? drEntity.AssetName	 : pathType + drEntity.AssetName;
+            entityComponent.ShowEntity(data.Id, logicType, AssetUtility.GetEntityAsset(assetName), entityGroup, priority, data);
         }
 
         public static string GetPathByLogicType(Type type)
