@@ -129,10 +129,9 @@ namespace BurgerIdle
                 return;
             }
             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("Burger_Point"), new GameFramework.Resource.LoadAssetCallbacks(
-            (a, b, c, d) => 
+            (assetName, asset, duration, userData) => 
             {
-                GameObject obj = b as GameObject;
-                CachedBurgerPoint = obj;
+                CachedBurgerPoint = asset as GameObject;
                 callback.Invoke(CachedBurgerPoint);
             }));
         }
