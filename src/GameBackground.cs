@@ -264,7 +264,7 @@ namespace BurgerIdle
             {
                 BossChallengeEvent args = ReferencePool.Acquire<BossChallengeEvent>();
                 args.EventType = ChallengeEventType.TimeTick;
-                args.ExtraData = new Pair<float, int>((float)seconds, seconds);
+                args.ExtraData = new Pair<float, int>(seconds, seconds);
                 GameEntry.Event.Fire(this, args);
 
                 CommonEvent comEv = ReferencePool.Acquire<CommonEvent>();
