@@ -6,8 +6,8 @@ namespace BurgerIdle
     {
         float device_width;     // 设备屏幕宽度
         float device_height;    // 设备屏幕高度
-        float standard_width = 1080f;  // 标准屏幕宽度,不要随便更改
-        float standard_height = 1920f; // 标准屏幕高度,不要随便更改
+        float standard_width = Constant.Size.DesignWidth;  // 标准屏幕宽度,不要随便更改
+        float standard_height = Constant.Size.DesignHeight; // 标准屏幕高度,不要随便更改
 
         Vector3 hit_position = Vector3.zero;
         Vector3 current_position = Vector3.zero;
