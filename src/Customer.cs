@@ -74,24 +74,24 @@ namespace BurgerIdle
         /// </summary>
         IEnumerator ChangeImageCo()
         {
-            var obj = transform.Find("Head/Face/Eye").gameObject;
-            var sr = obj.GetComponent<SpriteRenderer>();
-            var obj2 = transform.Find("Head/Face/Mouth").gameObject;
-            var sr2 = obj2.GetComponent<SpriteRenderer>();
+            var eyeObj = transform.Find("Head/Face/Eye").gameObject;
+            var eyeRenderer = eyeObj.GetComponent<SpriteRenderer>();
+            var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
+            var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
             if (mouth2 != null)
             {
-                sr2.sprite = mouth2;
+                mouthRenderer.sprite = mouth2;
             }
             if (eye2 != null)
             {
-                sr.sprite = eye2;
+                eyeRenderer.sprite = eye2;
             }
 
             yield return new WaitForSeconds(0.1f);
 
-            sr2.sprite = mouth1;
-            sr.sprite = eye1;
+            mouthRenderer.sprite = mouth1;
+            eyeRenderer.sprite = eye1;
         }
         
         /// <summary>
@@ -133,8 +133,8 @@ namespace BurgerIdle
                 }
                 if (bossPanel != null)
                 {
-                    BossDemand b = bossPanel.GetComponent<BossDemand>();
-                    b.UpdateValue(gotBurgerCount);
+                    BossDemand demand = bossPanel.GetComponent<BossDemand>();
+                    demand.UpdateValue(gotBurgerCount);
                 }
             }
             else
@@ -158,18 +158,18 @@ namespace BurgerIdle
                         }
                         else
                         {
-                            var obj = transform.Find("Head/Face/Eye").gameObject;
-                            var sr = obj.GetComponent<SpriteRenderer>();
-                            var obj2 = transform.Find("Head/Face/Mouth").gameObject;
-                            var sr2 = obj2.GetComponent<SpriteRenderer>();
+                            var eyeObj = transform.Find("Head/Face/Eye").gameObject;
+                            var eyeRenderer = eyeObj.GetComponent<SpriteRenderer>();
+                            var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
+                            var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
                             if (mouth2 != null)
                             {
-                                sr2.sprite = mouth2;
+                                mouthRenderer.sprite = mouth2;
                             }
                             if (eye2 != null)
                             {
-                                sr.sprite = eye2;
+                                eyeRenderer.sprite = eye2;
                             }
                         }
                     }
