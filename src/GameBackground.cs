@@ -1642,18 +1642,18 @@ namespace BurgerIdle
         {
             for (int i = 0; i < m_WorkStations.Count; ++i)
             {
-                var t1 = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
+                var lockedText = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
                 string lockedFormat = LocalizeFormatHelper.GetLocalizedString(WorkTableLockedFormat);
                 int currentSceneId = mScene.Id;
                 var sceneBurgers = from p1 in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p1.Id select p1;
                 if (i < sceneBurgers.Count())
                 {
                     var burger = sceneBurgers.ElementAt(i);
-                    t1.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
+                    lockedText.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
                 }
 
-                var t3 = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Open/Text").GetComponent<TextMesh>();
-                t3.text = LocalizeFormatHelper.GetLocalizedString(WorkTableOpenFormat);
+                var openText = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Open/Text").GetComponent<TextMesh>();
+                openText.text = LocalizeFormatHelper.GetLocalizedString(WorkTableOpenFormat);
             }
         }
 
@@ -1769,18 +1769,18 @@ namespace BurgerIdle
                         UpdateWorkstationStatus(i, 1);
                     }
 
-                    var t = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
+                    var lockedText = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Locked/Text").GetComponent<TextMesh>();
                     string lockedFormat = LocalizeFormatHelper.GetLocalizedString(WorkTableLockedFormat);
                     int currentSceneId = mScene.Id;
                     var sceneBurgers = from p in GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == currentSceneId && p.IsAdvBurger == 0) orderby p.Id select p;
                     if (i < sceneBurgers.Count())
                     {
                         DRBurger burger = sceneBurgers.ElementAt(i);
-                        t.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
+                        lockedText.text = LocalizeFormatHelper.FormatValue(lockedFormat, burger.NeedPlayerLevel);
                     }
 
-                    var t2 = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Open/Text").GetComponent<TextMesh>();
-                    t2.text = LocalizeFormatHelper.GetLocalizedString(WorkTableOpenFormat);
+                    var openText = m_WorkStations[i].transform.parent.Find("Board/Board_BG/Open/Text").GetComponent<TextMesh>();
+                    openText.text = LocalizeFormatHelper.GetLocalizedString(WorkTableOpenFormat);
 
                     buttonList.Add(btn);
                 }
@@ -2052,18 +2052,18 @@ namespace BurgerIdle
 
                     GameObject backImage = transform.Find("Background/BackImage").gameObject;
                     DOTweenAnimation[] animations = backImage.GetComponents<DOTweenAnimation>();
-                    var anim1 = animations.FirstOrDefault(p => p.id == "Boss_In");
+                    var bossIn = animations.FirstOrDefault(p => p.id == "Boss_In");
                     // On a final boss, the thunder effect is chained to the end of the boss entry
                     // tween.
-                    anim1.tween.OnComplete(() =>
+                    bossIn.tween.OnComplete(() =>
                     {
                         if (challenge.FinalBoss)
                         {
-                            var anim2 = animations.FirstOrDefault(p => p.id == "Boss_Thunder");
-                            anim2.DOPlayById("Boss_Thunder");
+                            var thunder = animations.FirstOrDefault(p => p.id == "Boss_Thunder");
+                            thunder.DOPlayById("Boss_Thunder");
                         }
                     });
-                    anim1.DOPlayById("Boss_In");
+                    bossIn.DOPlayById("Boss_In");
                 }
             }
         }
