@@ -70,13 +70,13 @@ namespace BurgerIdle
         /// </summary>
         public static void UnloadSplash()
         {
-            if (Global.LoadingFrom == null)
+            if (Global.LoadingForm == null)
             {
                 return;
             }
 
-            LoadingForm loadingForm = Global.LoadingFrom;
-            Global.LoadingFrom = null;
+            LoadingForm loadingForm = Global.LoadingForm;
+            Global.LoadingForm = null;
             loadingForm.Close();
         }
     }

@@ -105,7 +105,7 @@ namespace BurgerIdle
             set;
         }
 
-        public static LoadingForm LoadingFrom;
+        public static LoadingForm LoadingForm;
 
         public static bool InChallenge
         {

@@ -21,7 +21,7 @@ namespace BurgerIdle
             DOTweenAnimation shadowIn = GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id== "Shadow_In");
             shadowIn.DOPlayById("Shadow_In");
             // Stored so other code can reach and close the current overlay.
-            Global.LoadingFrom = this;
+            Global.LoadingForm = this;
         }
 
         protected override void OnPause()

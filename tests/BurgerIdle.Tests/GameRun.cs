@@ -80,7 +80,7 @@ namespace BurgerIdle.Tests
             {
                 Player.Frame();
                 GameForm form = Form<GameForm>();
-                if (form != null && Global.LoadingFrom == null)
+                if (form != null && Global.LoadingForm == null)
                 {
                     return form;
                 }
