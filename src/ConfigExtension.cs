@@ -23,7 +23,7 @@ namespace BurgerIdle
                 return;
             }
 
-            configComponent.LoadConfig(configName, AssetUtility.GetConfigAsset(configName), 100,
+            configComponent.LoadConfig(configName, AssetUtility.GetConfigAsset(configName), Constant.AssetPriority.ConfigAsset,
                 userData);
         }
     }

@@ -14,7 +14,7 @@ namespace BurgerIdle
                 return;
             }
 
-            localizationComponent.LoadDictionary(dictionaryName, AssetUtility.GetDictionaryAsset(dictionaryName), 100,
+            localizationComponent.LoadDictionary(dictionaryName, AssetUtility.GetDictionaryAsset(dictionaryName), Constant.AssetPriority.DictionaryAsset,
                 userData);
         }
     }

@@ -141,7 +141,7 @@ namespace BurgerIdle
             m_LoadedFlag.Add(Utility.Text.Format("Font.{0}", fontName), false);
             // The font is loaded directly through the resource manager with load priority 50. Its
             // flag is set in the callback, not by an event handler.
-            GameEntry.Resource.LoadAsset(AssetUtility.GetFontAsset(fontName), 50, new LoadAssetCallbacks(
+            GameEntry.Resource.LoadAsset(AssetUtility.GetFontAsset(fontName), Constant.AssetPriority.FontAsset, new LoadAssetCallbacks(
                 (assetName, asset, duration, userData) =>
                 {
                     // Same key format as the Add above, so this overwrites that entry rather than
