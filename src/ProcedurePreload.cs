@@ -71,7 +71,7 @@ namespace BurgerIdle
 
             // This reads "Scene.Main" from DefaultConfig, which is safe only because the loop
             // above waited for that config to load.
-            procedureOwner.SetData<VarInt>("NextSceneId", (VarInt)(GameEntry.Config.GetInt("Scene.Main")));
+            procedureOwner.SetData<VarInt>(Constant.ProcedureData.NextSceneId, GameEntry.Config.GetInt("Scene.Main"));
 
             // Changing state calls OnLeave, which drops all the load subscriptions.
             ChangeState<ProcedureChangeScene>(procedureOwner);
