@@ -124,7 +124,7 @@ namespace BurgerIdle
 
             coins += coin;
             GameEntry.PersistentData.SetScore(score + coin);
-            GameEntry.Sound.PlaySound(2);
+            GameEntry.Sound.PlaySound(Constant.Sound.GotCoin);
             GameEntry.PersistentData.SetCoinCount(coins);
             // The form refresh is skipped while the main form has no id (-1); the workstation
             // board has no such guard.
