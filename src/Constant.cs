@@ -30,7 +30,7 @@ namespace BurgerIdle
             public const int MaterialUnlock = 4;
             public const int ButtonTap = 5;
             public const int FormOpen = 6;
-            public const int SceneUnlcok = 7;
+            public const int SceneUnlock = 7;
             public const int LevelUp = 8;
             public const int PSCUpgrade = 9;
             public const int WorkStationUnlock = 10;
