@@ -54,11 +54,11 @@ namespace BurgerIdle
             if (!Global.PlayDaySent)
             {
                 Global.PlayDaySent = true;
-                var hb_sdk = Global.SDKManager.GetComponent<NORTETECManager>();
-                hb_sdk.PlayDayObj.coin = GameEntry.PersistentData.GetCoinCount().CustomString();
-                hb_sdk.PlayTimeObj.coin = GameEntry.PersistentData.GetCoinCount().CustomString();
-                hb_sdk.SendEvent(SDKStatisticsEventType.PlayTime);
-                hb_sdk.SendEvent(SDKStatisticsEventType.PlayDay);
+                var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                sdkManager.PlayDayObj.coin = GameEntry.PersistentData.GetCoinCount().CustomString();
+                sdkManager.PlayTimeObj.coin = GameEntry.PersistentData.GetCoinCount().CustomString();
+                sdkManager.SendEvent(SDKStatisticsEventType.PlayTime);
+                sdkManager.SendEvent(SDKStatisticsEventType.PlayDay);
             }
             // The background reference stays null until BackgroundReady arrives, so handlers that
             // use mBackground rely on that event having come first.
@@ -136,9 +136,9 @@ namespace BurgerIdle
 
             // Fired after the balances are saved, so listeners see the updated coin count;
             // AddedCoin carries only this sale's amount.
-            BurgerOutEvent event1 = ReferencePool.Acquire<BurgerOutEvent>();
-            event1.AddedCoin = coin;
-            GameEntry.Event.Fire(this, event1);
+            BurgerOutEvent burgerOutEvent = ReferencePool.Acquire<BurgerOutEvent>();
+            burgerOutEvent.AddedCoin = coin;
+            GameEntry.Event.Fire(this, burgerOutEvent);
         }
 
         /// <summary>
@@ -219,8 +219,8 @@ namespace BurgerIdle
                         // recomputed.
                         if (!gameForm.TaskTipShown())
                         {
-                            bool result1 = CheckTask(TaskType.PlayerLevelTask);
-                            gameForm.SwitchTaskTip(result1);
+                            bool result = CheckTask(TaskType.PlayerLevelTask);
+                            gameForm.SwitchTaskTip(result);
                         }
                        
                         // Level 3 or above passes the level guide; below that, only its hand
@@ -275,10 +275,9 @@ namespace BurgerIdle
                 case CommonEventType.GotLevelBonus:
                     UpdateWorkstationBoard();
                     GetGameForm().UpdateScoreAndCoins();
-                    object o = evt.ExtraData;
                     // ExtraData must be a boxed bool; the interstitial is only offered when the
                     // user did not leave.
-                    bool userExit = (bool)o;
+                    bool userExit = (bool)evt.ExtraData;
                     if (!userExit)
                     {
                         mBackground.ShowInterstitialAd(true, 0);
@@ -345,8 +344,8 @@ namespace BurgerIdle
                         uiPool.ReleaseAllUnused();
                         mBackground.ChangeLanguage();
                         GetGameForm().ChangeLanguage();
-                        var hb_sdk = Global.SDKManager.GetComponent<NORTETECManager>();
-                        hb_sdk.RefreshPushMessageText();
+                        var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                        sdkManager.RefreshPushMessageText();
                     }
                     break;
                 case CommonEventType.DiamondChanged:
@@ -455,11 +454,11 @@ namespace BurgerIdle
                                     GetGameForm().SetupCDMode();
                                 });
                             });
-                            var hb_sdk = Global.SDKManager.GetComponent<NORTETECManager>();
-                            hb_sdk.Challenge.type = DRChallenge.CurrentChallenge().Id;
-                            hb_sdk.Challenge.status = 0;
-                            hb_sdk.Challenge.level = GameEntry.PersistentData.GetPlayerLevel();
-                            hb_sdk.SendEvent(SDKStatisticsEventType.Challenge);
+                            var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                            sdkManager.Challenge.type = DRChallenge.CurrentChallenge().Id;
+                            sdkManager.Challenge.status = 0;
+                            sdkManager.Challenge.level = GameEntry.PersistentData.GetPlayerLevel();
+                            sdkManager.SendEvent(SDKStatisticsEventType.Challenge);
                         }
                     }
                     break;
@@ -475,11 +474,11 @@ namespace BurgerIdle
                             int id = DRChallenge.CurrentChallenge().Id;
                             GameEntry.PersistentData.SetPrevBossId(id, 0);
                             GameEntry.UI.OpenUIForm(UIFormId.BossForm, 2);
-                            var hb_sdk = Global.SDKManager.GetComponent<NORTETECManager>();
-                            hb_sdk.Challenge.type = id;
-                            hb_sdk.Challenge.status = 1;
-                            hb_sdk.Challenge.level = GameEntry.PersistentData.GetPlayerLevel();
-                            hb_sdk.SendEvent(SDKStatisticsEventType.Challenge);
+                            var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                            sdkManager.Challenge.type = id;
+                            sdkManager.Challenge.status = 1;
+                            sdkManager.Challenge.level = GameEntry.PersistentData.GetPlayerLevel();
+                            sdkManager.SendEvent(SDKStatisticsEventType.Challenge);
                         });
                     }
                     break;
@@ -624,7 +623,6 @@ namespace BurgerIdle
         /// </summary>
         private bool HasAnyTreasureReward()
         {
-            bool retVal = false;
             int[] levels = GameEntry.PersistentData.GetUnlockLevels();
             foreach (var level in levels)
             {
@@ -662,7 +660,7 @@ namespace BurgerIdle
                     return true;
                 }
             }
-            return retVal;
+            return false;
         }
 
         /// <summary>
