@@ -877,7 +877,7 @@ namespace BurgerIdle
             SetBoolValue(key, true);
         }
 
-        public bool CanUnlcokByAdFlag(int sceneId)
+        public bool CanUnlockByAdFlag(int sceneId)
         {
             string key = $"KnowCanUnlockByAd_{sceneId}";
             return GetBoolValue(key);

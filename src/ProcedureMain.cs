@@ -583,7 +583,7 @@ namespace BurgerIdle
                 if (levels.Contains(row.Id))
                     continue;
 
-                if (playerLevel >= row.AdUnlockLevel && !GameEntry.PersistentData.CanUnlcokByAdFlag(row.Id))
+                if (playerLevel >= row.AdUnlockLevel && !GameEntry.PersistentData.CanUnlockByAdFlag(row.Id))
                 {
                     list.Add(row.Id);
                 }

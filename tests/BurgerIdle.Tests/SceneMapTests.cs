@@ -69,7 +69,7 @@ namespace BurgerIdle.Tests
             StartWith(p => p.SetPlayerLevel(5));
             OpenMap();
             Assert.True(GameEntry.PersistentData.CanUnlockByDiamondFlag(2));
-            Assert.True(GameEntry.PersistentData.CanUnlcokByAdFlag(2));
+            Assert.True(GameEntry.PersistentData.CanUnlockByAdFlag(2));
         }
 
         [Fact]
