@@ -368,16 +368,16 @@ namespace BurgerIdle
         }
 
         private const string kHamburgCountInLevelFormat = "HamburgCountInLevel_{0}";
-        private const string kLevePointsFormat = "Level_{0}_Points";
+        private const string kLevelPointsFormat = "Level_{0}_Points";
         public int GetLevelPoints(int levelId)
         {
-            string key = string.Format(kLevePointsFormat, levelId);
+            string key = string.Format(kLevelPointsFormat, levelId);
             return GetIntValue(key, 0);
         }
 
         public void SetLevelPoints(int levelId, int points)
         {
-            string key = string.Format(kLevePointsFormat, levelId);
+            string key = string.Format(kLevelPointsFormat, levelId);
             SetIntValue(key, points);
         }
 
@@ -412,7 +412,7 @@ namespace BurgerIdle
 
         private const string kDecorationInLevelFormat = "Decoration_{0}_InLevel_{1}";
         private const string kUsedDecorationFormat = "UsedDecoration_{0}";
-        private const string kDecorationForamt = "Decoration_{0}";
+        private const string kDecorationFormat = "Decoration_{0}";
         /// <summary>
         /// This always returns 10101. SetUsedConveyorId writes a key that this getter never reads.
         /// </summary>
@@ -426,13 +426,13 @@ namespace BurgerIdle
         }
         public bool GetDecorationLockState(int decorationId, bool defaultValue = true)
         {
-            string key = string.Format(kDecorationForamt, decorationId);
+            string key = string.Format(kDecorationFormat, decorationId);
             return GetBoolValue(key, defaultValue);
         }
 
-        public void SetDecorationLockState(int materialId, bool value)
+        public void SetDecorationLockState(int decorationId, bool value)
         {
-            string key = string.Format(kDecorationForamt, materialId);
+            string key = string.Format(kDecorationFormat, decorationId);
             SetBoolValue(key, value);
         }
 
