@@ -154,7 +154,7 @@ namespace BurgerIdle
                     return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
-                    return 1.0f; ;
+                    return 1.0f;
             }
             else
             {
@@ -183,7 +183,7 @@ namespace BurgerIdle
                     return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
-                    return 0.1f; ;
+                    return 0.1f;
             }
             else
             {

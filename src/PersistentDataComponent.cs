@@ -221,7 +221,7 @@ namespace BurgerIdle
             List<int> levelList = new List<int>();
             foreach (var id in levelIds)
             {
-                if (firstLevelId == id) { levelList.Add(id); ; continue; }
+                if (firstLevelId == id) { levelList.Add(id); continue; }
                 bool isLock = GetLevelLockState(id);
                 if (!isLock)
                     levelList.Add(id);
@@ -344,7 +344,7 @@ namespace BurgerIdle
         {
             // If nothing has been saved yet, the current count used for the difference comes from
             // the default above.
-            BigInteger gap = (long)(count - GetDiamondCount());
+            BigInteger gap = count - GetDiamondCount();
             if (gap > 0)
             {
                 AchievementSystemEvent eventArgs = ReferencePool.Acquire<AchievementSystemEvent>();
