@@ -137,7 +137,7 @@ namespace BurgerIdle
             new Dictionary<int, DRScene>();
         }
 
-        public DRScene PreviousSceneId()
+        public DRScene PreviousScene()
         {
             // Returns the row with the nearest lower Id, so Ids need not be contiguous; the lowest
             // scene gets null. The whole table is sorted on every call.
@@ -145,7 +145,7 @@ namespace BurgerIdle
                 .GetAllDataRows().OrderBy(p => p.Id).LastOrDefault(p => p.Id < Id);
         }
         
-        public DRScene NextSceneId()
+        public DRScene NextScene()
         {
             // Returns the row with the nearest higher Id; the last scene gets null.
             return GameEntry.DataTable.GetDataTable<DRScene>()
