@@ -102,8 +102,8 @@ namespace BurgerIdle
            // "30,20,10" and player level 6 give index 1, which returns 20. The list needs at least
            // Level - DiamondUnlockLevel comma-separated integers.
            var unlockLevel = playerLevel - DiamondUnlockLevel;
-           var tmp = DiamondUnlockCost.Split(',');
-           return int.Parse(tmp[unlockLevel]);
+           var costs = DiamondUnlockCost.Split(',');
+           return int.Parse(costs[unlockLevel]);
         }
 
         #endregion Custom Props

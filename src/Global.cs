@@ -257,10 +257,10 @@ namespace BurgerIdle
         /// <returns></returns>
         public static int StarCount(int sceneId)
         {
-            var bundries = GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == sceneId&&p.IsAdvBurger == 0);
+            var drBurgers = GameEntry.DataTable.GetDataTable<DRBurger>().GetDataRows(p => p.SceneId == sceneId&&p.IsAdvBurger == 0);
             int cnt = 0;
             int tableIndex = 0;
-            foreach (var br in bundries)
+            foreach (var br in drBurgers)
             {
                 // Stations unlock in order, so the first locked one ends the count.
                 if (!GameEntry.PersistentData.WorkStationIsUnlock(tableIndex,sceneId))
