@@ -233,22 +233,22 @@ namespace BurgerIdle
         //传送带间距
         public static float BurgerGap()
         {
-            var speed = 25.0f;
+            var spacing = 25.0f;
             var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Conveyer_Spacing");
             if (dr != null)
             {
-                speed = float.Parse(dr.Value, CultureInfo.InvariantCulture);
+                spacing = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
 
             var level = GameEntry.PersistentData.GetSpeedLevel(0);
 
-            var speedFactor = 10.0f;
+            var spacingFactor = 10.0f;
             if (level == 0)
             {
                 dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Speed_Spacing");
                 if (dr != null)
                 {
-                    speedFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
+                    spacingFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -257,13 +257,13 @@ namespace BurgerIdle
                 var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
                 if (dr2 != null)
                 {
-                    speedFactor = dr2.BurgerSpaceFactor;
+                    spacingFactor = dr2.BurgerSpaceFactor;
                 }
             }
 
 
             // The base spacing times the factor. With both defaults, 25 × 10 gives 250.
-            return speed* speedFactor;
+            return spacing* spacingFactor;
         }
 
 
