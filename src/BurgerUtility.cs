@@ -69,7 +69,7 @@ namespace BurgerIdle
         }
 
         //离线收益
-        public static BigInteger GetDeactiveRewardCoinCount(int interval)
+        public static BigInteger GetOfflineRewardCoinCount(int interval)
         {
             int extraFactor = 1;
             var timeF = GameEntry.PersistentData.GetEarningData();

@@ -233,7 +233,7 @@ namespace BurgerIdle
             // The form opens at most once, because the flag is only set here.
             if (!OfflineFormShown)
             {
-                var count = BurgerUtility.GetDeactiveRewardCoinCount(interval);
+                var count = BurgerUtility.GetOfflineRewardCoinCount(interval);
                 if (count > 0)
                 {
                     GameEntry.UI.OpenUIForm(UIFormId.OfflineEarning, count);

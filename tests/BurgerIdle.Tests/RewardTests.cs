@@ -101,7 +101,7 @@ namespace BurgerIdle.Tests
             GameRun.StartToMain(Save("int Player_Level " + level, extra));
             PlayerPrefs.SetString("EarningSetTime", DateTime.Now.ToString(Stamp));
 
-            Assert.Equal(coins, (Numeric)BurgerUtility.GetDeactiveRewardCoinCount(seconds));
+            Assert.Equal(coins, (Numeric)BurgerUtility.GetOfflineRewardCoinCount(seconds));
         }
 
         [Fact]
