@@ -158,10 +158,10 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                 // Upgraded prices are looked up per scene and level; with no matching row the
                 // result falls back to 1.
-                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == SceneId));
+                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == sceneId));
                 if (dr != null)
                     return dr.PriceFactor;
             }
@@ -187,8 +187,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == SceneId));
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == sceneId));
                 if (dr != null)
                     return dr.GoldenBurger;
             }
@@ -219,8 +219,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     speedFactor = dr2.ConveyorSpeedFactor;
@@ -253,8 +253,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     spacingFactor = dr2.BurgerSpaceFactor;
@@ -283,8 +283,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     Ratio = dr2.IdleCustomerFactor;
@@ -314,9 +314,9 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
 
-                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     Number = dr2.CustomerSpace;
