@@ -2000,15 +2000,15 @@ namespace BurgerIdle
                 // upgrade.
                 if (flag == 0)
                 {
-                    sdkManager.IAdSouarce.source = "levelup";
+                    sdkManager.IntAdSource.source = "levelup";
                 }
                 else if (flag == 1)
                 {
-                    sdkManager.IAdSouarce.source = "burgerLevelup";
+                    sdkManager.IntAdSource.source = "burgerLevelup";
                 }
                 else
                 {
-                    sdkManager.IAdSouarce.source = "sceneUpgrade";
+                    sdkManager.IntAdSource.source = "sceneUpgrade";
                 }
                 sdkManager.SendEvent(SDKStatisticsEventType.InterstAd);
             }

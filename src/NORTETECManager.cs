@@ -49,7 +49,7 @@ namespace BurgerIdle
         public PlayTime PlayTimeObj { get; set; }
         public PlayDay PlayDayObj { get; set; }
         public RewardAdSource RAdSource { get; set; }
-        public InterstAdSource IAdSouarce { get; set; }
+        public InterstAdSource IntAdSource { get; set; }
 
         public OfflineReward OfflineReward { get; set; }
         public SceneUnlock SceneUnlock { get; set; }
@@ -104,9 +104,9 @@ namespace BurgerIdle
                 RAdSource = new RewardAdSource();
             }
 
-            if (IAdSouarce == null)
+            if (IntAdSource == null)
             {
-                IAdSouarce = new InterstAdSource();
+                IntAdSource = new InterstAdSource();
             }
 
             if (PlayerLevelupObj == null)
@@ -305,7 +305,7 @@ namespace BurgerIdle
 
         public Pair<string, string> GetInterstitialAdSourceParams()
         {
-            return new Pair<string, string>("active_interstitial", JsonUtility.ToJson(IAdSouarce));
+            return new Pair<string, string>("active_interstitial", JsonUtility.ToJson(IntAdSource));
         }
 
         public Pair<string, string> GetRewardAdParams()
