@@ -368,7 +368,7 @@ namespace BurgerIdle
             return new Pair<string, string>("Task", JsonUtility.ToJson(Task));
         }
 
-        public Pair<string, string> GetBurgerMaxRewardParams() 
+        public Pair<string, string> GetTreasureRewardParams() 
         {
             return new Pair<string, string>("TreasureReward", JsonUtility.ToJson(TreasureReward));
         }
@@ -485,7 +485,7 @@ namespace BurgerIdle
                     p = GetTaskParams();
                     break;
                 case SDKStatisticsEventType.TreasureReward:
-                    p = GetBurgerMaxRewardParams();
+                    p = GetTreasureRewardParams();
                     break;
                 case SDKStatisticsEventType.NewGift:
                     p = GetNewGiftParams();
