@@ -269,8 +269,7 @@ namespace BurgerIdle
 
         public Pair<string, string> GetWorkCompleteParams()
         {
-            string json = JsonUtility.ToJson(WorkCompleteObj);
-            return new Pair<string, string>("work_complete", json);
+            return new Pair<string, string>("work_complete", JsonUtility.ToJson(WorkCompleteObj));
         }
 
         public Pair<string, string> GetBurgerUnlockParams()
@@ -624,10 +623,10 @@ namespace BurgerIdle
         // interval: 从后台回到前台的时间间隔，单位s
         public void BackgroundBonus(string interval)
         {
-            int _this_interval = int.Parse(interval);
-            if(_this_interval > 0)
+            int seconds = int.Parse(interval);
+            if(seconds > 0)
             {
-                Global.CheckOfflineReward(_this_interval);
+                Global.CheckOfflineReward(seconds);
             }
         }
     }
