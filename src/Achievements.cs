@@ -260,7 +260,7 @@ namespace BurgerIdle
         /// </summary>
         private int _CheckAchievementLevel(AchievementType type)
         {
-            var serverAchievement = _Achievements[type];
+            var achievement = _Achievements[type];
             var achievementDr = GameEntry.DataTable.GetDataTable<DRAcheive> ().GetDataRow (_GetAchievementTableId (type));
             // Target type 1 uses the table's target list; any other type uses the fixed thresholds
             // in the switch below.
@@ -270,7 +270,7 @@ namespace BurgerIdle
                 for (var i = 0; i < achievementDr.AchievementTargets.Length; i++)
                 {
                     var target = achievementDr.AchievementTargets[i];
-                    if (serverAchievement.Count () >= target)
+                    if (achievement.Count () >= target)
                     {
                         level++;
                     }
@@ -284,14 +284,14 @@ namespace BurgerIdle
                 case AchievementType.TotalPassGuideCount:
                     // Guide passes when the count reaches the number of GuideStepEnum names.
                     var names = System.Enum.GetNames (typeof (GuideStepEnum));
-                    if (serverAchievement.Count () >= names.Length)
+                    if (achievement.Count () >= names.Length)
                     {
                         return 1;
                     }
 
                     break;
                 case AchievementType.TotalGermanFlagClickCount:
-                    if (serverAchievement.Count () >= 5)
+                    if (achievement.Count () >= 5)
                     {
                         return 1;
                     }
@@ -305,21 +305,21 @@ namespace BurgerIdle
                 case AchievementType.TotalPassScene6Count:
                 case AchievementType.TotalPassScene7Count:
                 case AchievementType.TotalPassScene8Count:
-                    if (serverAchievement.Count () >= 1)
+                    if (achievement.Count () >= 1)
                     {
                         return 1;
                     }
 
                     break;
                 case AchievementType.TotalGetFreshCount:
-                    if (serverAchievement.Count () >= 1)
+                    if (achievement.Count () >= 1)
                     {
                         return 1;
                     }
 
                     break;
                 case AchievementType.TotalPassAllAchievementCount:
-                    if (serverAchievement.Count () >= 1)
+                    if (achievement.Count () >= 1)
                     {
                         return 1;
                     }
