@@ -98,18 +98,18 @@ namespace BurgerIdle
             
             // Each list column is comma-separated; one empty cell yields a one-element array and
             // int.Parse then throws on the empty string.
-            string[] typeTexts = dataDatas[index++].Split(',');
-            TrophyTypes = new int[typeTexts.Length];
-            for (int i = 0; i < typeTexts.Length; i++)
+            string[] texts = dataDatas[index++].Split(',');
+            TrophyTypes = new int[texts.Length];
+            for (int i = 0; i < texts.Length; i++)
             {
-                TrophyTypes[i] = int.Parse(typeTexts[i]);
+                TrophyTypes[i] = int.Parse(texts[i]);
             }
             
-            typeTexts = dataDatas[index++].Split(',');
-            TrophyIcons = new string[typeTexts.Length];
-            for (int i = 0; i < typeTexts.Length; i++)
+            texts = dataDatas[index++].Split(',');
+            TrophyIcons = new string[texts.Length];
+            for (int i = 0; i < texts.Length; i++)
             {
-                TrophyIcons[i] = typeTexts[i];
+                TrophyIcons[i] = texts[i];
             }
             
             AchievementDes = dataDatas[index++];
@@ -118,11 +118,11 @@ namespace BurgerIdle
             
             // Targets are parsed as BigInteger from text so values beyond the range of long can be
             // written in the table.
-            typeTexts = dataDatas[index++].Split(',');
-            AchievementTargets = new BigInteger[typeTexts.Length];
-            for (int i = 0; i < typeTexts.Length; i++)
+            texts = dataDatas[index++].Split(',');
+            AchievementTargets = new BigInteger[texts.Length];
+            for (int i = 0; i < texts.Length; i++)
             {
-                AchievementTargets[i] = new BigInteger(typeTexts[i]);
+                AchievementTargets[i] = new BigInteger(texts[i]);
             }
 
             AchievementTargetType = int.Parse(dataDatas[index++]);
@@ -130,11 +130,11 @@ namespace BurgerIdle
             
             // Reward counts are kept as a separate list from the targets; nothing here checks that
             // the two lists have the same length.
-            typeTexts = dataDatas[index++].Split(',');
-            AchievementRewardCounts = new BigInteger[typeTexts.Length];
-            for (int i = 0; i < typeTexts.Length; i++)
+            texts = dataDatas[index++].Split(',');
+            AchievementRewardCounts = new BigInteger[texts.Length];
+            for (int i = 0; i < texts.Length; i++)
             {
-                AchievementRewardCounts[i] = new BigInteger(typeTexts[i]);
+                AchievementRewardCounts[i] = new BigInteger(texts[i]);
             }
             
             // Only the exact value 1 enables the row; 0, 2 or any other number leaves it disabled.
