@@ -69,7 +69,7 @@ namespace BurgerIdle
         }
 
         //离线收益
-        public static BigInteger GetDeactiveRewardCoinCount(int interval)
+        public static BigInteger GetOfflineRewardCoinCount(int interval)
         {
             int extraFactor = 1;
             var timeF = GameEntry.PersistentData.GetEarningData();
@@ -154,14 +154,14 @@ namespace BurgerIdle
                     return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
-                    return 1.0f; ;
+                    return 1.0f;
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                 // Upgraded prices are looked up per scene and level; with no matching row the
                 // result falls back to 1.
-                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == SceneId));
+                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == sceneId));
                 if (dr != null)
                     return dr.PriceFactor;
             }
@@ -183,12 +183,12 @@ namespace BurgerIdle
                     return float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
                 else
-                    return 0.1f; ;
+                    return 0.1f;
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == SceneId));
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>().GetDataRow(p => (p.Level == level) && (p.SceneId == sceneId));
                 if (dr != null)
                     return dr.GoldenBurger;
             }
@@ -219,8 +219,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     speedFactor = dr2.ConveyorSpeedFactor;
@@ -233,37 +233,37 @@ namespace BurgerIdle
         //传送带间距
         public static float BurgerGap()
         {
-            var speed = 25.0f;
+            var spacing = 25.0f;
             var dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Conveyer_Spacing");
             if (dr != null)
             {
-                speed = float.Parse(dr.Value, CultureInfo.InvariantCulture);
+                spacing = float.Parse(dr.Value, CultureInfo.InvariantCulture);
             }
 
             var level = GameEntry.PersistentData.GetSpeedLevel(0);
 
-            var speedFactor = 10.0f;
+            var spacingFactor = 10.0f;
             if (level == 0)
             {
                 dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Defalut_Speed_Spacing");
                 if (dr != null)
                 {
-                    speedFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
+                    spacingFactor = float.Parse(dr.Value, CultureInfo.InvariantCulture);
                 }
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
-                    speedFactor = dr2.BurgerSpaceFactor;
+                    spacingFactor = dr2.BurgerSpaceFactor;
                 }
             }
 
 
             // The base spacing times the factor. With both defaults, 25 × 10 gives 250.
-            return speed* speedFactor;
+            return spacing* spacingFactor;
         }
 
 
@@ -283,8 +283,8 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
-                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     Ratio = dr2.IdleCustomerFactor;
@@ -314,9 +314,9 @@ namespace BurgerIdle
             }
             else
             {
-                var SceneId = GameEntry.PersistentData.GetCurrentLevel();
+                var sceneId = GameEntry.PersistentData.GetCurrentLevel();
 
-                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == SceneId && p.Level == level);
+                var dr2 = GameEntry.DataTable.GetDataTable<DRCustomerUpgrade>().GetDataRow(p => p.SceneId == sceneId && p.Level == level);
                 if (dr2 != null)
                 {
                     Number = dr2.CustomerSpace;

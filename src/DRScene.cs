@@ -102,8 +102,8 @@ namespace BurgerIdle
            // "30,20,10" and player level 6 give index 1, which returns 20. The list needs at least
            // Level - DiamondUnlockLevel comma-separated integers.
            var unlockLevel = playerLevel - DiamondUnlockLevel;
-           var tmp = DiamondUnlockCost.Split(',');
-           return int.Parse(tmp[unlockLevel]);
+           var costs = DiamondUnlockCost.Split(',');
+           return int.Parse(costs[unlockLevel]);
         }
 
         #endregion Custom Props
@@ -137,7 +137,7 @@ namespace BurgerIdle
             new Dictionary<int, DRScene>();
         }
 
-        public DRScene PreviousSceneId()
+        public DRScene PreviousScene()
         {
             // Returns the row with the nearest lower Id, so Ids need not be contiguous; the lowest
             // scene gets null. The whole table is sorted on every call.
@@ -145,7 +145,7 @@ namespace BurgerIdle
                 .GetAllDataRows().OrderBy(p => p.Id).LastOrDefault(p => p.Id < Id);
         }
         
-        public DRScene NextSceneId()
+        public DRScene NextScene()
         {
             // Returns the row with the nearest higher Id; the last scene gets null.
             return GameEntry.DataTable.GetDataTable<DRScene>()

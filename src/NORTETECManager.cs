@@ -49,7 +49,7 @@ namespace BurgerIdle
         public PlayTime PlayTimeObj { get; set; }
         public PlayDay PlayDayObj { get; set; }
         public RewardAdSource RAdSource { get; set; }
-        public InterstAdSource IAdSouarce { get; set; }
+        public InterstAdSource IntAdSource { get; set; }
 
         public OfflineReward OfflineReward { get; set; }
         public SceneUnlock SceneUnlock { get; set; }
@@ -104,9 +104,9 @@ namespace BurgerIdle
                 RAdSource = new RewardAdSource();
             }
 
-            if (IAdSouarce == null)
+            if (IntAdSource == null)
             {
-                IAdSouarce = new InterstAdSource();
+                IntAdSource = new InterstAdSource();
             }
 
             if (PlayerLevelupObj == null)
@@ -269,8 +269,7 @@ namespace BurgerIdle
 
         public Pair<string, string> GetWorkCompleteParams()
         {
-            string json = JsonUtility.ToJson(WorkCompleteObj);
-            return new Pair<string, string>("work_complete", json);
+            return new Pair<string, string>("work_complete", JsonUtility.ToJson(WorkCompleteObj));
         }
 
         public Pair<string, string> GetBurgerUnlockParams()
@@ -305,7 +304,7 @@ namespace BurgerIdle
 
         public Pair<string, string> GetInterstitialAdSourceParams()
         {
-            return new Pair<string, string>("active_interstitial", JsonUtility.ToJson(IAdSouarce));
+            return new Pair<string, string>("active_interstitial", JsonUtility.ToJson(IntAdSource));
         }
 
         public Pair<string, string> GetRewardAdParams()
@@ -368,7 +367,7 @@ namespace BurgerIdle
             return new Pair<string, string>("Task", JsonUtility.ToJson(Task));
         }
 
-        public Pair<string, string> GetBurgerMaxRewardParams() 
+        public Pair<string, string> GetTreasureRewardParams() 
         {
             return new Pair<string, string>("TreasureReward", JsonUtility.ToJson(TreasureReward));
         }
@@ -485,7 +484,7 @@ namespace BurgerIdle
                     p = GetTaskParams();
                     break;
                 case SDKStatisticsEventType.TreasureReward:
-                    p = GetBurgerMaxRewardParams();
+                    p = GetTreasureRewardParams();
                     break;
                 case SDKStatisticsEventType.NewGift:
                     p = GetNewGiftParams();
@@ -624,10 +623,10 @@ namespace BurgerIdle
         // interval: 从后台回到前台的时间间隔，单位s
         public void BackgroundBonus(string interval)
         {
-            int _this_interval = int.Parse(interval);
-            if(_this_interval > 0)
+            int seconds = int.Parse(interval);
+            if(seconds > 0)
             {
-                Global.CheckOfflineReward(_this_interval);
+                Global.CheckOfflineReward(seconds);
             }
         }
     }
