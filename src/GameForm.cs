@@ -19,7 +19,7 @@ namespace BurgerIdle
     /// <summary>
     /// 游戏主界面。
     /// </summary>
-    public class GameForm : IPxLayout, IAdSource
+    public class GameForm : PxLayoutForm, IAdSource
     {
         [SerializeField]
         private Image ImgTopPanel;

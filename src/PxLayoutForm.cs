@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace BurgerIdle
 {
-    public class IPxLayout : UGuiForm
+    public class PxLayoutForm : UGuiForm
     {
         private bool offsetChanged = false;
 
