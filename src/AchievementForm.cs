@@ -66,7 +66,7 @@ namespace BurgerIdle
             BurgerButton.onClick.RemoveAllListeners();
             BurgerButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 // The click sound still plays when the current tab is pressed, but the list is not
                 // rebuilt.
                 if (_MenuIndex == 1)
@@ -79,7 +79,7 @@ namespace BurgerIdle
             IncomeButton.onClick.RemoveAllListeners();
             IncomeButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 if (_MenuIndex == 2)
                 {
                     return;
@@ -90,7 +90,7 @@ namespace BurgerIdle
             ChallengeButton.onClick.RemoveAllListeners();
             ChallengeButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 if (_MenuIndex == 3)
                 {
                     return;

@@ -77,7 +77,7 @@ namespace BurgerIdle
             AchievementUnLockButton.onClick.AddListener(() =>
             {
                 AchievementUnLockAnimation.DOPlay();
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 Achievement achievement = AchievementInstance.Instance.GetAchievement(_AchievementType);
                 // The reward is read before UpdateAchievement so that it matches the level being
                 // claimed. The level is checked against the last level after the update.

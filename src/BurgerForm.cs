@@ -130,7 +130,7 @@ namespace BurgerIdle
                 SendToGuideSystemEvent et = ReferencePool.Acquire<SendToGuideSystemEvent>();
                 et.Type = GuideEventType.BurgerFormClose;
                 GameEntry.Event.Fire(this, et);
-                GameEntry.Sound.PlaySound(5);
+                GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
                 // The Shadow_Out tween is never played here, only given a completion callback.
                 // Close is therefore expected to follow from the Frame_Out tween driving it.
                 var closeAnimation = GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_Out");
@@ -340,7 +340,7 @@ namespace BurgerIdle
             {
                 if (buttonClicked)
                 {
-                    PlaySound(3);
+                    PlaySound(Constant.Sound.MakingTimeChanged);
                 }
                 LevelSlider.value = 1f;
                 LevelText.text = LocalizeFormatHelper.FormatValue(levelFormat, burgerLevel);
@@ -382,7 +382,7 @@ namespace BurgerIdle
                     // that reaches a star lands on that star's index.
                     if (buttonClicked && burgerLevel - ss[currentStarIndex] == 0)
                     {
-                        PlaySound(3);
+                        PlaySound(Constant.Sound.MakingTimeChanged);
                         var upImg = LevelSlider.transform.parent.Find("Image_Upgrade").gameObject;
                         var animation = upImg.GetComponent<DOTweenAnimation>();
                         animation.DORestartById("Upgrade_ColorChange");
@@ -422,7 +422,7 @@ namespace BurgerIdle
                         ButtonLevelUp.onClick.AddListener(() =>
                         {
 
-                            GameEntry.Sound.PlaySound(5);
+                            GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
 
                             preLevel = GameEntry.PersistentData.GetBurgerLevel(mBurger.Id);
                             coins = GameEntry.PersistentData.GetCoinCount();
@@ -632,7 +632,7 @@ namespace BurgerIdle
         {
             yield return new WaitForSeconds(0.8f);
             UnlockMat(mi, item, isLock, i);
-            PlaySound(4);
+            PlaySound(Constant.Sound.MaterialUnlock);
             var anims = mi.GetComponents<DOTweenAnimation>();
             var anim = anims.FirstOrDefault(p => p.id == "Unlock");
             anim.DORestartById("Unlock");

@@ -801,7 +801,7 @@ namespace BurgerIdle
             int orgDiamond = GameEntry.PersistentData.GetDiamondCount();
             if (diff > 0)
             {
-                PlaySound(1);
+                PlaySound(Constant.Sound.GotDiamond);
             }
 
             // The display animates from the old value while persistence is written at once, so the
@@ -854,7 +854,7 @@ namespace BurgerIdle
             but.onClick.RemoveAllListeners();
             but.onClick.AddListener(() =>
                                     {
-                                        SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                         int currentPlayerLv = GameEntry.PersistentData.GetPlayerLevel();
                                         // The player level is capped at 200. Levelling up resets
                                         // the score to 0 and switches back from the button to the
@@ -889,7 +889,7 @@ namespace BurgerIdle
             RightAdButton.onClick.RemoveAllListeners();
             RightAdButton.onClick.AddListener(() =>
                                               {
-                                                  SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                  SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                   // Clicking hides the ad and clears the schedule
                                                   // before the video plays. The reward comes later
                                                   // through IAdSource.AdEvent.
@@ -903,14 +903,14 @@ namespace BurgerIdle
             SwitchSceneButton.onClick.RemoveAllListeners();
             SwitchSceneButton.onClick.AddListener(() =>
                                                   {
-                                                      SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                      SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                       GameEntry.UI.OpenUIForm(UIFormId.SwitchScene);
                                                   });
 
             ShopButton.onClick.RemoveAllListeners();
             ShopButton.onClick.AddListener(() =>
                                            {
-                                               SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                               SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                GameEntry.UI.OpenUIForm(UIFormId.ShopForm);
                                            });
 
@@ -921,7 +921,7 @@ namespace BurgerIdle
             SettingButton.onClick.RemoveAllListeners();
             SettingButton.onClick.AddListener(() =>
                                               {
-                                                  SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                  SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                   GameEntry.UI.OpenUIForm(UIFormId.SettingForm);
                                               });
             TaskButton.onClick.RemoveAllListeners();
@@ -1112,7 +1112,7 @@ namespace BurgerIdle
             CustomerButton.onClick.RemoveAllListeners();
             CustomerButton.onClick.AddListener(() =>
                                                {
-                                                   SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                   SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                    // Upgrade levels start at 0. Level n+1's table row
                                                    // holds the price of the next purchase. A missing
                                                    // row means maxed, and the click does nothing.
@@ -1185,7 +1185,7 @@ namespace BurgerIdle
                     var sliderFiller = CustomerUpgradeSlider.transform.Find("Image_Upgrade").gameObject;
                     var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                     anim.DORestartById("Color_In");
-                    SoundExtension.PlaySound(GameEntry.Sound, 9);
+                    SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                 }
 
                 string fmt = LocalizeFormatHelper.GetLocalizedString(customerFrequencyFormat);
@@ -1210,7 +1210,7 @@ namespace BurgerIdle
                 panelMax.gameObject.SetActive(true);
                 if (clickedButton)
                 {
-                    SoundExtension.PlaySound(GameEntry.Sound, 9);
+                    SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                 }
             }
         }
@@ -1221,7 +1221,7 @@ namespace BurgerIdle
             SpeedUpgradeButton.onClick.RemoveAllListeners();
             SpeedUpgradeButton.onClick.AddListener(() =>
                                                    {
-                                                       SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                       SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                        var level = GameEntry.PersistentData.GetSpeedLevel(0);
                                                        var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                                                        var speedUpgrade = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>()
@@ -1311,7 +1311,7 @@ namespace BurgerIdle
                         var sliderFiller = SpacingSlider.transform.Find("Image_Upgrade").gameObject;
                         var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                         anim.DORestartById("Color_In");
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
 
                     SpeedFactorText.text = $"x{speedUpgrade.ConveyorSpeedFactor:F1}";
@@ -1334,7 +1334,7 @@ namespace BurgerIdle
                     panelMax.gameObject.SetActive(true);
                     if (buttonClicked)
                     {
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
                 }
             }
@@ -1346,7 +1346,7 @@ namespace BurgerIdle
             PriceUpgradeButton.onClick.RemoveAllListeners();
             PriceUpgradeButton.onClick.AddListener(() =>
                                                    {
-                                                       SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                       SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                        var level = GameEntry.PersistentData.GetBurgerPriceLevel(0);
                                                        var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                                                        var priceUpgrade = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>()
@@ -1504,7 +1504,7 @@ namespace BurgerIdle
                         var sliderFiller = GoldenFactorSlider.transform.Find("Image_Upgrade").gameObject;
                         var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                         anim.DORestartById("Color_In");
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
 
                     BurgerPriceFactorText.text = $"x{priceUpgrade.PriceFactor:F1}";
@@ -1525,7 +1525,7 @@ namespace BurgerIdle
                     panelMax.gameObject.SetActive(true);
                     if (buttonClicked)
                     {
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
                 }
             }

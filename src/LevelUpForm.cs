@@ -46,7 +46,7 @@ namespace BurgerIdle
         protected override void OnOpen(object userData)
         {
             base.OnOpen(userData);
-            PlaySound(8);
+            PlaySound(Constant.Sound.LevelUp);
 
             DOTweenAnimation[] animations = GetComponentsInChildren<DOTweenAnimation>();
             DOTweenAnimation shadowIn = animations.FirstOrDefault(p => p.id == "Shadow_In");
@@ -80,7 +80,7 @@ namespace BurgerIdle
             AdButton.onClick.RemoveAllListeners();
             AdButton.onClick.AddListener(() =>
             {
-                GameEntry.Sound.PlaySound(5);
+                GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
 
                 NORTETECManager manager = Global.SDKManager.GetComponent<NORTETECManager>();
                 manager.ShowRewardVideo(this, AdType.LevelUp);
@@ -94,10 +94,10 @@ namespace BurgerIdle
             CloseButton.onClick.RemoveAllListeners();
             CloseButton.onClick.AddListener(() =>
             {
-                GameEntry.Sound.PlaySound(5);
+                GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
                 
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
                 // Close pays the plain reward once; the ad path pays in AdEvent instead, so the
                 // two never both credit for one open.
                 GameEntry.PersistentData.SetCoinCount(count + playerLevel.Reward);
@@ -224,7 +224,7 @@ namespace BurgerIdle
 			{
                 int fac = MultipleFac();
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
                 GameEntry.PersistentData.SetCoinCount(reward * fac + count);
                 SendEvent(true);
 

@@ -54,7 +54,7 @@ namespace BurgerIdle
             AdButton.onClick.RemoveAllListeners();
             AdButton.onClick.AddListener(() =>
             {
-                GameEntry.Sound.PlaySound(5);
+                GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
 
                 NORTETECManager manager = Global.SDKManager.GetComponent<NORTETECManager>();
 
@@ -68,12 +68,12 @@ namespace BurgerIdle
             CloseButton.onClick.RemoveAllListeners();
             CloseButton.onClick.AddListener(() =>
             {
-                GameEntry.Sound.PlaySound(5);
+                GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
 
                 DRParam r = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Offline");
                 int fac = r != null ? int.Parse(r.Value) : times;
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
                 GameEntry.PersistentData.SetCoinCount(coins + count);
                 SendEvent();
                 AnimationClose();
@@ -169,7 +169,7 @@ namespace BurgerIdle
             if (played && adType == AdType.Offline)
             {
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
                 // Pays coins * times in place of the base payout; for example 2500 coins with
                 // factor 3 adds 7500.
                 GameEntry.PersistentData.SetCoinCount(coins * times + count);

@@ -33,7 +33,7 @@ namespace BurgerIdle
 
         private void Answer()
         {
-            SoundExtension.PlaySound(GameEntry.Sound, 5);
+            SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
             GameEntry.PersistentData.SetReviewFlag(true);
             Close();
         }

@@ -49,7 +49,7 @@ namespace BurgerIdle
             GameEntry.PersistentData.SetCoinCount(orgCoin + diff);
             if (diff > 0)
             {
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
             }
 
             PlayEffect();
@@ -63,7 +63,7 @@ namespace BurgerIdle
             GameEntry.PersistentData.SetDiamondCount(orgDiamond + diff);
             if (diff > 0)
             {
-                PlaySound(1);
+                PlaySound(Constant.Sound.GotDiamond);
             }
 
             PlayEffect();

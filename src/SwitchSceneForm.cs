@@ -29,7 +29,7 @@ namespace BurgerIdle
             CloseButton.onClick.RemoveAllListeners();
             CloseButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                 Close();
             });
 

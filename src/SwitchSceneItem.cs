@@ -228,7 +228,7 @@ namespace BurgerIdle
                 GoldenBoxButton.transform.parent.gameObject.SetActive(false);
                 GoldenBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -243,7 +243,7 @@ namespace BurgerIdle
                 SilverBoxButton.transform.parent.gameObject.SetActive(false);
                 SilverBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -256,7 +256,7 @@ namespace BurgerIdle
                 CopperBoxButton.transform.parent.gameObject.SetActive(false);
                 CopperBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -522,7 +522,7 @@ namespace BurgerIdle
             ItemButton.onClick.RemoveAllListeners();
             ItemButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 // mScene is null until SetData runs. A locked scene ignores taps, even if the
                 // button was left interactable.
@@ -540,7 +540,7 @@ namespace BurgerIdle
             // deduction, and the card unlocks itself visually right after firing the event.
             unlockByCoinButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 BigInteger coinCount = GameEntry.PersistentData.GetCoinCount();
                 if (coinCount >= mScene.Price)
                 {
@@ -562,7 +562,7 @@ namespace BurgerIdle
             unlockByDiamondButton.onClick.RemoveAllListeners();
             unlockByDiamondButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 int diamondCount = GameEntry.PersistentData.GetDiamondCount();
                 int needCostDiamond = mScene.UnlockDiamondCount();
@@ -587,7 +587,7 @@ namespace BurgerIdle
             unlockByAd.onClick.RemoveAllListeners();
             unlockByAd.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 int count = GameEntry.PersistentData.GetWatchUnlockAdCount(mScene.Id);
                 // Once the required number of ads is reached, further taps do not start another

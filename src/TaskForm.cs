@@ -28,7 +28,7 @@ namespace BurgerIdle
             CloseButton.onClick.RemoveAllListeners();
             CloseButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
                 guideEvent.Type = GuideEventType.TaskFormClose;
                 GameEntry.Event.Fire(this, guideEvent);

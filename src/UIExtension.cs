@@ -166,7 +166,7 @@ namespace BurgerIdle
         public static int? OpenUIForm(this UIComponent uiComponent, UIFormId uiFormId, object userData = null)
         {
             // Only the enum overload plays sound 6; the int overload opens silently.
-            GameEntry.Sound.PlaySound(6);
+            GameEntry.Sound.PlaySound(Constant.Sound.FormOpen);
             return OpenUIForm(uiComponent, (int) uiFormId, userData);
         }
 
