@@ -308,7 +308,7 @@ namespace BurgerIdle
                 {
                     // GotBoxReward ids are 1 copper, 2 silver, 3 golden, matching the thresholds
                     // above.
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(3, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Golden, mScene.Id);
                     GoldenBoxButton.interactable = !gotReward;
                     if (!gotReward)
                     {
@@ -320,7 +320,7 @@ namespace BurgerIdle
                     GoldenBoxOpen.SetActive(gotReward);
                     GoldenBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(2, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = SilverBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL2");
@@ -330,7 +330,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(gotReward);
                     SilverBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
@@ -348,7 +348,7 @@ namespace BurgerIdle
                     GoldenBoxButton.interactable = false;
                     GoldenBoxOpen.SetActive(false);
                     GoldenBoxButton.transform.parent.gameObject.SetActive(true);
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(2, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = SilverBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL2");
@@ -358,7 +358,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(gotReward);
                     SilverBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
@@ -377,7 +377,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(false);
                     SilverBoxButton.transform.parent.gameObject.SetActive(true);
 
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
