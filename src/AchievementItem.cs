@@ -187,8 +187,7 @@ namespace BurgerIdle
                     // 130 collected against 100 reads "100 / 100".
                     AchievementSliderText.text = $"{((showUnlock) ? _AchievementTable.AchievementTargets[achievement.level].CustomString() : achievement.Count().CustomString())} / {_AchievementTable.AchievementTargets[achievement.level].CustomString()}";
                     // Clamped to 1 once the count reaches the target.
-                    float value = ((achievement.Count() >= _AchievementTable.AchievementTargets[achievement.level]) ? 1f : achievement.Count().DivideFloatLessOne(_AchievementTable.AchievementTargets[achievement.level]));
-                    AchievementSlider.value = value;
+                    AchievementSlider.value = ((achievement.Count() >= _AchievementTable.AchievementTargets[achievement.level]) ? 1f : achievement.Count().DivideFloatLessOne(_AchievementTable.AchievementTargets[achievement.level]));
                 }
                 else
                 {

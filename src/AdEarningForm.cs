@@ -72,8 +72,7 @@ namespace BurgerIdle
             param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Multiple_Max");
             mMaxAddSec = int.Parse(param.Value);
             
-            string msg = LocalizeFormatHelper.FormatValue(text, mAddSeconds);
-            AddTimeText.text = msg;
+            AddTimeText.text = LocalizeFormatHelper.FormatValue(text, mAddSeconds);
 
             RefreshGuideUI();
             
@@ -261,8 +260,7 @@ namespace BurgerIdle
                     achievementEvent.Type = AchievementEventType.EarningAdded;
                     // The achievement payload is a pair of 2 and the added whole minutes. For
                     // example, 1800 s added gives 30. Integer division drops any leftover seconds.
-                    var iconfig = new Pair<int, int>(2, mAddSeconds / 60);
-                    achievementEvent.Data = iconfig;
+                    achievementEvent.Data = new Pair<int, int>(2, mAddSeconds / 60);
                     GameEntry.Event.Fire(this, achievementEvent);
 
                     sdkManager.RAdSource.source = "earning2xAD";

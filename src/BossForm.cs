@@ -347,8 +347,7 @@ namespace BurgerIdle
             {
                 var sMinute = $"{diff / 60:D2}";
                 var sSecond = $"{diff % 60:D2}";
-                string text = sMinute + ":" + sSecond;
-                CDText.text = text;
+                CDText.text = sMinute + ":" + sSecond;
                 
                 // The remaining time is recomputed from the clock each frame instead of being
                 // decremented, so the display stays correct across frame-rate changes and pauses.
@@ -372,7 +371,6 @@ namespace BurgerIdle
                 if (flag == 1) //开始挑战
                 {
                     var commonEvent = ReferencePool.Acquire<CommonEvent>();
-                    var challenge = DRChallenge.CurrentChallenge();
                     commonEvent.EventType = CommonEventType.StartChallenge;
                     GameEntry.Event.Fire(this, commonEvent);
                 }

@@ -787,8 +787,7 @@ namespace BurgerIdle
                     ratio = Mathf.Lerp(1, 0, 1 - time / duration);
                 }
 
-                var orgCoin = orgDiamond;
-                diamondText.text = (orgCoin + (int) (diff * ratio)).ToString();
+                diamondText.text = (orgDiamond + (int) (diff * ratio)).ToString();
 
                 yield return new WaitForEndOfFrame();
             }
@@ -2079,10 +2078,9 @@ namespace BurgerIdle
                 for (int i = 1; i <= 3; ++i)
                 {
                     DOTweenAnimation[] anims = trans[i].GetComponents<DOTweenAnimation>();
-                    DOTweenAnimation[] animss = anims;
-                    for (int k = 0; k < animss.Length; ++k)
+                    for (int k = 0; k < anims.Length; ++k)
                     {
-                        DOTweenAnimation anim = animss[k];
+                        DOTweenAnimation anim = anims[k];
                         // After the guide is passed, every tween on the three buttons is killed
                         // and rewound, which clears any leftover zoom pose.
                         anim.tween.onKill = () =>
@@ -2189,8 +2187,7 @@ namespace BurgerIdle
             {
                 BtnBossCD.SetActive(true);
                 BtnBossStart.SetActive(false);
-                string fst = $"{CDTime / 60:D2}:{CDTime % 60:D2}";
-                TxtBossCD.text = fst;
+                TxtBossCD.text = $"{CDTime / 60:D2}:{CDTime % 60:D2}";
             }
             else if (diff > CDTime)
             {
@@ -2221,8 +2218,7 @@ namespace BurgerIdle
             diff = seconds - diff;
             while (diff > 0)
             {
-                string txt = $"{diff / 60:D2}:{diff % 60:D2}";
-                TxtBossCD.text = txt;
+                TxtBossCD.text = $"{diff / 60:D2}:{diff % 60:D2}";
                 diff = seconds - (int) (DateTime.Now - GameEntry.PersistentData.GetPrevBossTime()).TotalSeconds;
                 yield return new WaitForEndOfFrame();
             }
