@@ -70,8 +70,6 @@ namespace BurgerIdle
             {
                 GameEntry.Sound.PlaySound(Constant.Sound.ButtonTap);
 
-                DRParam r = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Offline");
-                int fac = r != null ? int.Parse(r.Value) : times;
                 BigInteger count = GameEntry.PersistentData.GetCoinCount();
                 PlaySound(Constant.Sound.GotCoin);
                 GameEntry.PersistentData.SetCoinCount(coins + count);
