@@ -156,8 +156,8 @@ namespace BurgerIdle
 
             // Until the BurgerLevelUp guide step has passed, the next button stays hidden. The
             // first upgrade click reveals it.
-            var isLockNext = GuideInstance.Instance.HasPassGuide(GuideStepEnum.BurgerLevelUp);
-            if (!isLockNext)
+            var passedLevelUpGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.BurgerLevelUp);
+            if (!passedLevelUpGuide)
             {
                 NextBurgerButton.gameObject.SetActive(false);
             }
@@ -294,14 +294,14 @@ namespace BurgerIdle
                 }
             }
 
-            var ss = new int[mats.Count];
+            var starLevels = new int[mats.Count];
             int currentStarIndex = 0;
-            // ss is filled only from the top index down to the first star whose level the burger
-            // has reached, then the loop breaks. Only ss[currentStarIndex] and higher entries are
+            // starLevels is filled only from the top index down to the first star whose level the burger
+            // has reached, then the loop breaks. Only starLevels[currentStarIndex] and higher entries are
             // valid; lower entries stay 0.
             for (int i = mats.Count - 1; i >= 0; i--)
             {
-                ss[i] = mats[i].Level;
+                starLevels[i] = mats[i].Level;
                 // mats is taken to be sorted by ascending Level, so the first hit from the end is
                 // the highest reached star. Example: star levels {1, 10, 25} at burger level 12
                 // give currentStarIndex 1. If no star is reached, the index stays 0.
@@ -363,9 +363,9 @@ namespace BurgerIdle
             else
             {
                 // Only reached below max level, so a star index beyond the current one is assumed
-                // to exist in ss. When the level is at or past the last star's level,
-                // currentStarIndex is the last index and ss[currentStarIndex + 1] is out of range.
-                LevelNextInfoText.text = LocalizeFormatHelper.FormatValue(LocalizeFormatHelper.GetLocalizedString("Star_Rank"), ss[currentStarIndex + 1]);
+                // to exist in starLevels. When the level is at or past the last star's level,
+                // currentStarIndex is the last index and starLevels[currentStarIndex + 1] is out of range.
+                LevelNextInfoText.text = LocalizeFormatHelper.FormatValue(LocalizeFormatHelper.GetLocalizedString("Star_Rank"), starLevels[currentStarIndex + 1]);
                 LevelNextInfoText.color = Color.black;
                 LevelNextStarImage.gameObject.SetActive(true);
                 MaxPanel.gameObject.SetActive(false);
@@ -373,14 +373,14 @@ namespace BurgerIdle
 
                 if (currentStarIndex >= 0)
                 {
-                    int ll = ss[currentStarIndex + 1];
-                    // Progress toward the next star. Example: ss = {1, 10, 25} at level 12 gives
+                    int nextStarLevel = starLevels[currentStarIndex + 1];
+                    // Progress toward the next star. Example: starLevels = {1, 10, 25} at level 12 gives
                     // (12 - 10) / (25 - 10) ≈ 0.13. Equal neighbouring star levels would divide by
                     // zero in integer arithmetic before the float cast applies.
-                    LevelSlider.value = (float)(burgerLevel - ss[currentStarIndex]) / (ll - ss[currentStarIndex]);
+                    LevelSlider.value = (float)(burgerLevel - starLevels[currentStarIndex]) / (nextStarLevel - starLevels[currentStarIndex]);
                     // True when the click has just reached the current star's level, as a level
                     // that reaches a star lands on that star's index.
-                    if (buttonClicked && burgerLevel - ss[currentStarIndex] == 0)
+                    if (buttonClicked && burgerLevel - starLevels[currentStarIndex] == 0)
                     {
                         PlaySound(Constant.Sound.MakingTimeChanged);
                         var upImg = LevelSlider.transform.parent.Find("Image_Upgrade").gameObject;
@@ -429,8 +429,8 @@ namespace BurgerIdle
                             cost = mBurger.UpgradeCost[preLevel - 1];
 
 
-                            var isLockNext = GuideInstance.Instance.HasPassGuide(GuideStepEnum.BurgerLevelUp);
-                            if (!isLockNext)
+                            var passedLevelUpGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.BurgerLevelUp);
+                            if (!passedLevelUpGuide)
                             {
                                 NextBurgerButton.gameObject.SetActive(true);
                             }
@@ -526,7 +526,7 @@ namespace BurgerIdle
                 }
             }
 
-            BigInteger mb = new BigInteger(0);
+            BigInteger ingredientPrice = new BigInteger(0);
             int pos = 0;
             foreach (DRMaterail item in mats)
             {
@@ -584,12 +584,12 @@ namespace BurgerIdle
 
                 if (item.Level <= burgerLevel)
                 {
-                    mb += item.Price;
+                    ingredientPrice += item.Price;
                 }
             }
             // Price and UpgradeCost are indexed by level - 1, so burgerLevel must be at least 1. A
             // level of 0 for a locked burger would index -1.
-            var burgerPrice = mBurger.Price[burgerLevel - 1] + mb;
+            var burgerPrice = mBurger.Price[burgerLevel - 1] + ingredientPrice;
             PriceText.text = burgerPrice.CustomString();
             if (burgerLevel >= mBurger.MaxLevel)
             {
@@ -651,17 +651,17 @@ namespace BurgerIdle
                 LevelNextStarImage.gameObject.SetActive(false);
             }
             // Same highest-reached-star lookup as in UpdateUI, run for the level just bought.
-            int tlindex = 0;
+            int starIndex = 0;
             List<DRMaterail> mats = this.mBurger.GetInnerMaterials();
             for (int i = mats.Count - 1; i >= 0; i--)
             {
                 if (mats[i].Level <= level)
                 {
-                    tlindex = i;
+                    starIndex = i;
                     break;
                 }
             }
-            LevelCurrStarImage.sprite = BurgerStarEnableImages[tlindex];
+            LevelCurrStarImage.sprite = BurgerStarEnableImages[starIndex];
             var anims = LevelNextStarImage.gameObject.GetComponents<DOTweenAnimation>();
             foreach (var a in anims)
             {
