@@ -588,8 +588,8 @@ namespace BurgerIdle
 
         public void UpdateChallengeButton()
         {
-            var cha = DRChallenge.NextAvailableChallenge();
-            if (cha != null)
+            var challenge = DRChallenge.NextAvailableChallenge();
+            if (challenge != null)
             {
                 // Turn On button
                 BossButton.gameObject.SetActive(true);
@@ -610,10 +610,10 @@ namespace BurgerIdle
 
         public void StartChallenge(Action callback)
         {
-            var plv = GameEntry.PersistentData.GetPlayerLevel();
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
             // Starting a challenge at level 10 or below marks all early guide steps as passed so
             // their hints do not appear during the challenge.
-            if (plv <= 10)
+            if (playerLevel <= 10)
             {
                 var lst = new System.Collections.Generic.List<GuideStepEnum>(10);
                 lst.Add(GuideStepEnum.BurgerLevelUp);
@@ -693,13 +693,13 @@ namespace BurgerIdle
             }
             else
             {
-                string bossNameFormat = $"Scene_Name_Stage{CurChallenge.SceneId}";
-                var pre = LocalizeFormatHelper.GetLocalizedString(bossNameFormat);
+                string sceneNameKey = $"Scene_Name_Stage{CurChallenge.SceneId}";
+                var sceneName = LocalizeFormatHelper.GetLocalizedString(sceneNameKey);
                 var idx = 0;
                 // idx is not used afterwards. Only the zero-based challenge index is shown, plus
                 // 1.
                 var seq = CurChallenge.CurrentChallengeIndex(out idx);
-                BossNameText.text = pre + " - " + (seq + 1);
+                BossNameText.text = sceneName + " - " + (seq + 1);
             }
 
             BossValueSlider.value = 1.0f;
@@ -1583,12 +1583,12 @@ namespace BurgerIdle
         {
             var time = 0.0f;
             bool increase = true;
-            BigInteger tagCoin = GameEntry.PersistentData.GetCoinCount();
+            BigInteger targetCoin = GameEntry.PersistentData.GetCoinCount();
             BigInteger orgCoin = startCoinCnt;
             // The animation runs from startCoinCnt, the count cached at the last UpdateCoinText,
             // up to the persisted count. That is why UpdateCoinText must refresh startCoinCnt
             // after starting this coroutine.
-            BigInteger diff = tagCoin - startCoinCnt;
+            BigInteger diff = targetCoin - startCoinCnt;
             if (diff < 0)
             {
                 increase = false;
@@ -1665,8 +1665,8 @@ namespace BurgerIdle
             BigInteger score = GameEntry.PersistentData.GetScore();
             UpdateCoinText();
             UpdateLevelText();
-            var cl = GameEntry.PersistentData.GetPlayerLevel();
-            var plUpgrade = GameEntry.DataTable.GetDataTable<DRPlayerLevel>().GetDataRow(cl + 1);
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
+            var plUpgrade = GameEntry.DataTable.GetDataTable<DRPlayerLevel>().GetDataRow(playerLevel + 1);
             // With no row for level+1 (the last level), the level bar is left as it was.
             if (plUpgrade != null)
             {
@@ -1773,11 +1773,11 @@ namespace BurgerIdle
         protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
         {
             base.OnUpdate(elapseSeconds, realElapseSeconds);
-            var cl = GameEntry.PersistentData.GetPlayerLevel();
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
             var maxUnlockedLevel = GameEntry.PersistentData.GetMaxUnlockLevelId();
             // An ad interval is scheduled only above allowAdLevel, only in the highest unlocked
             // scene, and only when none is pending (adTime 0).
-            if (cl > allowAdLevel && adTime == 0 && GameEntry.PersistentData.GetCurrentLevel() == maxUnlockedLevel)
+            if (playerLevel > allowAdLevel && adTime == 0 && GameEntry.PersistentData.GetCurrentLevel() == maxUnlockedLevel)
             {
                 PrepareRightAd();
             }
@@ -1928,8 +1928,8 @@ namespace BurgerIdle
                 BossTimeText.text = ChallengeTime(pair.Second, pair.First);
                 // The remaining time is pair.Second minus the elapsed pair.First. Dividing by
                 // pair.Second gives the slider fraction.
-                var ratio = pair.Second - pair.First;
-                StartCoroutine(UIExtension.SmoothValue(BossTimeSlider, ratio / pair.Second, 0.3f));
+                var remaining = pair.Second - pair.First;
+                StartCoroutine(UIExtension.SmoothValue(BossTimeSlider, remaining / pair.Second, 0.3f));
                 // This reads the slider before SmoothValue has moved it, so the Time_Out warning
                 // triggers one tick after it drops under 10%.
                 if (BossTimeSlider.value <= 0.1f)
@@ -1938,7 +1938,7 @@ namespace BurgerIdle
                     anim.DOPlayById("Time_Out");
                 }
 
-                if (Math.Abs(ratio) <= 0.000001f)
+                if (Math.Abs(remaining) <= 0.000001f)
                 {
                     var anim = TxtFinish.transform.parent.gameObject.GetComponentInChildren<DOTweenAnimation>();
                     anim.DOPlayById("TimeUp_Zoom");
@@ -2230,20 +2230,20 @@ namespace BurgerIdle
 
         private void ShowCollectionEntrance()
         {
-            bool enab = false;
+            bool bossBeaten = false;
             IDataTable<DRScene> table = GameEntry.DataTable.GetDataTable<DRScene>();
             // The collection entrance appears once any scene has a recorded boss id above 0.
             foreach (var dr in table)
             {
-                var cha = GameEntry.PersistentData.GetPrevBossId(dr.Id);
-                if (cha > 0)
+                var prevBossId = GameEntry.PersistentData.GetPrevBossId(dr.Id);
+                if (prevBossId > 0)
                 {
-                    enab = true;
+                    bossBeaten = true;
                     break;
                 }
             }
 
-            BtnCollection.SetActive(enab);
+            BtnCollection.SetActive(bossBeaten);
         }
 
         public void OnCollectionClicked()
