@@ -99,9 +99,9 @@ namespace BurgerIdle
                 _InitUI();
             });
             // The list is first built once the item template has loaded.
-            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Achieve"), new LoadAssetCallbacks(delegate (string a, object b, float c, object d)
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Achieve"), new LoadAssetCallbacks(delegate (string assetName, object asset, float duration, object data)
             {
-                _ItemInstance = (b as GameObject);
+                _ItemInstance = (asset as GameObject);
                 _InitUI();
             }));
             GameEntry.Event.Subscribe(AchievementSystemEvent.EventId, _OnAchievementSystemEvent);
@@ -110,18 +110,18 @@ namespace BurgerIdle
         private void _InitUI()
         {
             // Items from the previous tab are destroyed before the new ones are built.
-            foreach (GameObject itemList in _ItemList)
+            foreach (GameObject item in _ItemList)
             {
-                Destroy(itemList);
+                Destroy(item);
             }
             _ItemList.Clear();
             // Shows enabled rows of the current tab's type, ordered by Id.
-            List<DRAcheive> achevmentList = (from row in GameEntry.DataTable.GetDataTable<DRAcheive>().GetDataRows((DRAcheive row) => row.isEnable && row.AchievementType == _MenuIndex)
+            List<DRAcheive> achievementList = (from row in GameEntry.DataTable.GetDataTable<DRAcheive>().GetDataRows((DRAcheive row) => row.isEnable && row.AchievementType == _MenuIndex)
                                             orderby row.Id
                                             select row).ToList();
-            for (int i = 0; i < achevmentList.Count; i++)
+            for (int i = 0; i < achievementList.Count; i++)
             {
-                DRAcheive acheive = achevmentList[i];
+                DRAcheive acheive = achievementList[i];
                 GameObject achievementItem = Instantiate(_ItemInstance, ContentScrollRect.content);
                 AchievementItem itemBase = achievementItem.GetComponent<AchievementItem>();
                 itemBase.SetData(this, acheive);
@@ -135,20 +135,20 @@ namespace BurgerIdle
             // colors. Each button needs an "Image_Color" child and a Text child.
             for (int j = 1; j <= 3; j++)
             {
-                Button colorGroup = _MenuButtons[j];
+                Button menuButton = _MenuButtons[j];
                 if (j == _MenuIndex)
                 {
-                    colorGroup.GetComponent<Image>().color = new Color(0.94509804f, 0.41568628f, 0.10980392f, 1f);
-                    colorGroup.transform.Find("Image_Color").gameObject.GetComponent<Image>().color = new Color(1f, 0.7176471f, 0.105882354f, 1f);
-                    colorGroup.GetComponentInChildren<Text>().color = Color.white;
+                    menuButton.GetComponent<Image>().color = new Color(0.94509804f, 0.41568628f, 0.10980392f, 1f);
+                    menuButton.transform.Find("Image_Color").gameObject.GetComponent<Image>().color = new Color(1f, 0.7176471f, 0.105882354f, 1f);
+                    menuButton.GetComponentInChildren<Text>().color = Color.white;
                     continue;
                 }
-                ColorUtility.TryParseHtmlString("#a96421", out Color colorFirst);
-                colorGroup.GetComponent<Image>().color = colorFirst;
-                ColorUtility.TryParseHtmlString("#dd9f3e", out colorFirst);
-                colorGroup.transform.Find("Image_Color").gameObject.GetComponent<Image>().color = colorFirst;
-                ColorUtility.TryParseHtmlString("#FFD087", out colorFirst);
-                colorGroup.GetComponentInChildren<Text>().color = colorFirst;
+                ColorUtility.TryParseHtmlString("#a96421", out Color color);
+                menuButton.GetComponent<Image>().color = color;
+                ColorUtility.TryParseHtmlString("#dd9f3e", out color);
+                menuButton.transform.Find("Image_Color").gameObject.GetComponent<Image>().color = color;
+                ColorUtility.TryParseHtmlString("#FFD087", out color);
+                menuButton.GetComponentInChildren<Text>().color = color;
             }
             _RefreshButtonTips();
             // A value of 1 scrolls to the top of the list.
@@ -167,16 +167,16 @@ namespace BurgerIdle
             }
         }
 
-        public void SetDiamondEffectPosition(RectTransform tt)
+        public void SetDiamondEffectPosition(RectTransform from)
         {
-            SetDiamondEffectPosition(tt, DiamondText.gameObject.GetComponentInChildren<Image>().rectTransform);
+            SetDiamondEffectPosition(from, DiamondText.gameObject.GetComponentInChildren<Image>().rectTransform);
         }
 
-        public void SetCoinEffectPosition(RectTransform tt)
+        public void SetCoinEffectPosition(RectTransform from)
         {
             // The two-argument SetDiamondEffectPosition takes the target explicitly, so the coin
             // icon is passed here.
-            SetDiamondEffectPosition(tt, CoinText.gameObject.GetComponentInChildren<Image>().rectTransform);
+            SetDiamondEffectPosition(from, CoinText.gameObject.GetComponentInChildren<Image>().rectTransform);
         }
 
         public void AddDiamond(int diff)
@@ -224,9 +224,9 @@ namespace BurgerIdle
                 Destroy(item);
             }
             _ItemList.Clear();
-            foreach (KeyValuePair<string, Sprite> ppp in _AchievementSprites)
+            foreach (KeyValuePair<string, Sprite> pair in _AchievementSprites)
             {
-                GameEntry.Resource.UnloadAsset(ppp.Value);
+                GameEntry.Resource.UnloadAsset(pair.Value);
             }
             _AchievementSprites.Clear();
             if (_ItemInstance != null)

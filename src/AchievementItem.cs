@@ -81,20 +81,20 @@ namespace BurgerIdle
                 Achievement achievement = AchievementInstance.Instance.GetAchievement(_AchievementType);
                 // The reward is read before UpdateAchievement so that it matches the level being
                 // claimed. The level is checked against the last level after the update.
-                BigInteger aa = _AchievementTable.AchievementRewardCounts[achievement.level];
+                BigInteger reward = _AchievementTable.AchievementRewardCounts[achievement.level];
                 if (AchievementInstance.Instance.UpdateAchievement(_AchievementType))
                 {
                     if (_AchievementTable.AchievementRewardType == TaskRewardType.Coin)
                     {
                         _Parent.SetCoinEffectPosition(AchievementLockImage.rectTransform);
-                        _Parent.AddCoins(aa);
+                        _Parent.AddCoins(reward);
                     }
                     else
                     {
                         _Parent.SetDiamondEffectPosition(AchievementLockImage.rectTransform);
                         // Diamond rewards must fit in an int, or int.Parse throws
                         // OverflowException.
-                        _Parent.AddDiamond(int.Parse(aa.ToString()));
+                        _Parent.AddDiamond(int.Parse(reward.ToString()));
                     }
                     if (achievement.level == _AchievementTable.AchievementTargets.Length)
                     {
@@ -223,22 +223,22 @@ namespace BurgerIdle
             }
             else
             {
-                GameEntry.Resource.LoadAsset(path, typeof(Sprite), new LoadAssetCallbacks(delegate (string a, object b, float c, object d)
+                GameEntry.Resource.LoadAsset(path, typeof(Sprite), new LoadAssetCallbacks(delegate (string assetName, object asset, float duration, object userData)
                 {
                     // Unity's == null is also true for a destroyed Image. Hidden or destroyed
                     // images are skipped. The sprite is cached, so the form unloads it on close,
                     // unless the row is gone or the path is cached already; then it is unloaded now.
                     if (!(image == null) && image.gameObject.activeInHierarchy)
                     {
-                        image.sprite = (b as Sprite);
+                        image.sprite = (asset as Sprite);
                     }
                     if (!(image == null) && _Parent.GetSprite(path) == null)
                     {
-                        _Parent.AddSprite(path, b as Sprite);
+                        _Parent.AddSprite(path, asset as Sprite);
                     }
                     else
                     {
-                        GameEntry.Resource.UnloadAsset(b);
+                        GameEntry.Resource.UnloadAsset(asset);
                     }
                 }));
             }

@@ -35,9 +35,9 @@ namespace BurgerIdle
                 FireCommonEvent(CommonEventType.TaskFormClosing);
                 Close();
             });
-            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((a, b, c, d) =>
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((assetName, asset, duration, data) =>
             {
-                _ItemInstance = b as GameObject;
+                _ItemInstance = asset as GameObject;
                 _InitUI();
                 // The rows exist now, so the guide finds the first row's button.
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
