@@ -71,7 +71,7 @@ namespace BurgerIdle
         {
             base.OnOpen(userData);
             // The unboxing cast throws if userData is null or not an int.
-            int flag = (int)userData;
+            int mode = (int)userData;
             var doTweenAni = GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
             doTweenAni.DORestartById("Shadow_In");
 
@@ -80,7 +80,7 @@ namespace BurgerIdle
             PanelWin.SetActive(false);
             ImageLose.SetActive(false);
             ChallengesClearPanel.SetActive(false);
-            if (flag == 1)
+            if (mode == 1)
             {
                 PanelFrame.SetActive(true);
                 PanelVictory.SetActive(false);
@@ -89,7 +89,7 @@ namespace BurgerIdle
                 
                 PanelVictory.SetActive(false);
             }
-            else if (flag == 2)
+            else if (mode == 2)
             {
                 // After a win the current challenge has already advanced, so the previous one is
                 // shown and its rewards are claimed.
@@ -104,7 +104,7 @@ namespace BurgerIdle
                 var doTweenAniVic = PanelVictory.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Frame_WinIn");
                 doTweenAniVic.DORestartById("Frame_WinIn");
             }
-            else if(flag == 3)
+            else if(mode == 3)
             {
                 ImageLose.SetActive(true);
                 PanelWin.SetActive(false);
@@ -129,7 +129,7 @@ namespace BurgerIdle
                 }
             }
            
-            if (clear&&flag!=2)
+            if (clear&&mode!=2)
             {
                 StartImage.gameObject.SetActive(false);
                 ClaimImage.gameObject.SetActive(false);
@@ -244,13 +244,13 @@ namespace BurgerIdle
 
             // After the final challenge is won, slot 5 is marked finished, since the loop above
             // never reaches passCount == challengesLength for it.
-            if (flag == 2 && passCount == challengesLength)
+            if (mode == 2 && passCount == challengesLength)
             {
                 ImageOpenObjects[5].SetActive(false);
                 ImageFinishObjects[5].SetActive(true);
             }
 
-            if (flag != 2)
+            if (mode != 2)
             {
                 // When only the final challenge remains, slot 5 is highlighted. Otherwise the slot
                 // at passCount is the next one to open.
@@ -283,8 +283,8 @@ namespace BurgerIdle
                 AnimateClose(2);
             });
 
-            string keyfmt = $"Scene_Name_Stage{challenge.SceneId}";
-            string sceneName = LocalizeFormatHelper.GetLocalizedString(keyfmt);
+            string sceneNameKey = $"Scene_Name_Stage{challenge.SceneId}";
+            string sceneName = LocalizeFormatHelper.GetLocalizedString(sceneNameKey);
             if (challenge.FinalBoss)
             {
                 SceneNameText.text = LocalizeFormatHelper.GetLocalizedString(challenge.BossName);
@@ -294,7 +294,7 @@ namespace BurgerIdle
             {
                 SceneNameText.text = sceneName + " - ";
                 
-                if(flag == 2)
+                if(mode == 2)
                 {
                     // On the win screen the already-counted win is the boss just beaten. In the
                     // other modes the next boss is passCount + 1.

@@ -30,9 +30,9 @@ namespace BurgerIdle
         protected override void OnOpen(object userData)
         {
             base.OnOpen(userData);
-            var chanllenge = DRChallenge.CurrentChallenge();
+            var challenge = DRChallenge.CurrentChallenge();
             
-            var bossShade = chanllenge.GetBossShadePrefab();
+            var bossShade = challenge.GetBossShadePrefab();
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(bossShade), typeof(GameObject), new LoadAssetCallbacks(
                 (assetName, asset, duration, data) =>
                 {
@@ -41,7 +41,7 @@ namespace BurgerIdle
                     DynShade = Instantiate(asset as GameObject, BossShadeContainer);                   
                 }));
             
-            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(chanllenge.UIPrefab), typeof(GameObject), new LoadAssetCallbacks(
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(challenge.UIPrefab), typeof(GameObject), new LoadAssetCallbacks(
                 (assetName, asset, duration, data) =>
                 {
                     DynBoss = Instantiate(asset as GameObject, BossContainer);
@@ -50,7 +50,7 @@ namespace BurgerIdle
              var doTweenAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
              doTweenAni.DOPlayById("Shadow_In");
 
-            TxtBossName.text =LocalizeFormatHelper.GetLocalizedString(chanllenge.BossName) ;
+            TxtBossName.text =LocalizeFormatHelper.GetLocalizedString(challenge.BossName) ;
         }
 
         protected override void OnPause()
