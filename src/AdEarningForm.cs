@@ -106,7 +106,7 @@ namespace BurgerIdle
         {
             // The guide text and the ad icon are mutually exclusive: one shows before PlayerToAd
             // is passed, the other after.
-            bool passPlayerAddDiskGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.PlayerToAd);
+            bool passedAdGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.PlayerToAd);
             var guideTextObj = AdButton.transform.Find("Text_Guide");
             var adImageObj = AdButton.transform.Find("Image");
             if(force)
@@ -116,8 +116,8 @@ namespace BurgerIdle
             }
             else
             {
-                guideTextObj.gameObject.SetActive(!passPlayerAddDiskGuide);
-                adImageObj.gameObject.SetActive(passPlayerAddDiskGuide);
+                guideTextObj.gameObject.SetActive(!passedAdGuide);
+                adImageObj.gameObject.SetActive(passedAdGuide);
             }
         }
 

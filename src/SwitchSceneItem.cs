@@ -631,8 +631,8 @@ namespace BurgerIdle
             if (played && adType == AdType.UnlockScene)
             {
                 var adCount = GameEntry.PersistentData.GetWatchUnlockAdCount(mScene.Id);
-                Text diamondUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
-                diamondUnlockText.text = string.Format("{0}/{1}", adCount + 1, mScene.AdUnlockTimes);
+                Text adUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
+                adUnlockText.text = string.Format("{0}/{1}", adCount + 1, mScene.AdUnlockTimes);
                 GameEntry.PersistentData.SetWatchUnlockAdCount(adCount + 1, mScene.Id);
 
                 var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
