@@ -169,14 +169,14 @@ namespace BurgerIdle
 
         public void SetDiamondEffectPosition(RectTransform from)
         {
-            SetDiamondEffectPosition(from, DiamondText.gameObject.GetComponentInChildren<Image>().rectTransform);
+            SetEffectPosition(from, DiamondText.gameObject.GetComponentInChildren<Image>().rectTransform);
         }
 
         public void SetCoinEffectPosition(RectTransform from)
         {
-            // The two-argument SetDiamondEffectPosition takes the target explicitly, so the coin
+            // SetEffectPosition takes the target explicitly, so the coin
             // icon is passed here.
-            SetDiamondEffectPosition(from, CoinText.gameObject.GetComponentInChildren<Image>().rectTransform);
+            SetEffectPosition(from, CoinText.gameObject.GetComponentInChildren<Image>().rectTransform);
         }
 
         public void AddDiamond(int diff)

@@ -34,7 +34,7 @@ namespace BurgerIdle
         /// <summary>
         /// Sets where the next reward effect starts and which icon it flies to.
         /// </summary>
-        protected void SetDiamondEffectPosition(RectTransform from, RectTransform to)
+        protected void SetEffectPosition(RectTransform from, RectTransform to)
         {
             m_EffectFrom = from;
             m_EffectTo = to;
@@ -73,7 +73,7 @@ namespace BurgerIdle
 
         /// <summary>
         /// Plays the form's reward particles from the reward icon towards the balance icon set by
-        /// SetDiamondEffectPosition. Forms without particles, or without a position set, skip it.
+        /// SetEffectPosition. Forms without particles, or without a position set, skip it.
         /// </summary>
         private void PlayEffect()
         {
