@@ -90,10 +90,6 @@ namespace BurgerIdle
 
         private DRScene mScene;
 
-        private void UnlockItem()
-        {
-        }
-
         /// <summary>
         /// Rebuilds the whole card for one scene. It can be called again on the same card, so every
         /// visibility flag and box listener is set explicitly rather than assumed from a previous
