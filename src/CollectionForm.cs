@@ -90,7 +90,7 @@ namespace BurgerIdle
             }
         }
 
-        private void LoadBossAsset(Transform o, string prefab, bool isActive = true, bool isBigBoss = false)
+        private void LoadBossAsset(Transform container, string prefab, bool isActive = true, bool isBigBoss = false)
         {
             string prefabName = prefab + (isActive ? "" : (isBigBoss ? "_Block" : "_Shade"));
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets(prefabName), typeof(GameObject), new LoadAssetCallbacks((assetName, asset, duration, userData) =>
@@ -102,14 +102,14 @@ namespace BurgerIdle
                     return;
                 }
                 GameObject prefabObject = (GameObject)asset;
-                var go = Instantiate(prefabObject, o.transform);
+                var go = Instantiate(prefabObject, container.transform);
                 mCachedObjects.Add(go);
                 mLoadedAssets.Add(asset);
             }));
 
             if (isBigBoss)
             {
-                var trans = o.parent.gameObject.GetComponentsInChildren<Transform>(true);
+                var trans = container.parent.gameObject.GetComponentsInChildren<Transform>(true);
                 var imageName = trans.FirstOrDefault(p => p.name == "Image_Name");
                 var imageNameBlock = trans.FirstOrDefault(p => p.name == "Image_Name_Block");
                 imageName.gameObject.SetActive(isActive);

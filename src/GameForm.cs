@@ -1847,8 +1847,8 @@ namespace BurgerIdle
 
             // Weighted pick from the Advertisement_Type "vip,burger" weights. With 10,10, the
             // values 0–10 give VIP (11 of 21) and 11–20 give burger.
-            var cv = UnityEngine.Random.Range(0, from + to + 1);
-            if (cv <= from)
+            var pick = UnityEngine.Random.Range(0, from + to + 1);
+            if (pick <= from)
             {
                 vipBonus = true;
                 ImgVipBonus.gameObject.SetActive(true);
