@@ -72,8 +72,7 @@ namespace BurgerIdle
             param = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Multiple_Max");
             mMaxAddSec = int.Parse(param.Value);
             
-            string msg = LocalizeFormatHelper.FormatValue(text, mAddSeconds);
-            AddTimeText.text = msg;
+            AddTimeText.text = LocalizeFormatHelper.FormatValue(text, mAddSeconds);
 
             RefreshGuideUI();
             
@@ -107,7 +106,7 @@ namespace BurgerIdle
         {
             // The guide text and the ad icon are mutually exclusive: one shows before PlayerToAd
             // is passed, the other after.
-            bool passPlayerAddDiskGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.PlayerToAd);
+            bool passedAdGuide = GuideInstance.Instance.HasPassGuide(GuideStepEnum.PlayerToAd);
             var guideTextObj = AdButton.transform.Find("Text_Guide");
             var adImageObj = AdButton.transform.Find("Image");
             if(force)
@@ -117,8 +116,8 @@ namespace BurgerIdle
             }
             else
             {
-                guideTextObj.gameObject.SetActive(!passPlayerAddDiskGuide);
-                adImageObj.gameObject.SetActive(passPlayerAddDiskGuide);
+                guideTextObj.gameObject.SetActive(!passedAdGuide);
+                adImageObj.gameObject.SetActive(passedAdGuide);
             }
         }
 
@@ -261,8 +260,7 @@ namespace BurgerIdle
                     achievementEvent.Type = AchievementEventType.EarningAdded;
                     // The achievement payload is a pair of 2 and the added whole minutes. For
                     // example, 1800 s added gives 30. Integer division drops any leftover seconds.
-                    var iconfig = new Pair<int, int>(2, mAddSeconds / 60);
-                    achievementEvent.Data = iconfig;
+                    achievementEvent.Data = new Pair<int, int>(2, mAddSeconds / 60);
                     GameEntry.Event.Fire(this, achievementEvent);
 
                     sdkManager.RAdSource.source = "earning2xAD";

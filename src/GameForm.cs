@@ -19,7 +19,7 @@ namespace BurgerIdle
     /// <summary>
     /// 游戏主界面。
     /// </summary>
-    public class GameForm : IPxLayout, IAdSource
+    public class GameForm : PxLayoutForm, IAdSource
     {
         [SerializeField]
         private Image ImgTopPanel;
@@ -588,8 +588,8 @@ namespace BurgerIdle
 
         public void UpdateChallengeButton()
         {
-            var cha = DRChallenge.NextAvailableChallenge();
-            if (cha != null)
+            var challenge = DRChallenge.NextAvailableChallenge();
+            if (challenge != null)
             {
                 // Turn On button
                 BossButton.gameObject.SetActive(true);
@@ -610,10 +610,10 @@ namespace BurgerIdle
 
         public void StartChallenge(Action callback)
         {
-            var plv = GameEntry.PersistentData.GetPlayerLevel();
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
             // Starting a challenge at level 10 or below marks all early guide steps as passed so
             // their hints do not appear during the challenge.
-            if (plv <= 10)
+            if (playerLevel <= 10)
             {
                 var lst = new System.Collections.Generic.List<GuideStepEnum>(10);
                 lst.Add(GuideStepEnum.BurgerLevelUp);
@@ -693,13 +693,13 @@ namespace BurgerIdle
             }
             else
             {
-                string bossNameFormat = $"Scene_Name_Stage{CurChallenge.SceneId}";
-                var pre = LocalizeFormatHelper.GetLocalizedString(bossNameFormat);
+                string sceneNameKey = $"Scene_Name_Stage{CurChallenge.SceneId}";
+                var sceneName = LocalizeFormatHelper.GetLocalizedString(sceneNameKey);
                 var idx = 0;
                 // idx is not used afterwards. Only the zero-based challenge index is shown, plus
                 // 1.
                 var seq = CurChallenge.CurrentChallengeIndex(out idx);
-                BossNameText.text = pre + " - " + (seq + 1);
+                BossNameText.text = sceneName + " - " + (seq + 1);
             }
 
             BossValueSlider.value = 1.0f;
@@ -787,8 +787,7 @@ namespace BurgerIdle
                     ratio = Mathf.Lerp(1, 0, 1 - time / duration);
                 }
 
-                var orgCoin = orgDiamond;
-                diamondText.text = (orgCoin + (int) (diff * ratio)).ToString();
+                diamondText.text = (orgDiamond + (int) (diff * ratio)).ToString();
 
                 yield return new WaitForEndOfFrame();
             }
@@ -801,7 +800,7 @@ namespace BurgerIdle
             int orgDiamond = GameEntry.PersistentData.GetDiamondCount();
             if (diff > 0)
             {
-                PlaySound(1);
+                PlaySound(Constant.Sound.GotDiamond);
             }
 
             // The display animates from the old value while persistence is written at once, so the
@@ -854,7 +853,7 @@ namespace BurgerIdle
             but.onClick.RemoveAllListeners();
             but.onClick.AddListener(() =>
                                     {
-                                        SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                         int currentPlayerLv = GameEntry.PersistentData.GetPlayerLevel();
                                         // The player level is capped at 200. Levelling up resets
                                         // the score to 0 and switches back from the button to the
@@ -889,7 +888,7 @@ namespace BurgerIdle
             RightAdButton.onClick.RemoveAllListeners();
             RightAdButton.onClick.AddListener(() =>
                                               {
-                                                  SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                  SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                   // Clicking hides the ad and clears the schedule
                                                   // before the video plays. The reward comes later
                                                   // through IAdSource.AdEvent.
@@ -903,14 +902,14 @@ namespace BurgerIdle
             SwitchSceneButton.onClick.RemoveAllListeners();
             SwitchSceneButton.onClick.AddListener(() =>
                                                   {
-                                                      SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                      SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                       GameEntry.UI.OpenUIForm(UIFormId.SwitchScene);
                                                   });
 
             ShopButton.onClick.RemoveAllListeners();
             ShopButton.onClick.AddListener(() =>
                                            {
-                                               SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                               SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                GameEntry.UI.OpenUIForm(UIFormId.ShopForm);
                                            });
 
@@ -921,7 +920,7 @@ namespace BurgerIdle
             SettingButton.onClick.RemoveAllListeners();
             SettingButton.onClick.AddListener(() =>
                                               {
-                                                  SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                  SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                   GameEntry.UI.OpenUIForm(UIFormId.SettingForm);
                                               });
             TaskButton.onClick.RemoveAllListeners();
@@ -1112,7 +1111,7 @@ namespace BurgerIdle
             CustomerButton.onClick.RemoveAllListeners();
             CustomerButton.onClick.AddListener(() =>
                                                {
-                                                   SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                   SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                    // Upgrade levels start at 0. Level n+1's table row
                                                    // holds the price of the next purchase. A missing
                                                    // row means maxed, and the click does nothing.
@@ -1185,7 +1184,7 @@ namespace BurgerIdle
                     var sliderFiller = CustomerUpgradeSlider.transform.Find("Image_Upgrade").gameObject;
                     var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                     anim.DORestartById("Color_In");
-                    SoundExtension.PlaySound(GameEntry.Sound, 9);
+                    SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                 }
 
                 string fmt = LocalizeFormatHelper.GetLocalizedString(customerFrequencyFormat);
@@ -1210,7 +1209,7 @@ namespace BurgerIdle
                 panelMax.gameObject.SetActive(true);
                 if (clickedButton)
                 {
-                    SoundExtension.PlaySound(GameEntry.Sound, 9);
+                    SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                 }
             }
         }
@@ -1221,7 +1220,7 @@ namespace BurgerIdle
             SpeedUpgradeButton.onClick.RemoveAllListeners();
             SpeedUpgradeButton.onClick.AddListener(() =>
                                                    {
-                                                       SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                       SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                        var level = GameEntry.PersistentData.GetSpeedLevel(0);
                                                        var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                                                        var speedUpgrade = GameEntry.DataTable.GetDataTable<DRSpeedUpgrade>()
@@ -1311,7 +1310,7 @@ namespace BurgerIdle
                         var sliderFiller = SpacingSlider.transform.Find("Image_Upgrade").gameObject;
                         var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                         anim.DORestartById("Color_In");
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
 
                     SpeedFactorText.text = $"x{speedUpgrade.ConveyorSpeedFactor:F1}";
@@ -1334,7 +1333,7 @@ namespace BurgerIdle
                     panelMax.gameObject.SetActive(true);
                     if (buttonClicked)
                     {
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
                 }
             }
@@ -1346,7 +1345,7 @@ namespace BurgerIdle
             PriceUpgradeButton.onClick.RemoveAllListeners();
             PriceUpgradeButton.onClick.AddListener(() =>
                                                    {
-                                                       SoundExtension.PlaySound(GameEntry.Sound, 5);
+                                                       SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                                                        var level = GameEntry.PersistentData.GetBurgerPriceLevel(0);
                                                        var sceneId = GameEntry.PersistentData.GetCurrentLevel();
                                                        var priceUpgrade = GameEntry.DataTable.GetDataTable<DRPriceUpgrade>()
@@ -1504,7 +1503,7 @@ namespace BurgerIdle
                         var sliderFiller = GoldenFactorSlider.transform.Find("Image_Upgrade").gameObject;
                         var anim = sliderFiller.GetComponent<DOTweenAnimation>();
                         anim.DORestartById("Color_In");
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
 
                     BurgerPriceFactorText.text = $"x{priceUpgrade.PriceFactor:F1}";
@@ -1525,7 +1524,7 @@ namespace BurgerIdle
                     panelMax.gameObject.SetActive(true);
                     if (buttonClicked)
                     {
-                        SoundExtension.PlaySound(GameEntry.Sound, 9);
+                        SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.PSCUpgrade);
                     }
                 }
             }
@@ -1584,12 +1583,12 @@ namespace BurgerIdle
         {
             var time = 0.0f;
             bool increase = true;
-            BigInteger tagCoin = GameEntry.PersistentData.GetCoinCount();
+            BigInteger targetCoin = GameEntry.PersistentData.GetCoinCount();
             BigInteger orgCoin = startCoinCnt;
             // The animation runs from startCoinCnt, the count cached at the last UpdateCoinText,
             // up to the persisted count. That is why UpdateCoinText must refresh startCoinCnt
             // after starting this coroutine.
-            BigInteger diff = tagCoin - startCoinCnt;
+            BigInteger diff = targetCoin - startCoinCnt;
             if (diff < 0)
             {
                 increase = false;
@@ -1666,8 +1665,8 @@ namespace BurgerIdle
             BigInteger score = GameEntry.PersistentData.GetScore();
             UpdateCoinText();
             UpdateLevelText();
-            var cl = GameEntry.PersistentData.GetPlayerLevel();
-            var plUpgrade = GameEntry.DataTable.GetDataTable<DRPlayerLevel>().GetDataRow(cl + 1);
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
+            var plUpgrade = GameEntry.DataTable.GetDataTable<DRPlayerLevel>().GetDataRow(playerLevel + 1);
             // With no row for level+1 (the last level), the level bar is left as it was.
             if (plUpgrade != null)
             {
@@ -1774,11 +1773,11 @@ namespace BurgerIdle
         protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
         {
             base.OnUpdate(elapseSeconds, realElapseSeconds);
-            var cl = GameEntry.PersistentData.GetPlayerLevel();
+            var playerLevel = GameEntry.PersistentData.GetPlayerLevel();
             var maxUnlockedLevel = GameEntry.PersistentData.GetMaxUnlockLevelId();
             // An ad interval is scheduled only above allowAdLevel, only in the highest unlocked
             // scene, and only when none is pending (adTime 0).
-            if (cl > allowAdLevel && adTime == 0 && GameEntry.PersistentData.GetCurrentLevel() == maxUnlockedLevel)
+            if (playerLevel > allowAdLevel && adTime == 0 && GameEntry.PersistentData.GetCurrentLevel() == maxUnlockedLevel)
             {
                 PrepareRightAd();
             }
@@ -1848,8 +1847,8 @@ namespace BurgerIdle
 
             // Weighted pick from the Advertisement_Type "vip,burger" weights. With 10,10, the
             // values 0–10 give VIP (11 of 21) and 11–20 give burger.
-            var cv = UnityEngine.Random.Range(0, from + to + 1);
-            if (cv <= from)
+            var pick = UnityEngine.Random.Range(0, from + to + 1);
+            if (pick <= from)
             {
                 vipBonus = true;
                 ImgVipBonus.gameObject.SetActive(true);
@@ -1929,8 +1928,8 @@ namespace BurgerIdle
                 BossTimeText.text = ChallengeTime(pair.Second, pair.First);
                 // The remaining time is pair.Second minus the elapsed pair.First. Dividing by
                 // pair.Second gives the slider fraction.
-                var ratio = pair.Second - pair.First;
-                StartCoroutine(UIExtension.SmoothValue(BossTimeSlider, ratio / pair.Second, 0.3f));
+                var remaining = pair.Second - pair.First;
+                StartCoroutine(UIExtension.SmoothValue(BossTimeSlider, remaining / pair.Second, 0.3f));
                 // This reads the slider before SmoothValue has moved it, so the Time_Out warning
                 // triggers one tick after it drops under 10%.
                 if (BossTimeSlider.value <= 0.1f)
@@ -1939,7 +1938,7 @@ namespace BurgerIdle
                     anim.DOPlayById("Time_Out");
                 }
 
-                if (Math.Abs(ratio) <= 0.000001f)
+                if (Math.Abs(remaining) <= 0.000001f)
                 {
                     var anim = TxtFinish.transform.parent.gameObject.GetComponentInChildren<DOTweenAnimation>();
                     anim.DOPlayById("TimeUp_Zoom");
@@ -2079,10 +2078,9 @@ namespace BurgerIdle
                 for (int i = 1; i <= 3; ++i)
                 {
                     DOTweenAnimation[] anims = trans[i].GetComponents<DOTweenAnimation>();
-                    DOTweenAnimation[] animss = anims;
-                    for (int k = 0; k < animss.Length; ++k)
+                    for (int k = 0; k < anims.Length; ++k)
                     {
-                        DOTweenAnimation anim = animss[k];
+                        DOTweenAnimation anim = anims[k];
                         // After the guide is passed, every tween on the three buttons is killed
                         // and rewound, which clears any leftover zoom pose.
                         anim.tween.onKill = () =>
@@ -2189,8 +2187,7 @@ namespace BurgerIdle
             {
                 BtnBossCD.SetActive(true);
                 BtnBossStart.SetActive(false);
-                string fst = $"{CDTime / 60:D2}:{CDTime % 60:D2}";
-                TxtBossCD.text = fst;
+                TxtBossCD.text = $"{CDTime / 60:D2}:{CDTime % 60:D2}";
             }
             else if (diff > CDTime)
             {
@@ -2221,8 +2218,7 @@ namespace BurgerIdle
             diff = seconds - diff;
             while (diff > 0)
             {
-                string txt = $"{diff / 60:D2}:{diff % 60:D2}";
-                TxtBossCD.text = txt;
+                TxtBossCD.text = $"{diff / 60:D2}:{diff % 60:D2}";
                 diff = seconds - (int) (DateTime.Now - GameEntry.PersistentData.GetPrevBossTime()).TotalSeconds;
                 yield return new WaitForEndOfFrame();
             }
@@ -2234,20 +2230,20 @@ namespace BurgerIdle
 
         private void ShowCollectionEntrance()
         {
-            bool enab = false;
+            bool bossBeaten = false;
             IDataTable<DRScene> table = GameEntry.DataTable.GetDataTable<DRScene>();
             // The collection entrance appears once any scene has a recorded boss id above 0.
             foreach (var dr in table)
             {
-                var cha = GameEntry.PersistentData.GetPrevBossId(dr.Id);
-                if (cha > 0)
+                var prevBossId = GameEntry.PersistentData.GetPrevBossId(dr.Id);
+                if (prevBossId > 0)
                 {
-                    enab = true;
+                    bossBeaten = true;
                     break;
                 }
             }
 
-            BtnCollection.SetActive(enab);
+            BtnCollection.SetActive(bossBeaten);
         }
 
         public void OnCollectionClicked()

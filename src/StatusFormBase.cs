@@ -34,7 +34,7 @@ namespace BurgerIdle
         /// <summary>
         /// Sets where the next reward effect starts and which icon it flies to.
         /// </summary>
-        protected void SetDiamondEffectPosition(RectTransform from, RectTransform to)
+        protected void SetEffectPosition(RectTransform from, RectTransform to)
         {
             m_EffectFrom = from;
             m_EffectTo = to;
@@ -49,7 +49,7 @@ namespace BurgerIdle
             GameEntry.PersistentData.SetCoinCount(orgCoin + diff);
             if (diff > 0)
             {
-                PlaySound(2);
+                PlaySound(Constant.Sound.GotCoin);
             }
 
             PlayEffect();
@@ -63,7 +63,7 @@ namespace BurgerIdle
             GameEntry.PersistentData.SetDiamondCount(orgDiamond + diff);
             if (diff > 0)
             {
-                PlaySound(1);
+                PlaySound(Constant.Sound.GotDiamond);
             }
 
             PlayEffect();
@@ -73,7 +73,7 @@ namespace BurgerIdle
 
         /// <summary>
         /// Plays the form's reward particles from the reward icon towards the balance icon set by
-        /// SetDiamondEffectPosition. Forms without particles, or without a position set, skip it.
+        /// SetEffectPosition. Forms without particles, or without a position set, skip it.
         /// </summary>
         private void PlayEffect()
         {

@@ -90,10 +90,6 @@ namespace BurgerIdle
 
         private DRScene mScene;
 
-        private void UnlockItem()
-        {
-        }
-
         /// <summary>
         /// Rebuilds the whole card for one scene. It can be called again on the same card, so every
         /// visibility flag and box listener is set explicitly rather than assumed from a previous
@@ -228,7 +224,7 @@ namespace BurgerIdle
                 GoldenBoxButton.transform.parent.gameObject.SetActive(false);
                 GoldenBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -243,7 +239,7 @@ namespace BurgerIdle
                 SilverBoxButton.transform.parent.gameObject.SetActive(false);
                 SilverBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -256,7 +252,7 @@ namespace BurgerIdle
                 CopperBoxButton.transform.parent.gameObject.SetActive(false);
                 CopperBoxOpen.SetActive(true);
 
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 SceneItemEvent se = ReferencePool.Acquire<SceneItemEvent>();
                 se.EventType = SceneItemEvent.SceneItemEventType.GetReward;
@@ -308,7 +304,7 @@ namespace BurgerIdle
                 {
                     // GotBoxReward ids are 1 copper, 2 silver, 3 golden, matching the thresholds
                     // above.
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(3, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Golden, mScene.Id);
                     GoldenBoxButton.interactable = !gotReward;
                     if (!gotReward)
                     {
@@ -320,7 +316,7 @@ namespace BurgerIdle
                     GoldenBoxOpen.SetActive(gotReward);
                     GoldenBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(2, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = SilverBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL2");
@@ -330,7 +326,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(gotReward);
                     SilverBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
@@ -348,7 +344,7 @@ namespace BurgerIdle
                     GoldenBoxButton.interactable = false;
                     GoldenBoxOpen.SetActive(false);
                     GoldenBoxButton.transform.parent.gameObject.SetActive(true);
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(2, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = SilverBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL2");
@@ -358,7 +354,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(gotReward);
                     SilverBoxButton.transform.parent.gameObject.SetActive(!gotReward);
 
-                    gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
@@ -377,7 +373,7 @@ namespace BurgerIdle
                     SilverBoxOpen.SetActive(false);
                     SilverBoxButton.transform.parent.gameObject.SetActive(true);
 
-                    bool gotReward = GameEntry.PersistentData.GotBoxReward(1, mScene.Id);
+                    bool gotReward = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, mScene.Id);
                     if (!gotReward)
                     {
                         var tweenAnim = CopperBoxButton.gameObject.GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Treasure_RotateL");
@@ -522,7 +518,7 @@ namespace BurgerIdle
             ItemButton.onClick.RemoveAllListeners();
             ItemButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 // mScene is null until SetData runs. A locked scene ignores taps, even if the
                 // button was left interactable.
@@ -540,7 +536,7 @@ namespace BurgerIdle
             // deduction, and the card unlocks itself visually right after firing the event.
             unlockByCoinButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
                 BigInteger coinCount = GameEntry.PersistentData.GetCoinCount();
                 if (coinCount >= mScene.Price)
                 {
@@ -562,7 +558,7 @@ namespace BurgerIdle
             unlockByDiamondButton.onClick.RemoveAllListeners();
             unlockByDiamondButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 int diamondCount = GameEntry.PersistentData.GetDiamondCount();
                 int needCostDiamond = mScene.UnlockDiamondCount();
@@ -587,7 +583,7 @@ namespace BurgerIdle
             unlockByAd.onClick.RemoveAllListeners();
             unlockByAd.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5, null, null);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
                 int count = GameEntry.PersistentData.GetWatchUnlockAdCount(mScene.Id);
                 // Once the required number of ads is reached, further taps do not start another
@@ -631,8 +627,8 @@ namespace BurgerIdle
             if (played && adType == AdType.UnlockScene)
             {
                 var adCount = GameEntry.PersistentData.GetWatchUnlockAdCount(mScene.Id);
-                Text diamondUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
-                diamondUnlockText.text = string.Format("{0}/{1}", adCount + 1, mScene.AdUnlockTimes);
+                Text adUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
+                adUnlockText.text = string.Format("{0}/{1}", adCount + 1, mScene.AdUnlockTimes);
                 GameEntry.PersistentData.SetWatchUnlockAdCount(adCount + 1, mScene.Id);
 
                 var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();

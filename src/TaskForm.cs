@@ -28,16 +28,16 @@ namespace BurgerIdle
             CloseButton.onClick.RemoveAllListeners();
             CloseButton.onClick.AddListener(() =>
             {
-                SoundExtension.PlaySound(GameEntry.Sound, 5);
+                SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap);
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
                 guideEvent.Type = GuideEventType.TaskFormClose;
                 GameEntry.Event.Fire(this, guideEvent);
                 FireCommonEvent(CommonEventType.TaskFormClosing);
                 Close();
             });
-            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((a, b, c, d) =>
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((assetName, asset, duration, data) =>
             {
-                _ItemInstance = b as GameObject;
+                _ItemInstance = asset as GameObject;
                 _InitUI();
                 // The rows exist now, so the guide finds the first row's button.
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
