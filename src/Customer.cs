@@ -364,15 +364,15 @@ namespace BurgerIdle
 
                 // Every part table is filtered to the chosen sex (or unisex) and to scenes up to
                 // the current level, so new parts unlock as the level rises.
-                var lists1 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Eye 
+                var eyes = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Eye 
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count1 = lists1.Count();
-                var ix1 = UnityEngine.Random.Range(0, count1);
+                var eyeCount = eyes.Count();
+                var eyeIndex = UnityEngine.Random.Range(0, eyeCount);
 
                 // The eye and mouth part rows are stored so their changed images can be loaded for
                 // the serving reactions.
-                eyePart = lists1.ElementAt(ix1);
+                eyePart = eyes.ElementAt(eyeIndex);
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(eyePart.Image, (sp) =>
                 {
                     var obj = transform.Find("Head/Face/Eye").gameObject;
@@ -388,26 +388,26 @@ namespace BurgerIdle
                     });
                 }
 
-                var lists2 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Face 
+                var faces = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Face 
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count2 = lists2.Count();
-                var ix2 = UnityEngine.Random.Range(0, count2);
+                var faceCount = faces.Count();
+                var faceIndex = UnityEngine.Random.Range(0, faceCount);
 
-                ItemResourceHelper.SharedInstance().LoadCustomerRes(lists2.ElementAt(ix2).Image, (sp) =>
+                ItemResourceHelper.SharedInstance().LoadCustomerRes(faces.ElementAt(faceIndex).Image, (sp) =>
                 {
                     var obj = transform.Find("Head/Face").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
 
-                var lists3 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Hair
+                var hairs = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Hair
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count3 = lists3.Count();
-                var ix3 = UnityEngine.Random.Range(0, count3);
+                var hairCount = hairs.Count();
+                var hairIndex = UnityEngine.Random.Range(0, hairCount);
 
-                ItemResourceHelper.SharedInstance().LoadCustomerRes(lists3.ElementAt(ix3).Image, (sp) =>
+                ItemResourceHelper.SharedInstance().LoadCustomerRes(hairs.ElementAt(hairIndex).Image, (sp) =>
                 {
                     var obj = transform.Find("Head/HairFront").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
@@ -417,9 +417,9 @@ namespace BurgerIdle
                 // cleared, because a pooled entity may still hold one from a previous visit.
                 if (sex == 2)
                 {
-                    if (lists3.ElementAt(ix3).SecondImage != null)
+                    if (hairs.ElementAt(hairIndex).SecondImage != null)
                     {
-                        ItemResourceHelper.SharedInstance().LoadCustomerRes(lists3.ElementAt(ix3).SecondImage, (sp) =>
+                        ItemResourceHelper.SharedInstance().LoadCustomerRes(hairs.ElementAt(hairIndex).SecondImage, (sp) =>
                         {
                             var obj = transform.Find("Head/HairBack").gameObject;
                             var sr = obj.GetComponent<SpriteRenderer>();
@@ -436,26 +436,26 @@ namespace BurgerIdle
                     sr.sprite = null;
                 }
 
-                var lists4 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.EyeBrow
+                var eyebrows = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.EyeBrow
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count4 = lists4.Count();
-                var ix4 = UnityEngine.Random.Range(0, count4);
+                var eyebrowCount = eyebrows.Count();
+                var eyebrowIndex = UnityEngine.Random.Range(0, eyebrowCount);
 
-                ItemResourceHelper.SharedInstance().LoadCustomerRes(lists4.ElementAt(ix4).Image, (sp) =>
+                ItemResourceHelper.SharedInstance().LoadCustomerRes(eyebrows.ElementAt(eyebrowIndex).Image, (sp) =>
                 {
                     var obj = transform.Find("Head/Face/Eyebow").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
 
-                var lists5 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Mouth 
+                var mouths = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Mouth 
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count5 = lists5.Count();
-                var ix5 = UnityEngine.Random.Range(0, count5);
+                var mouthCount = mouths.Count();
+                var mouthIndex = UnityEngine.Random.Range(0, mouthCount);
 
-                mouthPart = lists5.ElementAt(ix5);
+                mouthPart = mouths.ElementAt(mouthIndex);
                 ItemResourceHelper.SharedInstance().LoadCustomerRes(mouthPart.Image, (sp) =>
                 {
                     var obj = transform.Find("Head/Face/Mouth").gameObject;
@@ -475,13 +475,13 @@ namespace BurgerIdle
                 // TallBody.
                 if (customerData.TypeId == Constant.EntityData.ShortCustomer)
                 {
-                    var lists6 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.ShortBody
+                    var bodies = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.ShortBody
                                                                                         && (p.Sex == 0 || p.Sex == sex)
                                                                                         && p.SceneId <= sceneId);
-                    var count6 = lists6.Count();
-                    var ix6 = UnityEngine.Random.Range(0, count6);
+                    var bodyCount = bodies.Count();
+                    var bodyIndex = UnityEngine.Random.Range(0, bodyCount);
 
-                    ItemResourceHelper.SharedInstance().LoadCustomerRes(lists6.ElementAt(ix6).Image, (sp) =>
+                    ItemResourceHelper.SharedInstance().LoadCustomerRes(bodies.ElementAt(bodyIndex).Image, (sp) =>
                     {
 						var obj = transform.Find("Body/BodyMain").gameObject;
 						var sr = obj.GetComponent<SpriteRenderer>();
@@ -491,13 +491,13 @@ namespace BurgerIdle
                 }
                 else
                 {
-                    var lists6 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.TallBody
+                    var bodies = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.TallBody
                                                                                         && (p.Sex == 0 || p.Sex == sex)
                                                                                         && p.SceneId <= sceneId);
-                    var count6 = lists6.Count();
-                    var ix6 = UnityEngine.Random.Range(0, count6);
+                    var bodyCount = bodies.Count();
+                    var bodyIndex = UnityEngine.Random.Range(0, bodyCount);
 
-                    ItemResourceHelper.SharedInstance().LoadCustomerRes(lists6.ElementAt(ix6).Image, (sp) =>
+                    ItemResourceHelper.SharedInstance().LoadCustomerRes(bodies.ElementAt(bodyIndex).Image, (sp) =>
                     {
 						var obj = transform.Find("Body/BodyMain").gameObject;
 						var sr = obj.GetComponent<SpriteRenderer>();
@@ -505,26 +505,26 @@ namespace BurgerIdle
                     });
                 }
 
-                var lists7 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Clothes
+                var clothes = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Clothes
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count7 = lists7.Count();
-                var ix7 = UnityEngine.Random.Range(0, count7);
+                var clothesCount = clothes.Count();
+                var clothesIndex = UnityEngine.Random.Range(0, clothesCount);
 
-                ItemResourceHelper.SharedInstance().LoadCustomerRes(lists7.ElementAt(ix7).Image, (sp) =>
+                ItemResourceHelper.SharedInstance().LoadCustomerRes(clothes.ElementAt(clothesIndex).Image, (sp) =>
                 {
                     var obj = transform.Find("Body/Clothes").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
                     sr.sprite = sp;
                 });
 
-                var lists8 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Trousers
+                var trousers = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Trousers
                                                                                     && (p.Sex == 0 || p.Sex == sex)
                                                                                     && p.SceneId <= sceneId);
-                var count8 = lists8.Count();
-                var ix8 = UnityEngine.Random.Range(0, count8);
+                var trousersCount = trousers.Count();
+                var trousersIndex = UnityEngine.Random.Range(0, trousersCount);
 
-                ItemResourceHelper.SharedInstance().LoadCustomerRes(lists8.ElementAt(ix8).Image, (sp) =>
+                ItemResourceHelper.SharedInstance().LoadCustomerRes(trousers.ElementAt(trousersIndex).Image, (sp) =>
                 {
                     var obj = transform.Find("Body/Trousers").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
@@ -540,13 +540,13 @@ namespace BurgerIdle
                 if (rnd3 < 0.5f)
                 {
 
-                    var lists9 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Neckless
+                    var necklaces = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Neckless
                                                                                         && (p.Sex == 0 || p.Sex == sex)
                                                                                         && p.SceneId <= sceneId);
-                    var count9 = lists9.Count();
-                    var ix9 = UnityEngine.Random.Range(0, count9);
+                    var necklaceCount = necklaces.Count();
+                    var necklaceIndex = UnityEngine.Random.Range(0, necklaceCount);
                     
-                    ItemResourceHelper.SharedInstance().LoadCustomerRes(lists9.ElementAt(ix9).Image, (sp) =>
+                    ItemResourceHelper.SharedInstance().LoadCustomerRes(necklaces.ElementAt(necklaceIndex).Image, (sp) =>
                     {
                         var obj = transform.Find("Body/Neckless").gameObject;
                         var sr = obj.GetComponent<SpriteRenderer>();
@@ -560,13 +560,13 @@ namespace BurgerIdle
                 rnd3 = UnityEngine.Random.Range(0f, 1f);
                 if (rnd3 < 0.5f)
                 {
-                    var lists10 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Glass
+                    var glasses = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Glass
                                                                                         && (p.Sex == 0 || p.Sex == sex)
                                                                                         && p.SceneId <= sceneId);
-                    var count10 = lists10.Count();
-                    var ix10 = UnityEngine.Random.Range(0, count10);
+                    var glassesCount = glasses.Count();
+                    var glassesIndex = UnityEngine.Random.Range(0, glassesCount);
                     
-                    ItemResourceHelper.SharedInstance().LoadCustomerRes(lists10.ElementAt(ix10).Image, (sp) =>
+                    ItemResourceHelper.SharedInstance().LoadCustomerRes(glasses.ElementAt(glassesIndex).Image, (sp) =>
                     {
                         var obj = transform.Find("Head/Face/Glasses").gameObject;
                         var sr = obj.GetComponent<SpriteRenderer>();
@@ -580,16 +580,16 @@ namespace BurgerIdle
                 rnd3 = UnityEngine.Random.Range(0f, 1f);
                 if (rnd3 < 0.5f)
                 {
-                    var lists11 = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.HeadWear
+                    var headwears = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.HeadWear
                                                                                         && (p.Sex == 0 || p.Sex == sex)
                                                                                         && p.SceneId <= sceneId);
-                    var count11 = lists11.Count();
+                    var headwearCount = headwears.Count();
                     // Headwear is picked only when at least one matching row exists.
-                    if (count11 > 0)
+                    if (headwearCount > 0)
                     {
-                        var ix11 = UnityEngine.Random.Range(0, count11);
+                        var headwearIndex = UnityEngine.Random.Range(0, headwearCount);
 
-                        ItemResourceHelper.SharedInstance().LoadCustomerRes(lists11.ElementAt(ix11).Image, (sp) =>
+                        ItemResourceHelper.SharedInstance().LoadCustomerRes(headwears.ElementAt(headwearIndex).Image, (sp) =>
                         {
                             var obj = transform.Find("Head/HeadDecoration").gameObject;
                             var sr = obj.GetComponent<SpriteRenderer>();
