@@ -1025,8 +1025,8 @@ namespace BurgerIdle
                 // A plate stays in m_plateList until the vertical conveyor accepts it. Only then
                 // does its station get BurgerOut, so the station keeps the plate while the top
                 // conveyor is full.
-                bool suceed = m_VerticalConvoyer.QueuePlate(pair.Second);
-                if (suceed)
+                bool queued = m_VerticalConvoyer.QueuePlate(pair.Second);
+                if (queued)
                 {
                     NeedRemove.Add(pair);
                 }
@@ -1906,9 +1906,9 @@ namespace BurgerIdle
         {
             //Play the brush animation
             WorkStation ws = m_WorkStations[workstationIndex];
-            GameObject cheif = ws.transform.Find("Chief").gameObject;
-            DOTweenAnimation cheifAnimations = cheif.GetComponent<DOTweenAnimation>();
-            cheifAnimations.DOPlayById("Chief_In");
+            GameObject chief = ws.transform.Find("Chief").gameObject;
+            DOTweenAnimation chiefAnimations = chief.GetComponent<DOTweenAnimation>();
+            chiefAnimations.DOPlayById("Chief_In");
 
             if (workstationIndex > 0)
             {

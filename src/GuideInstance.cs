@@ -134,7 +134,7 @@ namespace BurgerIdle
                     break;
                 case GuideEventType.BurgerFormClose:
                     if (HasPassGuide(GuideStepEnum.BurgerLevelUp)) return;
-                    _DestoryGuideHand(GuideStepEnum.BurgerLevelUp_OpenForm);
+                    _DestroyGuideHand(GuideStepEnum.BurgerLevelUp_OpenForm);
                     break;
                 case GuideEventType.TaskFormOpen:
                     if (HasPassGuide(GuideStepEnum.PlayerToTask)) return;
@@ -144,7 +144,7 @@ namespace BurgerIdle
                     break;
                 case GuideEventType.TaskFormClose:
                     if (HasPassGuide(GuideStepEnum.PlayerToTask)) return;
-                    _DestoryGuideHand(GuideStepEnum.PlayerToTask_Done);
+                    _DestroyGuideHand(GuideStepEnum.PlayerToTask_Done);
                     break;
 
                 case GuideEventType.AdFormOpen:
@@ -154,7 +154,7 @@ namespace BurgerIdle
                     break;
                 case GuideEventType.AdFormClose:
                     if (HasPassGuide(GuideStepEnum.PlayerToAd)) return;
-                    _DestoryGuideHand(GuideStepEnum.PlayerToAd_Done);
+                    _DestroyGuideHand(GuideStepEnum.PlayerToAd_Done);
                     break;
                 case GuideEventType.OpenWorkStation:
                     if (HasPassGuide(GuideStepEnum.WorkStationOpen)) return;
@@ -224,7 +224,7 @@ namespace BurgerIdle
                 else if (playerLevel > 4)
                 {
                     if (_GameObjects.ContainsKey(GuideStepEnum.PlayerToAd))
-                        _DestoryGuideHand(GuideStepEnum.PlayerToAd);
+                        _DestroyGuideHand(GuideStepEnum.PlayerToAd);
                     PassGuide(GuideStepEnum.PlayerToAd);
                     PassGuide(GuideStepEnum.PlayerToAd_Done);
                 }
@@ -341,7 +341,7 @@ namespace BurgerIdle
         /// Does nothing when no hand is stored for the step, so it is safe to call whether or not
         /// one was shown.
         /// </summary>
-        public void _DestoryGuideHand(GuideStepEnum stepEnum)
+        public void _DestroyGuideHand(GuideStepEnum stepEnum)
         {
             GameObject gameObject = null;
             _GameObjects.TryGetValue(stepEnum, out gameObject);
@@ -379,7 +379,7 @@ namespace BurgerIdle
 
             SetGuideState(stepEnum, true);
 
-            _DestoryGuideHand(stepEnum);
+            _DestroyGuideHand(stepEnum);
 
             //发送事件通知引导步骤完成
             var guideEventArgs = ReferencePool.Acquire<GuideSystemToGameEvent>();

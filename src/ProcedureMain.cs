@@ -231,7 +231,7 @@ namespace BurgerIdle
                             if (current > 2)
                                 GuideInstance.Instance.PassGuide(GuideStepEnum.PlayerLevelTo3);
                             else
-                                GuideInstance.Instance._DestoryGuideHand(GuideStepEnum.PlayerLevelTo3);
+                                GuideInstance.Instance._DestroyGuideHand(GuideStepEnum.PlayerLevelTo3);
                         }
                         GuideInstance.Instance._CheckLevelUp();
                     }
