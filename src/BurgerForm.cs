@@ -486,11 +486,11 @@ namespace BurgerIdle
                                 e.BurgerId = this.mBurger.Id;
                                 GameEntry.Event.Fire(this, e);
 
-                                NORTETECManager _hbsdkmanager = Global.SDKManager.GetComponent<NORTETECManager>();
-                                _hbsdkmanager.BurgerLevelupObj.level = level;
-                                _hbsdkmanager.BurgerLevelupObj.type = this.mBurger.Id;
-                                _hbsdkmanager.BurgerLevelupObj.playerlevel = GameEntry.PersistentData.GetPlayerLevel();
-                                _hbsdkmanager.SendEvent(SDKStatisticsEventType.BurgerLevelUp);
+                                NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                                sdkManager.BurgerLevelupObj.level = level;
+                                sdkManager.BurgerLevelupObj.type = this.mBurger.Id;
+                                sdkManager.BurgerLevelupObj.playerlevel = GameEntry.PersistentData.GetPlayerLevel();
+                                sdkManager.SendEvent(SDKStatisticsEventType.BurgerLevelUp);
                             }
                             else
                             {

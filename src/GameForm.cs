@@ -895,8 +895,8 @@ namespace BurgerIdle
                                                   RightAdCont.gameObject.SetActive(false);
                                                   adTimeCnt = 0;
                                                   adTime = 0;
-                                                  var hbmgr = Global.SDKManager.GetComponent<NORTETECManager>();
-                                                  hbmgr.ShowRewardVideo(this, AdType.GameFormRightAd);
+                                                  var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                                                  sdkManager.ShowRewardVideo(this, AdType.GameFormRightAd);
                                               });
 
             SwitchSceneButton.onClick.RemoveAllListeners();
@@ -1140,10 +1140,10 @@ namespace BurgerIdle
                                                            FireSpendEvent();
                                                            HandleUpgradeAchieve();
                                                            HandlePlayerGuide();
-                                                           var hbmanager = Global.SDKManager.GetComponent<NORTETECManager>();
-                                                           hbmanager.SceneUpgradeObj.level = level + 1;
-                                                           hbmanager.SceneUpgradeObj.content = "customer";
-                                                           hbmanager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
+                                                           var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                                                           sdkManager.SceneUpgradeObj.level = level + 1;
+                                                           sdkManager.SceneUpgradeObj.content = "customer";
+                                                           sdkManager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
                                                        }
                                                    }
                                                });
@@ -1248,10 +1248,10 @@ namespace BurgerIdle
                                                                FireSpendEvent();
                                                                HandleUpgradeAchieve();
                                                                HandlePlayerGuide();
-                                                               var hbmanager = Global.SDKManager.GetComponent<NORTETECManager>();
-                                                               hbmanager.SceneUpgradeObj.level = level + 1;
-                                                               hbmanager.SceneUpgradeObj.content = "speed";
-                                                               hbmanager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
+                                                               var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                                                               sdkManager.SceneUpgradeObj.level = level + 1;
+                                                               sdkManager.SceneUpgradeObj.content = "speed";
+                                                               sdkManager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
                                                            }
                                                        }
                                                    });
@@ -1368,10 +1368,10 @@ namespace BurgerIdle
                                                                FireSpendEvent();
                                                                HandleUpgradeAchieve();
                                                                HandlePlayerGuide();
-                                                               var hbmanager = Global.SDKManager.GetComponent<NORTETECManager>();
-                                                               hbmanager.SceneUpgradeObj.level = level + 1;
-                                                               hbmanager.SceneUpgradeObj.content = "price";
-                                                               hbmanager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
+                                                               var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                                                               sdkManager.SceneUpgradeObj.level = level + 1;
+                                                               sdkManager.SceneUpgradeObj.content = "price";
+                                                               sdkManager.SendEvent(SDKStatisticsEventType.SceneUpgrade);
                                                            }
                                                        }
                                                    });
@@ -2137,7 +2137,7 @@ namespace BurgerIdle
             // was shown, decides between a VIP customer and an ad burger.
             if (adType == AdType.GameFormRightAd && played)
             { 
-                var hbmgr = Global.SDKManager.GetComponent<NORTETECManager>();
+                var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
                 var ev = ReferencePool.Acquire<CommonEvent>();
                 if (vipBonus)
                 {
@@ -2155,14 +2155,14 @@ namespace BurgerIdle
                 GameEntry.Event.Fire(this, ev);
                 if (vipBonus)
                 {
-                    hbmgr.RAdSource.source = "vip";
+                    sdkManager.RAdSource.source = "vip";
                 }
                 else
                 {
-                    hbmgr.RAdSource.source = "superBurger";
+                    sdkManager.RAdSource.source = "superBurger";
                 }
-                hbmgr.RAdSource.level = GameEntry.PersistentData.GetPlayerLevel();
-                hbmgr.SendEvent(SDKStatisticsEventType.RewardAd);
+                sdkManager.RAdSource.level = GameEntry.PersistentData.GetPlayerLevel();
+                sdkManager.SendEvent(SDKStatisticsEventType.RewardAd);
             }
         }
 
