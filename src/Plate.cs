@@ -74,9 +74,9 @@ namespace BurgerIdle
         private GameObject VipBurgerObject;
         public void LoadVipBurger(string path)
         {
-            GameEntry.Resource.LoadAsset(AssetUtility.GetVipBurgerAsset(path), typeof(GameObject), new LoadAssetCallbacks(delegate (string a, System.Object b, float c, System.Object d)
+            GameEntry.Resource.LoadAsset(AssetUtility.GetVipBurgerAsset(path), typeof(GameObject), new LoadAssetCallbacks(delegate (string assetName, System.Object asset, float duration, System.Object userData)
             {
-                VipBurgerObject = Instantiate((GameObject)b, transform);
+                VipBurgerObject = Instantiate((GameObject)asset, transform);
             }));
         }
 
@@ -128,9 +128,9 @@ namespace BurgerIdle
             addedGlowMat = false;
             IsGolden = data.IsGolden;
             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("P_Release_Plate"),
-                new LoadAssetCallbacks(delegate (string a, System.Object b, float c, System.Object d)
+                new LoadAssetCallbacks(delegate (string assetName, System.Object asset, float duration, System.Object userData)
                 {
-                    GameObject prefab = b as GameObject;
+                    GameObject prefab = asset as GameObject;
                     releaseParticle = GameObject.Instantiate(prefab, transform);
                     releaseParticle.transform.localPosition = new Vector3(0, 0, 0);
                 })
@@ -525,9 +525,9 @@ namespace BurgerIdle
                         if (IsGolden)
                         {
                             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("P_Burger_Perfect"),
-                                new LoadAssetCallbacks(delegate(string a, System.Object b, float c, System.Object d)
+                                new LoadAssetCallbacks(delegate(string assetName, System.Object asset, float duration, System.Object userData)
                                 {
-                                    GameObject prefab = b as GameObject;
+                                    GameObject prefab = asset as GameObject;
                                     if (flag != null)
                                     {
                                         GameObject effect = GameObject.Instantiate(prefab);

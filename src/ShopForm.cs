@@ -51,9 +51,9 @@ namespace BurgerIdle
             RestoreButton.onClick.AddListener(m_Manager.RestoreProducts);
             GameEntry.Event.Subscribe(ProductBoughtArgs.EventId, OnBoughtEvent);
             GameEntry.Event.Subscribe(ProductRestoreArgs.EventId, OnRestoreEvent);
-            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Shop"), new LoadAssetCallbacks(delegate (string a, object b, float c, object d)
+            GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Shop"), new LoadAssetCallbacks(delegate (string assetName, object asset, float duration, object userData)
             {
-                m_ItemTemplate = (GameObject)b;
+                m_ItemTemplate = (GameObject)asset;
                 Refresh();
             }));
 
