@@ -186,7 +186,7 @@ namespace BurgerIdle
 
             string uiFormAssetName = AssetUtility.GetUIFormAsset(drUIForm.AssetName);
            
-            return uiComponent.OpenUIForm(uiFormAssetName, drUIForm.UIGroupName, 50, drUIForm.PauseCoveredUIForm, userData);
+            return uiComponent.OpenUIForm(uiFormAssetName, drUIForm.UIGroupName, Constant.AssetPriority.UIFormAsset, drUIForm.PauseCoveredUIForm, userData);
         }
 
         /// <summary>
