@@ -1570,13 +1570,13 @@ namespace BurgerIdle
                 return;
             }
 
-            var txt = PriceButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
-            var txt1 = SpeedButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
-            var txt2 = CustomerButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var priceLockText = PriceButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var speedLockText = SpeedButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var customerLockText = CustomerButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
             var fmt = LocalizeFormatHelper.GetLocalizedString("Level_LV");
-            txt.text = LocalizeFormatHelper.FormatValue(fmt, 1);
-            txt1.text = LocalizeFormatHelper.FormatValue(fmt, 1);
-            txt2.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+            priceLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+            speedLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+            customerLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
         }
 
         private IEnumerator UpdateCoinsCo(float duration)
@@ -2037,21 +2037,21 @@ namespace BurgerIdle
             TopButtonShop.gameObject.SetActive(pl >= 5);
             TopButtonAchievement.gameObject.SetActive(pl >= 5);
             BossButton.transform.parent.gameObject.SetActive(pl > 1);
-            var txt = PriceButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
-            var txt1 = SpeedButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
-            var txt2 = CustomerButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var priceLockText = PriceButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var speedLockText = SpeedButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
+            var customerLockText = CustomerButtonCont.transform.parent.Find("Close_Image/Image_lock/Text").GetComponent<Text>();
             PriceButtonCont.gameObject.SetActive(pl >= 1);
             SpeedButtonCont.gameObject.SetActive(pl >= 1);
             CustomerButtonCont.gameObject.SetActive(pl >= 1);
-            txt.transform.parent.parent.gameObject.SetActive(pl < 1);
-            txt1.transform.parent.parent.gameObject.SetActive(pl < 1);
-            txt2.transform.parent.parent.gameObject.SetActive(pl < 1);
+            priceLockText.transform.parent.parent.gameObject.SetActive(pl < 1);
+            speedLockText.transform.parent.parent.gameObject.SetActive(pl < 1);
+            customerLockText.transform.parent.parent.gameObject.SetActive(pl < 1);
             if (pl < 1)
             {
                 var fmt = LocalizeFormatHelper.GetLocalizedString("Level_LV");
-                txt.text = LocalizeFormatHelper.FormatValue(fmt, 1);
-                txt1.text = LocalizeFormatHelper.FormatValue(fmt, 1);
-                txt2.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+                priceLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+                speedLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
+                customerLockText.text = LocalizeFormatHelper.FormatValue(fmt, 1);
             }
             else if (!GuideInstance.Instance.HasPassGuide(GuideStepEnum.PropertyLevelUp))
             {
