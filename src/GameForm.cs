@@ -718,8 +718,8 @@ namespace BurgerIdle
             goldenAnim.DORewind();
             var timeAnim = BossTimeSlider.GetComponentInChildren<DOTweenAnimation>(true);
             timeAnim.DORewind();
-            var anims0 = PanelBoss.GetComponentsInChildren<DOTweenAnimation>();
-            foreach (var item in anims0)
+            var bossAnims = PanelBoss.GetComponentsInChildren<DOTweenAnimation>();
+            foreach (var item in bossAnims)
             {
                 item.DORewind();
             }
@@ -833,14 +833,14 @@ namespace BurgerIdle
 
         public void ShowSwitchTipImage()
         {
-            var switchScene = SwitchSceneButton.gameObject.transform.Find("Image_Tips");
-            switchScene.gameObject.SetActive(true);
+            var tipImage = SwitchSceneButton.gameObject.transform.Find("Image_Tips");
+            tipImage.gameObject.SetActive(true);
         }
 
         public void HideSwitchTipImage()
         {
-            var switchScene = SwitchSceneButton.gameObject.transform.Find("Image_Tips");
-            switchScene.gameObject.SetActive(false);
+            var tipImage = SwitchSceneButton.gameObject.transform.Find("Image_Tips");
+            tipImage.gameObject.SetActive(false);
         }
 
         private void Init()
@@ -1835,20 +1835,20 @@ namespace BurgerIdle
 
         private void ShowRightAdButton()
         {
-            var from = 10;
-            var to = 10;
+            var vipWeight = 10;
+            var burgerWeight = 10;
             DRParam dr = GameEntry.DataTable.GetDataTable<DRParam>().GetDataRow(p => p.Name == "Advertisement_Type");
             if (dr != null)
             {
                 var lst = dr.Value.Split(',');
-                from = int.Parse(lst[0]);
-                to = int.Parse(lst[1]);
+                vipWeight = int.Parse(lst[0]);
+                burgerWeight = int.Parse(lst[1]);
             }
 
             // Weighted pick from the Advertisement_Type "vip,burger" weights. With 10,10, the
             // values 0–10 give VIP (11 of 21) and 11–20 give burger.
-            var pick = UnityEngine.Random.Range(0, from + to + 1);
-            if (pick <= from)
+            var pick = UnityEngine.Random.Range(0, vipWeight + burgerWeight + 1);
+            if (pick <= vipWeight)
             {
                 vipBonus = true;
                 ImgVipBonus.gameObject.SetActive(true);
