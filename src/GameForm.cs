@@ -264,7 +264,6 @@ namespace BurgerIdle
         private float adDisTicker;
         private bool rightAdTicking;
 
-        private DateTime counterDownTime;
         private IDataTable<DRParam> paramTable;
 
         private BigInteger startCoinCnt;
