@@ -139,8 +139,8 @@ namespace BurgerIdle
                     this.Close();
                 });
 
-                var animation1 = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Frame_Out");
-                animation1.DOPlayById("Frame_Out");
+                var frameOut = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Frame_Out");
+                frameOut.DOPlayById("Frame_Out");
             });
 
             this.disableButtonText = this.DisabledButton.GetComponentInChildren<Text>();
@@ -608,7 +608,7 @@ namespace BurgerIdle
             }
         }
 
-        private void UnlockMat(GameObject mi, DRMaterail item, bool isLock, int i)
+        private void UnlockMat(GameObject mi, DRMaterail item, bool isLock, int starIndex)
         {
             var starEnabledImg = mi.transform.Find("Image_star").GetComponent<Image>();
             var starDisabledImg = mi.transform.Find("Image_star_lock").GetComponent<Image>();
@@ -619,8 +619,8 @@ namespace BurgerIdle
             // Converts the price through its string form into BigInteger for display formatting.
             matValue.text = "+" + new BigInteger(item.Price.ToString()).CustomString();
             mask.gameObject.SetActive(isLock);
-            starEnabledImg.sprite = BurgerStarEnableImages[i];
-            starDisabledImg.sprite = BurgerStarDisableImages[i];
+            starEnabledImg.sprite = BurgerStarEnableImages[starIndex];
+            starDisabledImg.sprite = BurgerStarDisableImages[starIndex];
             starEnabledImg.gameObject.SetActive(!isLock);
             starDisabledImg.gameObject.SetActive(isLock);
             Color grayColor = new Color(0.16f, 0.16f, 0.16f);
@@ -628,18 +628,17 @@ namespace BurgerIdle
             matTitle.color = isLock ? whiteColor : grayColor;
             matValue.color = isLock ? whiteColor : new Color(0.5137255f, 0.8392158f, 0.1960784f);
         }
-        private IEnumerator MatZoomInCo(GameObject mi, DRMaterail item, bool isLock, int i)
+        private IEnumerator MatZoomInCo(GameObject mi, DRMaterail item, bool isLock, int starIndex)
         {
             yield return new WaitForSeconds(0.8f);
-            UnlockMat(mi, item, isLock, i);
+            UnlockMat(mi, item, isLock, starIndex);
             PlaySound(Constant.Sound.MaterialUnlock);
             var anims = mi.GetComponents<DOTweenAnimation>();
             var anim = anims.FirstOrDefault(p => p.id == "Unlock");
             anim.DORestartById("Unlock");
-            var con = BurgerCont.transform.Find("Image_Flash");
-            var img = con.gameObject;
-            var anim1 = img.GetComponent<DOTweenAnimation>();
-            anim1.DORestartById("Flash_In");
+            var flash = BurgerCont.transform.Find("Image_Flash");
+            var flashIn = flash.gameObject.GetComponent<DOTweenAnimation>();
+            flashIn.DORestartById("Flash_In");
         }
 
         private IEnumerator ChangeStarImageCo(int level)
