@@ -179,10 +179,10 @@ namespace BurgerIdle
                     if (playerLevel >= mScene.AdUnlockLevel)
                     {
                         AdUnlockCont.gameObject.SetActive(true);
-                        diamondUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
+                        Text adUnlockText = AdUnlockCont.gameObject.GetComponentInChildren<Text>();
                         int adNum = GameEntry.PersistentData.GetWatchUnlockAdCount(mScene.Id);
                         // Shows watched / required ads, e.g. "2/5".
-                        diamondUnlockText.text = string.Format("{0}/{1}", adNum, mScene.AdUnlockTimes);
+                        adUnlockText.text = string.Format("{0}/{1}", adNum, mScene.AdUnlockTimes);
                     }
                     else
                     {
@@ -579,9 +579,9 @@ namespace BurgerIdle
                     UIExtension.OpenUIForm(GameEntry.UI, UIFormId.TipMessageForm, "Tips_NotEnoughDiamonds");
                 }
             });
-            Button unlockByAd = AdUnlockCont.gameObject.GetComponentInChildren<Button>(true);
-            unlockByAd.onClick.RemoveAllListeners();
-            unlockByAd.onClick.AddListener(() =>
+            Button unlockByAdButton = AdUnlockCont.gameObject.GetComponentInChildren<Button>(true);
+            unlockByAdButton.onClick.RemoveAllListeners();
+            unlockByAdButton.onClick.AddListener(() =>
             {
                 SoundExtension.PlaySound(GameEntry.Sound, Constant.Sound.ButtonTap, null, null);
 
