@@ -121,10 +121,10 @@ namespace BurgerIdle
                                             select row).ToList();
             for (int i = 0; i < achievementList.Count; i++)
             {
-                DRAcheive acheive = achievementList[i];
+                DRAcheive achievement = achievementList[i];
                 GameObject achievementItem = Instantiate(_ItemInstance, ContentScrollRect.content);
                 AchievementItem itemBase = achievementItem.GetComponent<AchievementItem>();
-                itemBase.SetData(this, acheive);
+                itemBase.SetData(this, achievement);
                 _ItemList.Add(achievementItem);
             }
             // Fires on every rebuild, including tab switches.

@@ -106,10 +106,10 @@ namespace BurgerIdle
                 }
                 // The analytics event is sent on every press, whether or not UpdateAchievement
                 // returned true.
-                NORTETECManager component = Global.SDKManager.GetComponent<NORTETECManager>();
-                component.Achievement.type = _AchievementTable.Id;
-                component.Achievement.level = GameEntry.PersistentData.GetPlayerLevel();
-                component.SendEvent(SDKStatisticsEventType.Achivement);
+                NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                sdkManager.Achievement.type = _AchievementTable.Id;
+                sdkManager.Achievement.level = GameEntry.PersistentData.GetPlayerLevel();
+                sdkManager.SendEvent(SDKStatisticsEventType.Achivement);
             });
             // Subscribed once in Start and removed in OnDisable.
             GameEntry.Event.Subscribe(AchievementSystemEvent.EventId, _OnAchievementSystemEvent);
@@ -123,10 +123,10 @@ namespace BurgerIdle
         // -------------------------------------------------------------------------
         // Public Methods.
         // -------------------------------------------------------------------------
-        public void SetData(AchievementForm parent, DRAcheive acheive)
+        public void SetData(AchievementForm parent, DRAcheive achievement)
         {
             _Parent = parent;
-            _AchievementTable = acheive;
+            _AchievementTable = achievement;
             // Maps the table's type and subtype to the runtime achievement this row tracks.
             _AchievementType = AchievementInstance.Instance.GetAchievementByTableId(_AchievementTable.AchievementType, _AchievementTable.AchievementSubType);
             _RefreshAllUI(true);
