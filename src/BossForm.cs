@@ -109,8 +109,8 @@ namespace BurgerIdle
                 ImageLose.SetActive(true);
                 PanelWin.SetActive(false);
                 
-                var doTweenAniVic = ImageLose.GetComponent<DOTweenAnimation>();
-                doTweenAniVic.DORestartById("Lose_Zoom");
+                var doTweenAniLose = ImageLose.GetComponent<DOTweenAnimation>();
+                doTweenAniLose.DORestartById("Lose_Zoom");
                 
                 SetupCDMode();
             }
@@ -360,21 +360,21 @@ namespace BurgerIdle
             StartImage.gameObject.SetActive(!ChallengesClearPanel.activeSelf);
         }
 
-        private void AnimateClose(int flag = 0)
+        private void AnimateClose(int afterClose = 0)
         {
             var doTweenAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_Out");
             // The challenge-start or claim event fires after Close, once the shadow-out animation
-            // finishes. flag 0 only closes.
+            // finishes. afterClose 0 only closes.
             doTweenAni.tween.OnComplete(() =>
             {
                 Close();
-                if (flag == 1) //开始挑战
+                if (afterClose == 1) //开始挑战
                 {
                     var commonEvent = ReferencePool.Acquire<CommonEvent>();
                     commonEvent.EventType = CommonEventType.StartChallenge;
                     GameEntry.Event.Fire(this, commonEvent);
                 }
-                else if (flag == 2) //领奖
+                else if (afterClose == 2) //领奖
                 {
                     var commonEvent = ReferencePool.Acquire<CommonEvent>();
                     commonEvent.EventType = CommonEventType.ChallengeClaimed;
@@ -385,7 +385,7 @@ namespace BurgerIdle
             var doTweenContentAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Frame_ContentOut");
             doTweenContentAni.DORestartById("Frame_ContentOut");
 
-            if (flag == 2)
+            if (afterClose == 2)
             {
                 var doTweenWinAni = GetComponentsInChildren<DOTweenAnimation>().FirstOrDefault(p => p.id == "Frame_WinOut");
                 doTweenWinAni.DORestartById("Frame_WinOut");
