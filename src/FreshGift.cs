@@ -29,8 +29,8 @@ namespace BurgerIdle
         protected override void OnOpen(object userData)
         {
             base.OnOpen(userData);
-            DOTweenAnimation frameIn = GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
-            frameIn.DOPlayById("Shadow_In");
+            DOTweenAnimation shadowIn = GetComponents<DOTweenAnimation>().FirstOrDefault(p => p.id == "Shadow_In");
+            shadowIn.DOPlayById("Shadow_In");
 
             manager = Global.SDKManager.GetComponent<NORTETECManager>();
             CloseButton.onClick.RemoveAllListeners();
