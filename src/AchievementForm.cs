@@ -19,7 +19,7 @@ namespace BurgerIdle
     {
         private Dictionary<string, Sprite> _AchievementSprites;
 
-        private GameObject _ItemInstance;
+        private GameObject _ItemTemplate;
 
         private List<GameObject> _ItemList;
 
@@ -101,7 +101,7 @@ namespace BurgerIdle
             // The list is first built once the item template has loaded.
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Achieve"), new LoadAssetCallbacks(delegate (string assetName, object asset, float duration, object data)
             {
-                _ItemInstance = (asset as GameObject);
+                _ItemTemplate = (asset as GameObject);
                 _InitUI();
             }));
             GameEntry.Event.Subscribe(AchievementSystemEvent.EventId, _OnAchievementSystemEvent);
@@ -122,7 +122,7 @@ namespace BurgerIdle
             for (int i = 0; i < achievementList.Count; i++)
             {
                 DRAcheive achievement = achievementList[i];
-                GameObject achievementItem = Instantiate(_ItemInstance, ContentScrollRect.content);
+                GameObject achievementItem = Instantiate(_ItemTemplate, ContentScrollRect.content);
                 AchievementItem itemBase = achievementItem.GetComponent<AchievementItem>();
                 itemBase.SetData(this, achievement);
                 _ItemList.Add(achievementItem);
@@ -229,10 +229,10 @@ namespace BurgerIdle
                 GameEntry.Resource.UnloadAsset(pair.Value);
             }
             _AchievementSprites.Clear();
-            if (_ItemInstance != null)
+            if (_ItemTemplate != null)
             {
-                GameEntry.Resource.UnloadAsset(_ItemInstance);
-                _ItemInstance = null;
+                GameEntry.Resource.UnloadAsset(_ItemTemplate);
+                _ItemTemplate = null;
             }
         }
 

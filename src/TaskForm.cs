@@ -18,7 +18,7 @@ namespace BurgerIdle
         [SerializeField]
         private Button CloseButton;
 
-        private GameObject _ItemInstance;
+        private GameObject _ItemTemplate;
 
         private readonly List<GameObject> _ItemList = new List<GameObject>();
 
@@ -37,7 +37,7 @@ namespace BurgerIdle
             });
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIItemAssets("Item_Task"), new LoadAssetCallbacks((assetName, asset, duration, data) =>
             {
-                _ItemInstance = asset as GameObject;
+                _ItemTemplate = asset as GameObject;
                 _InitUI();
                 // The rows exist now, so the guide finds the first row's button.
                 SendToGuideSystemEvent guideEvent = ReferencePool.Acquire<SendToGuideSystemEvent>();
@@ -67,7 +67,7 @@ namespace BurgerIdle
                 {
                     continue;
                 }
-                GameObject item = Instantiate(_ItemInstance, Content);
+                GameObject item = Instantiate(_ItemTemplate, Content);
                 item.GetComponent<TaskItem>().SetData(this, task, ProcedureMain.CheckTask(type));
                 _ItemList.Add(item);
             }
