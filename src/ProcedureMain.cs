@@ -632,26 +632,26 @@ namespace BurgerIdle
                     continue;
                 else if (starCnt >= 7 && starCnt < 15)
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                 }
                 else if (starCnt >= 15 && starCnt < 23)
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(2, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, level);
                     }
                 }
                 else
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(2, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, level);
                     }
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(3, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Golden, level);
                     }
                 }
 
