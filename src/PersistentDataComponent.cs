@@ -540,16 +540,16 @@ namespace BurgerIdle
         /// <summary>
         /// 是否已领取宝箱
         /// </summary>
-        /// <param name="flag">1-2-3-4</param>
-        public bool GotBoxReward(int flag, int sceneId)
+        /// <param name="treasureType">1-2-3-4</param>
+        public bool GotBoxReward(int treasureType, int sceneId)
         {
-            string key = string.Format("BoxReward_Flag{0}_Sid{1}", flag, sceneId);
+            string key = string.Format("BoxReward_Flag{0}_Sid{1}", treasureType, sceneId);
             return GetBoolValue(key, false);
         }
 
-        public void SetBoxReward(int flag, int sceneId)
+        public void SetBoxReward(int treasureType, int sceneId)
         {
-            string key = string.Format("BoxReward_Flag{0}_Sid{1}", flag, sceneId);
+            string key = string.Format("BoxReward_Flag{0}_Sid{1}", treasureType, sceneId);
             SetBoolValue(key, true);
         }
 
