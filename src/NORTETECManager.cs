@@ -235,7 +235,7 @@ namespace BurgerIdle
             GameEntry.Base.ResumeGame();
         }
 
-        public void SetupFreePushTask(long t)
+        public void SetupFreePushTask(long interval)
         {
             int playerLevel = GameEntry.PersistentData.GetPlayerLevel();
             if(playerLevel <= 3)
@@ -245,7 +245,7 @@ namespace BurgerIdle
             AndroidJavaObject _jobj = GetJavaObject();
             if(_jobj != null)
             {
-                _jobj.Call("SetupFreePushTask", new object[]{t.ToString()});
+                _jobj.Call("SetupFreePushTask", new object[]{interval.ToString()});
             }
         }
 
