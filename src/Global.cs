@@ -189,11 +189,11 @@ namespace BurgerIdle
         /// </summary>
         public static void SendPlayTimeEvent()
         {
-            var sdkMgr = SDKManager.GetComponent<NORTETECManager>();
-            if (sdkMgr!=null)
+            var sdkManager = SDKManager.GetComponent<NORTETECManager>();
+            if (sdkManager!=null)
             {
-                sdkMgr.PlayTimeObj.coin = GameEntry.PersistentData.GetCoinCount().ToString();
-                sdkMgr.SendEvent(SDKStatisticsEventType.PlayTime);
+                sdkManager.PlayTimeObj.coin = GameEntry.PersistentData.GetCoinCount().ToString();
+                sdkManager.SendEvent(SDKStatisticsEventType.PlayTime);
             }
         }
 
