@@ -402,13 +402,13 @@ namespace BurgerIdle
                     {
                         // Once the switch form has been seen, each currently unlockable scene is
                         // flagged so it stops counting as a new tip.
-                        var list = CanUnlockSceneByDiamond();
-                        foreach (int unlockId in list)
+                        var diamondScenes = CanUnlockSceneByDiamond();
+                        foreach (int unlockId in diamondScenes)
                         {
                             GameEntry.PersistentData.SetCanUnlockByDiamondFlag(unlockId);
                         }
-                        var list2 = CanUnlockSceneByAd();
-                        foreach (int unlockId in list2)
+                        var adScenes = CanUnlockSceneByAd();
+                        foreach (int unlockId in adScenes)
                         {
                             GameEntry.PersistentData.SetCanUnlockByAdFlag(unlockId);
                         }
