@@ -504,10 +504,10 @@ namespace BurgerIdle
 
             //补齐数量即可，结果赋予成就
             var achieveCount = _Achievements[AchievementType.Total50LevelBurgerCount].Count ();
-            var final = count - achieveCount;
-            if (final > 0)
+            var missing = count - achieveCount;
+            if (missing > 0)
             {
-                _AddAchievementCount (AchievementType.Total50LevelBurgerCount, final);
+                _AddAchievementCount (AchievementType.Total50LevelBurgerCount, missing);
             }
         }
 
