@@ -496,9 +496,9 @@ namespace BurgerIdle
             return GetIntValue("Guide_Step", 1);
         }
 
-        public void SetGuide5FinishedType(int flag)
+        public void SetGuide5FinishedType(int type)
         {
-            SetIntValue("Guide5_Type", flag);
+            SetIntValue("Guide5_Type", type);
         }
         public int GetGuide5FinishedType()
         {
