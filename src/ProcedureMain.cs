@@ -402,13 +402,13 @@ namespace BurgerIdle
                     {
                         // Once the switch form has been seen, each currently unlockable scene is
                         // flagged so it stops counting as a new tip.
-                        var list = CanUnlockSceneByDiamond();
-                        foreach (int unlockId in list)
+                        var diamondScenes = CanUnlockSceneByDiamond();
+                        foreach (int unlockId in diamondScenes)
                         {
                             GameEntry.PersistentData.SetCanUnlockByDiamondFlag(unlockId);
                         }
-                        var list2 = CanUnlockSceneByAd();
-                        foreach (int unlockId in list2)
+                        var adScenes = CanUnlockSceneByAd();
+                        foreach (int unlockId in adScenes)
                         {
                             GameEntry.PersistentData.SetCanUnlockByAdFlag(unlockId);
                         }
@@ -632,26 +632,26 @@ namespace BurgerIdle
                     continue;
                 else if (starCnt >= 7 && starCnt < 15)
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                 }
                 else if (starCnt >= 15 && starCnt < 23)
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(2, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, level);
                     }
                 }
                 else
                 {
-                    received = GameEntry.PersistentData.GotBoxReward(1, level);
+                    received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Copper, level);
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(2, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Silver, level);
                     }
                     if (received)
                     {
-                        received = GameEntry.PersistentData.GotBoxReward(3, level);
+                        received = GameEntry.PersistentData.GotBoxReward((int)TreasureType.Golden, level);
                     }
                 }
 
