@@ -351,8 +351,8 @@ namespace BurgerIdle
 
                 // Sex 1 or 2, each with 50% chance. Parts marked Sex 0 fit both.
                 int sex = 0;
-                float rnd2 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd2 < 0.5f)
+                float sexRoll = UnityEngine.Random.Range(0f, 1f);
+                if (sexRoll < 0.5f)
                 {
                     sex = 1;
                 }
@@ -533,11 +533,11 @@ namespace BurgerIdle
 
                 // Necklace, glasses and headwear each appear with 50% chance. Each sprite is
                 // cleared first so a pooled entity does not keep one from its last visit.
-                float rnd3 = UnityEngine.Random.Range(0f, 1f);
-                var objNeck = transform.Find("Body/Neckless").gameObject;
-                var obrNeck = objNeck.GetComponent<SpriteRenderer>();
-                obrNeck.sprite = null;
-                if (rnd3 < 0.5f)
+                float accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                var necklaceObj = transform.Find("Body/Neckless").gameObject;
+                var necklaceRenderer = necklaceObj.GetComponent<SpriteRenderer>();
+                necklaceRenderer.sprite = null;
+                if (accessoryRoll < 0.5f)
                 {
 
                     var necklaces = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Neckless
@@ -554,11 +554,11 @@ namespace BurgerIdle
                     });
                 }
 
-                var objGlass = transform.Find("Head/Face/Glasses").gameObject;
-                var obrGlass = objGlass.GetComponent<SpriteRenderer>();
-                obrGlass.sprite = null;
-                rnd3 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd3 < 0.5f)
+                var glassesObj = transform.Find("Head/Face/Glasses").gameObject;
+                var glassesRenderer = glassesObj.GetComponent<SpriteRenderer>();
+                glassesRenderer.sprite = null;
+                accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                if (accessoryRoll < 0.5f)
                 {
                     var glasses = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Glass
                                                                                         && (p.Sex == 0 || p.Sex == sex)
@@ -574,11 +574,11 @@ namespace BurgerIdle
                     });
                 }
 
-                var objHead = transform.Find("Head/HeadDecoration").gameObject;
-                var obrHead = objHead.GetComponent<SpriteRenderer>();
-                obrHead.sprite = null;
-                rnd3 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd3 < 0.5f)
+                var headwearObj = transform.Find("Head/HeadDecoration").gameObject;
+                var headwearRenderer = headwearObj.GetComponent<SpriteRenderer>();
+                headwearRenderer.sprite = null;
+                accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                if (accessoryRoll < 0.5f)
                 {
                     var headwears = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.HeadWear
                                                                                         && (p.Sex == 0 || p.Sex == sex)
@@ -655,8 +655,8 @@ namespace BurgerIdle
                             {
                                 GameObject panel = asset as GameObject;
                                 bossPanel = GameObject.Instantiate<GameObject>(panel, transform);
-                                var boss = bossPanel.GetComponent<BossDemand>();
-                                boss.InitChallengeData(ChallengeTask);
+                                var demand = bossPanel.GetComponent<BossDemand>();
+                                demand.InitChallengeData(ChallengeTask);
                             }));
                     }
                 }
