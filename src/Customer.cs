@@ -50,11 +50,11 @@ namespace BurgerIdle
         /// here.
         /// </summary>
         private Vector3 orgPos;
-        private Sprite mouth1 = null;
-        private Sprite mouth2 = null;
+        private Sprite mouthSprite = null;
+        private Sprite changedMouthSprite = null;
         private DRParts mouthPart = null;
-        private Sprite eye1 = null;
-        private Sprite eye2 = null;
+        private Sprite eyeSprite = null;
+        private Sprite changedEyeSprite = null;
         private DRParts eyePart = null;
         /// <summary>
         /// Bobbing direction. It flips whenever the Y target of orgPos ±0.1 is reached.
@@ -79,19 +79,19 @@ namespace BurgerIdle
             var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
             var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
-            if (mouth2 != null)
+            if (changedMouthSprite != null)
             {
-                mouthRenderer.sprite = mouth2;
+                mouthRenderer.sprite = changedMouthSprite;
             }
-            if (eye2 != null)
+            if (changedEyeSprite != null)
             {
-                eyeRenderer.sprite = eye2;
+                eyeRenderer.sprite = changedEyeSprite;
             }
 
             yield return new WaitForSeconds(0.1f);
 
-            mouthRenderer.sprite = mouth1;
-            eyeRenderer.sprite = eye1;
+            mouthRenderer.sprite = mouthSprite;
+            eyeRenderer.sprite = eyeSprite;
         }
         
         /// <summary>
@@ -163,13 +163,13 @@ namespace BurgerIdle
                             var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
                             var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
-                            if (mouth2 != null)
+                            if (changedMouthSprite != null)
                             {
-                                mouthRenderer.sprite = mouth2;
+                                mouthRenderer.sprite = changedMouthSprite;
                             }
-                            if (eye2 != null)
+                            if (changedEyeSprite != null)
                             {
-                                eyeRenderer.sprite = eye2;
+                                eyeRenderer.sprite = changedEyeSprite;
                             }
                         }
                     }
@@ -298,11 +298,11 @@ namespace BurgerIdle
             resetOrderFlag = false;
             isLeaving = false;
             mouthPart = null;
-            mouth2 = null;
-            mouth1 = null;
+            changedMouthSprite = null;
+            mouthSprite = null;
             eyePart = null;
-            eye2 = null;
-            eye1 = null;
+            changedEyeSprite = null;
+            eyeSprite = null;
 
             CustomerData customerData = (CustomerData)userData;
             ChallengeTask = customerData.ChallengeTask;
@@ -377,14 +377,14 @@ namespace BurgerIdle
                 {
                     var obj = transform.Find("Head/Face/Eye").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
-                    eye1 = sp;
+                    eyeSprite = sp;
                     sr.sprite = sp;
                 });
                 if (!string.IsNullOrEmpty(eyePart.ChangedImage))
                 {
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(eyePart.ChangedImage, (sp) =>
                     {
-                        eye2 = sp;
+                        changedEyeSprite = sp;
                     });
                 }
 
@@ -460,14 +460,14 @@ namespace BurgerIdle
                 {
                     var obj = transform.Find("Head/Face/Mouth").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
-                    mouth1 = sp;
+                    mouthSprite = sp;
                     sr.sprite = sp;
                 });
                 if (!string.IsNullOrEmpty(mouthPart.ChangedImage))
                 {
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(mouthPart.ChangedImage, (sp) =>
                     {
-                        mouth2 = sp;
+                        changedMouthSprite = sp;
                     });
                 }
 
