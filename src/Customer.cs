@@ -28,7 +28,7 @@ namespace BurgerIdle
         /// X for walking customers or Y for an arriving VIP. Whichever axis is not being moved
         /// along is left alone.
         /// </summary>
-        float tagPos;
+        float targetPos;
         bool goSeat = false;
         /// <summary>
         /// Sorting-order offset given on arrival. It is kept until the next OnShow so that OnHide
@@ -229,7 +229,7 @@ namespace BurgerIdle
 
         public void SetTargetPosition(float p)
         {
-            tagPos = p;
+            targetPos = p;
         }
 
         /// <summary>
@@ -697,7 +697,7 @@ namespace BurgerIdle
 
             if (goSeat)
             {
-                var tagPos2 = transform.position;
+                var target = transform.position;
                 if (IsVip)
                 {
                     // A leaving VIP walks and bobs like a regular customer. When its X reaches the
@@ -706,15 +706,15 @@ namespace BurgerIdle
                     {
                         Animation anim = GetComponent<Animation>();
                         anim.PlayQueued(DRCustomer.GetPtAnimation);
-                        tagPos2.x = tagPos;
+                        target.x = targetPos;
                         if (uping)
                         {
-                            tagPos2.y = orgPos.y + 0.1f;
+                            target.y = orgPos.y + 0.1f;
                         } else
                         {
-                            tagPos2.y = orgPos.y - 0.1f;
+                            target.y = orgPos.y - 0.1f;
                         }
-                        Vector3 np = Vector3.MoveTowards(transform.position, tagPos2, Speed);
+                        Vector3 np = Vector3.MoveTowards(transform.position, target, Speed);
                         float xValue = np.x;
                         float yValue;
                         if (uping)
@@ -726,22 +726,22 @@ namespace BurgerIdle
                             yValue = transform.position.y - 0.01f;
                         }
                         transform.position = new Vector3(xValue, yValue, transform.position.z);
-                        if (Mathf.Abs(transform.position.y - tagPos2.y) < 0.001f)
+                        if (Mathf.Abs(transform.position.y - target.y) < 0.001f)
                         {
                             uping = !uping;
                         }
 
-                        if (Mathf.Abs(transform.position.x - tagPos) < 0.001f)
+                        if (Mathf.Abs(transform.position.x - targetPos) < 0.001f)
                         {
                             ResetGoSeat();
                             var evt = ReferencePool.Acquire<CustomerReadyEvent>();
                             GameEntry.Event.Fire(this, evt);
                         }
                     } else {
-                        // An arriving VIP moves only along Y toward tagPos and does not bob.
-                        tagPos2.y = tagPos;
-                        transform.position = Vector3.MoveTowards(transform.position, tagPos2, 8 * Time.deltaTime);
-                        if (Mathf.Abs(transform.position.y - tagPos) < 0.001f)
+                        // An arriving VIP moves only along Y toward targetPos and does not bob.
+                        target.y = targetPos;
+                        transform.position = Vector3.MoveTowards(transform.position, target, 8 * Time.deltaTime);
+                        if (Mathf.Abs(transform.position.y - targetPos) < 0.001f)
                         {
                             ResetGoSeat();
                             var evt = ReferencePool.Acquire<CustomerReadyEvent>();
@@ -755,18 +755,18 @@ namespace BurgerIdle
                         // reset sorting order if leaving
                         ResetOrder();
                     }
-                    tagPos2.x = tagPos;
+                    target.x = targetPos;
                     if (uping)
                     {
-                        tagPos2.y = orgPos.y + 0.1f;
+                        target.y = orgPos.y + 0.1f;
                     }
                     else
                     {
-                        tagPos2.y = orgPos.y - 0.1f;
+                        target.y = orgPos.y - 0.1f;
                     }
                     // Only the X of the MoveTowards result is used. Y steps 0.01 per frame toward
                     // orgPos ±0.1 to make the bob.
-                    Vector3 np = Vector3.MoveTowards(transform.position, tagPos2, Speed);
+                    Vector3 np = Vector3.MoveTowards(transform.position, target, Speed);
                     float xValue = np.x;
                     float yValue;
                     if (uping)
@@ -778,12 +778,12 @@ namespace BurgerIdle
                         yValue = transform.position.y - 0.01f;
                     }
                     transform.position = new Vector3(xValue, yValue, transform.position.z);
-                    if (Mathf.Abs(transform.position.y - tagPos2.y) < 0.001f)
+                    if (Mathf.Abs(transform.position.y - target.y) < 0.001f)
                     {
                         uping = !uping;
                     }
 
-                    if (Mathf.Abs(transform.position.x - tagPos) < 0.001f)
+                    if (Mathf.Abs(transform.position.x - targetPos) < 0.001f)
                     {
                         // set order
                         SetOrder();

@@ -11,7 +11,7 @@ using UnityGameFramework.Runtime;
 namespace BurgerIdle
 {
 	/// <summary>
-	/// Side conveyor that carries a list of ingredient entities to tagPos, hides each as it
+	/// Side conveyor that carries a list of ingredient entities to targetPos, hides each as it
 	/// arrives, and speeds up for a while when tapped.
 	/// </summary>
 	public class LineConveyor : ConveyorBase
@@ -21,7 +21,7 @@ namespace BurgerIdle
 		/// </summary>
 		List<Pair<int, int>> mChildList;
 		bool moving;
-		Vector3 tagPos;
+		Vector3 targetPos;
 		int resCnt;
 		float resWidth = 0.75f;
 		float clickedSpeed;
@@ -72,13 +72,13 @@ namespace BurgerIdle
 				if (value == ConveyorDirection.LeftToRight)
 				{
 					// End point sits half a piece inside the right edge, 0.2 below centre.
-					tagPos = transform.position + new Vector3(sr.size.x * 0.5f - resWidth * 0.5f, -0.2f, 0f);
+					targetPos = transform.position + new Vector3(sr.size.x * 0.5f - resWidth * 0.5f, -0.2f, 0f);
 				}
 				else
 				{
 					// Mirror of the left-to-right case: half a piece inside the left edge, 0.2
 					// below centre.
-					tagPos = transform.position - new Vector3(sr.size.x * 0.5f - resWidth * 0.5f, 0.2f, 0f);
+					targetPos = transform.position - new Vector3(sr.size.x * 0.5f - resWidth * 0.5f, 0.2f, 0f);
 				}
 			}
 		}
@@ -205,7 +205,7 @@ namespace BurgerIdle
 					UnityGameFramework.Runtime.Entity e = GameEntry.Entity.GetEntity(item.First);
 
 					if (e != null)
-						e.transform.position = Vector3.MoveTowards(e.transform.position, tagPos, sp);
+						e.transform.position = Vector3.MoveTowards(e.transform.position, targetPos, sp);
 				}
 
 				// Only the lead piece decides arrival, because all pieces move at the same rate.
@@ -216,7 +216,7 @@ namespace BurgerIdle
 				    {
 					    // Pre-move stops 0.15 short of the end point, then the delay in
 					    // FixedUpdate holds for 15 steps before normal movement.
-					    if (lead.transform.position.x >= tagPos.x - 0.15f)
+					    if (lead.transform.position.x >= targetPos.x - 0.15f)
 					    {
 				       	    preMoving = false;
 				       	    delay = true;
@@ -224,7 +224,7 @@ namespace BurgerIdle
 				    }
 				    else 
 				    {
-						if (lead.transform.position.x >= tagPos.x)
+						if (lead.transform.position.x >= targetPos.x)
 				    	{
 				        	RemoveFirstRes();
 				    	}
@@ -234,7 +234,7 @@ namespace BurgerIdle
 				{
 				    if (preMoving)
 				    {
-					    if (lead.transform.position.x <= tagPos.x + 0.15f)
+					    if (lead.transform.position.x <= targetPos.x + 0.15f)
 					    {
 						    preMoving = false;
 						    delay = true;
@@ -242,7 +242,7 @@ namespace BurgerIdle
 					}
 					else
 					{
-						if (lead.transform.position.x <= tagPos.x)
+						if (lead.transform.position.x <= targetPos.x)
 				    	{
 				        	RemoveFirstRes();
 				    	}
