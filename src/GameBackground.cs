@@ -1150,31 +1150,31 @@ namespace BurgerIdle
             }
             else
             {
-                Customer custom = (Customer)sender;
+                Customer customer = (Customer)sender;
 
                 // Challenge customers without a task are ignored entirely, so no station starts
                 // making for them.
-                if (Global.InChallenge && !custom.GetLeavingFlag())
+                if (Global.InChallenge && !customer.GetLeavingFlag())
                 {
-                    if (custom.GetChallengeTask() == null)
+                    if (customer.GetChallengeTask() == null)
                     {
                         return;
                     }
-                    if (Global.TaskProductCnt.ContainsKey(custom))
+                    if (Global.TaskProductCnt.ContainsKey(customer))
                     {
-                        Global.TaskProductCnt[custom] = 0;
+                        Global.TaskProductCnt[customer] = 0;
                     }
                     else
                     {
-                        Global.TaskProductCnt.Add(custom, 0);
+                        Global.TaskProductCnt.Add(customer, 0);
                     }
                 }
 
                 // A customer reporting ready after SetLeavingFlag has reached the exit. A VIP
                 // leaving undoes the VIP mode on every conveyor.
-                if (custom.GetLeavingFlag())
+                if (customer.GetLeavingFlag())
                 {
-                    if (custom.IsVip)
+                    if (customer.IsVip)
                     {
                         foreach (var lineConvoyer in m_LineConvoyers)
                         {
@@ -1185,9 +1185,9 @@ namespace BurgerIdle
                         m_HorRightConvoyer.VipLeave();
                     }
 
-                    if (GameEntry.Entity.IsValidEntity(custom.Entity))
+                    if (GameEntry.Entity.IsValidEntity(customer.Entity))
                     {
-                        GameEntry.Entity.HideEntity(custom.Id);
+                        GameEntry.Entity.HideEntity(customer.Id);
                     }
                 }
                 else
@@ -1195,37 +1195,37 @@ namespace BurgerIdle
                     // Ordinary customers want one burger per unlocked station. A VIP wants that
                     // times the VIP-level quantity, or times its own table count when the VIP
                     // level is 1 or lower.
-                    custom.WantBurgerCount = UnlockedWorkStationCount();
-                    if (custom.IsVip)
+                    customer.WantBurgerCount = UnlockedWorkStationCount();
+                    if (customer.IsVip)
                     {
                         if (VipLevelupBurgerCnt == 0)
                         {
-                            custom.WantBurgerCount = UnlockedWorkStationCount() * custom.DRCustomer.BurgerCount;
+                            customer.WantBurgerCount = UnlockedWorkStationCount() * customer.DRCustomer.BurgerCount;
                         }
                         else
                         {
-                            custom.WantBurgerCount = UnlockedWorkStationCount() * VipLevelupBurgerCnt;
+                            customer.WantBurgerCount = UnlockedWorkStationCount() * VipLevelupBurgerCnt;
                         }
 
                         foreach (var lineConvoyer in m_LineConvoyers)
                         {
-                            lineConvoyer.VipShown(custom.DRCustomer);
+                            lineConvoyer.VipShown(customer.DRCustomer);
                         }
                         foreach (var ws in m_WorkStations)
                         {
-                            ws.VipShown(custom.DRCustomer);
+                            ws.VipShown(customer.DRCustomer);
                         }
 
-                        m_VerticalConvoyer.VipShown(custom.DRCustomer);
-                        m_HorLeftConvoyer.VipShown(custom.DRCustomer);
-                        m_HorRightConvoyer.VipShown(custom.DRCustomer);
+                        m_VerticalConvoyer.VipShown(customer.DRCustomer);
+                        m_HorLeftConvoyer.VipShown(customer.DRCustomer);
+                        m_HorRightConvoyer.VipShown(customer.DRCustomer);
                     }
 
                     for (int i = 0; i < m_WorkStations.Count; ++i)
                     {
                         if (GameEntry.PersistentData.WorkStationIsUnlock(i, mScene.Id))
                         {
-                            m_WorkStations[i].StartNext(custom.CustomerIndex, (Customer)sender);
+                            m_WorkStations[i].StartNext(customer.CustomerIndex, customer);
                         }
                     }
                 }
