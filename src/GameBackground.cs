@@ -1455,9 +1455,9 @@ namespace BurgerIdle
             {
                 Global.GameStartEventSent = true;
 
-                NORTETECManager manager = Global.SDKManager.GetComponent<NORTETECManager>();
-                manager.EnterGame.status = 1;
-                manager.SendEvent(SDKStatisticsEventType.EnterGame);
+                NORTETECManager sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                sdkManager.EnterGame.status = 1;
+                sdkManager.SendEvent(SDKStatisticsEventType.EnterGame);
             }
         }
 
@@ -1815,8 +1815,8 @@ namespace BurgerIdle
                             DOTweenAnimation closedAnimations = closed.GetComponent<DOTweenAnimation>();
                             closedAnimations.DOPlayById("WorkTable_In");
                             GameEntry.Sound.PlaySound(Constant.Sound.WorkStationUnlock, null, null);
-                            GameObject chi = station.transform.Find("Chief").gameObject;
-                            DOTweenAnimation chiefAnimation = chi.GetComponent<DOTweenAnimation>();
+                            GameObject chief = station.transform.Find("Chief").gameObject;
+                            DOTweenAnimation chiefAnimation = chief.GetComponent<DOTweenAnimation>();
                             // The unlock is only persisted when the chef tween finishes, so the
                             // board switches state after the animation rather than on the click.
                             chiefAnimation.tween.OnComplete(() =>
