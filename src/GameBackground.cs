@@ -1950,7 +1950,7 @@ namespace BurgerIdle
             }
         }
 
-        public void ShowInterstitialAd(bool isLevelup, int flag)
+        public void ShowInterstitialAd(bool isLevelup, int trigger)
         {
             if( GameEntry.PersistentData.NoAdFlag())
             {
@@ -1991,13 +1991,13 @@ namespace BurgerIdle
 
             if(adShow)
             {
-                // Flag 0 is player level-up, 1 is burger level-up, and any other value is scene
+                // Trigger 0 is player level-up, 1 is burger level-up, and any other value is scene
                 // upgrade.
-                if (flag == 0)
+                if (trigger == 0)
                 {
                     sdkManager.IntAdSource.source = "levelup";
                 }
-                else if (flag == 1)
+                else if (trigger == 1)
                 {
                     sdkManager.IntAdSource.source = "burgerLevelup";
                 }
