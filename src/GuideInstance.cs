@@ -372,9 +372,9 @@ namespace BurgerIdle
             // remove the hand and fire StepDone each time.
             if (!HasPassGuide(stepEnum))
             {
-                var sdk = Global.SDKManager.GetComponent<NORTETECManager>();
-                sdk.Guide.status = (int) stepEnum;
-                sdk.SendEvent(SDKStatisticsEventType.Guide);
+                var sdkManager = Global.SDKManager.GetComponent<NORTETECManager>();
+                sdkManager.Guide.status = (int) stepEnum;
+                sdkManager.SendEvent(SDKStatisticsEventType.Guide);
             }
 
             SetGuideState(stepEnum, true);
