@@ -288,7 +288,7 @@ namespace BurgerIdle
             // Loading is asynchronous. Positions are computed now, and the hand appears only when
             // the callback runs.
             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("Guide_Hand"),
-                new LoadAssetCallbacks((assetName, asset, duration, data) =>
+                new LoadAssetCallbacks((assetName, asset, duration, userData) =>
                 {
                     // Several requests for one step can be in flight, for example when level
                     // checks repeat. Only the first loaded instance is kept, and the others are
@@ -307,12 +307,12 @@ namespace BurgerIdle
         /// </summary>
         private void _CreateGuideHandFormUI(GuideStepEnum stepEnum, int uiFormId, string nodeName, Vector3 offset, bool toNodeChild = false)
         {
-            var gameform = GameEntry.UI.GetUIForm(uiFormId);
+            var uiForm = GameEntry.UI.GetUIForm(uiFormId);
             // The path is resolved before loading, so the node must already exist in the form.
-            var node = gameform.transform.Find(nodeName).GetComponent<RectTransform>();
+            var node = uiForm.transform.Find(nodeName).GetComponent<RectTransform>();
             var canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
             GameEntry.Resource.LoadAsset(AssetUtility.GetEffectAssets("Guide_Hand"),
-                new LoadAssetCallbacks((assetName, asset, duration, data) =>
+                new LoadAssetCallbacks((assetName, asset, duration, userData) =>
                 {
                     if (_GameObjects.ContainsKey(stepEnum)) return;
 
@@ -329,7 +329,7 @@ namespace BurgerIdle
                     }
                     else
                     {
-                        gameObject.transform.SetParent(gameform.transform, false);
+                        gameObject.transform.SetParent(uiForm.transform, false);
                         gameObject.transform.position = node.position + offset;
                     }
 
