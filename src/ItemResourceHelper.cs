@@ -41,7 +41,7 @@ namespace BurgerIdle
             else 
             {
                 GameEntry.Resource.LoadAsset(AssetUtility.GetPackageAsset(sceneData.PlateImage), typeof(Sprite), new GameFramework.Resource.LoadAssetCallbacks(
-                (assetName, asset, duration, t_userData) => {
+                (assetName, asset, duration, userData) => {
                     Sprite sprite = asset as Sprite;
                     if(!PlateCaches.ContainsKey(sceneData.PlateImage)) 
                     {
@@ -61,7 +61,7 @@ namespace BurgerIdle
             else 
             {
                 GameEntry.Resource.LoadAsset(AssetUtility.GetCustomerAssets(imgPath), typeof(Sprite), new GameFramework.Resource.LoadAssetCallbacks(
-                (assetName, asset, duration, t_userData) => {
+                (assetName, asset, duration, userData) => {
                     Sprite sprite = asset as Sprite;
                     
                     if(!CustomerCaches.ContainsKey(imgPath) && sprite != null)
@@ -84,7 +84,7 @@ namespace BurgerIdle
             else 
             {
                 GameEntry.Resource.LoadAsset(AssetUtility.GetFlagAsset(sceneData.FlagImage), typeof(Sprite), new GameFramework.Resource.LoadAssetCallbacks(
-                (assetName, asset, duration, t_userData) => {
+                (assetName, asset, duration, userData) => {
                     Sprite sprite = asset as Sprite;
                     
                     if(!FlagCaches.ContainsKey(sceneData.FlagImage)) 
@@ -108,7 +108,7 @@ namespace BurgerIdle
             else 
             {
                 GameEntry.Resource.LoadAsset(AssetUtility.GetBurgerItemAsset(material.Image), typeof(Sprite), new GameFramework.Resource.LoadAssetCallbacks(
-                (assetName, asset, duration, t_userData) => {
+                (assetName, asset, duration, userData) => {
                     Sprite sprite = asset as Sprite;
                     
                     if(!Caches.ContainsKey(resTypeId)) 
