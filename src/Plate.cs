@@ -107,8 +107,7 @@ namespace BurgerIdle
             sr.sprite = null;
             ItemResourceHelper.SharedInstance().LoadPlateRes(sp =>
             {
-                SpriteRenderer source = GetComponent<SpriteRenderer>();
-                source.sprite = sp;
+                GetComponent<SpriteRenderer>().sprite = sp;
             });
             // Paired with the Unsubscribe in OnHide; without the unsubscribe a hidden plate would
             // keep receiving child events.
