@@ -204,21 +204,21 @@ namespace BurgerIdle
 
         public void OnChildShown(object sender, GameEventArgs e)
         {
-            PlateChildShownArgs r = (PlateChildShownArgs) e;
+            PlateChildShownArgs args = (PlateChildShownArgs) e;
 
             // Every plate receives every child event; only children whose ParentId matches this
             // plate are handled.
-            if (r.ParentId != Id)
+            if (args.ParentId != Id)
             {
                 return;
             }
 
             Entity entity = (Entity) sender;
-            SpriteRenderer _sprite = entity.GetComponent<SpriteRenderer>();
+            SpriteRenderer childRenderer = entity.GetComponent<SpriteRenderer>();
             entity.transform.SetParent(Cont.transform);
-            _sprite.sortingLayerName = "Default";
+            childRenderer.sortingLayerName = "Default";
             // Each new piece draws above the ones already stacked; the first piece gets order 1.
-            _sprite.sortingOrder = ChildResources.Count + 1;
+            childRenderer.sortingOrder = ChildResources.Count + 1;
 
             if (entity is HamBurgResourceBase)
             {
