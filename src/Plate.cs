@@ -169,7 +169,7 @@ namespace BurgerIdle
         /// gives bottom 80; a flag at y 1.5 with a 20 px sprite gives top 160, so w is 80 and y is
         /// 120.
         /// </summary>
-        public Vector4 GetVec()
+        public Vector4 GetStackBounds()
         {
             Vector4 retVal = new Vector4();
             retVal.x = 0;
