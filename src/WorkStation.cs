@@ -403,8 +403,8 @@ namespace BurgerIdle
             var plate = sender as Plate;
             if (plate != null && plate.Id == plateId)
             {
-                WantQueueEvent burgerEvent = ReferencePool.Acquire<WantQueueEvent>();
-                GameEntry.Event.Fire(this, burgerEvent);
+                WantQueueEvent wantQueueEvent = ReferencePool.Acquire<WantQueueEvent>();
+                GameEntry.Event.Fire(this, wantQueueEvent);
             }
         }
 
@@ -416,8 +416,8 @@ namespace BurgerIdle
             {
                 mPlate = plate;
 
-                WorkStationIdleEvent burgerEvent = ReferencePool.Acquire<WorkStationIdleEvent>();
-                GameEntry.Event.Fire(this, burgerEvent);
+                WorkStationIdleEvent idleEvent = ReferencePool.Acquire<WorkStationIdleEvent>();
+                GameEntry.Event.Fire(this, idleEvent);
             }
         }
 
