@@ -28,7 +28,7 @@ namespace BurgerIdle
         /// X for walking customers or Y for an arriving VIP. Whichever axis is not being moved
         /// along is left alone.
         /// </summary>
-        float tagPos;
+        float targetPos;
         bool goSeat = false;
         /// <summary>
         /// Sorting-order offset given on arrival. It is kept until the next OnShow so that OnHide
@@ -50,11 +50,11 @@ namespace BurgerIdle
         /// here.
         /// </summary>
         private Vector3 orgPos;
-        private Sprite mouth1 = null;
-        private Sprite mouth2 = null;
+        private Sprite mouthSprite = null;
+        private Sprite changedMouthSprite = null;
         private DRParts mouthPart = null;
-        private Sprite eye1 = null;
-        private Sprite eye2 = null;
+        private Sprite eyeSprite = null;
+        private Sprite changedEyeSprite = null;
         private DRParts eyePart = null;
         /// <summary>
         /// Bobbing direction. It flips whenever the Y target of orgPos ±0.1 is reached.
@@ -79,19 +79,19 @@ namespace BurgerIdle
             var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
             var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
-            if (mouth2 != null)
+            if (changedMouthSprite != null)
             {
-                mouthRenderer.sprite = mouth2;
+                mouthRenderer.sprite = changedMouthSprite;
             }
-            if (eye2 != null)
+            if (changedEyeSprite != null)
             {
-                eyeRenderer.sprite = eye2;
+                eyeRenderer.sprite = changedEyeSprite;
             }
 
             yield return new WaitForSeconds(0.1f);
 
-            mouthRenderer.sprite = mouth1;
-            eyeRenderer.sprite = eye1;
+            mouthRenderer.sprite = mouthSprite;
+            eyeRenderer.sprite = eyeSprite;
         }
         
         /// <summary>
@@ -163,13 +163,13 @@ namespace BurgerIdle
                             var mouthObj = transform.Find("Head/Face/Mouth").gameObject;
                             var mouthRenderer = mouthObj.GetComponent<SpriteRenderer>();
 
-                            if (mouth2 != null)
+                            if (changedMouthSprite != null)
                             {
-                                mouthRenderer.sprite = mouth2;
+                                mouthRenderer.sprite = changedMouthSprite;
                             }
-                            if (eye2 != null)
+                            if (changedEyeSprite != null)
                             {
-                                eyeRenderer.sprite = eye2;
+                                eyeRenderer.sprite = changedEyeSprite;
                             }
                         }
                     }
@@ -229,7 +229,7 @@ namespace BurgerIdle
 
         public void SetTargetPosition(float p)
         {
-            tagPos = p;
+            targetPos = p;
         }
 
         /// <summary>
@@ -298,11 +298,11 @@ namespace BurgerIdle
             resetOrderFlag = false;
             isLeaving = false;
             mouthPart = null;
-            mouth2 = null;
-            mouth1 = null;
+            changedMouthSprite = null;
+            mouthSprite = null;
             eyePart = null;
-            eye2 = null;
-            eye1 = null;
+            changedEyeSprite = null;
+            eyeSprite = null;
 
             CustomerData customerData = (CustomerData)userData;
             ChallengeTask = customerData.ChallengeTask;
@@ -351,8 +351,8 @@ namespace BurgerIdle
 
                 // Sex 1 or 2, each with 50% chance. Parts marked Sex 0 fit both.
                 int sex = 0;
-                float rnd2 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd2 < 0.5f)
+                float sexRoll = UnityEngine.Random.Range(0f, 1f);
+                if (sexRoll < 0.5f)
                 {
                     sex = 1;
                 }
@@ -377,14 +377,14 @@ namespace BurgerIdle
                 {
                     var obj = transform.Find("Head/Face/Eye").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
-                    eye1 = sp;
+                    eyeSprite = sp;
                     sr.sprite = sp;
                 });
                 if (!string.IsNullOrEmpty(eyePart.ChangedImage))
                 {
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(eyePart.ChangedImage, (sp) =>
                     {
-                        eye2 = sp;
+                        changedEyeSprite = sp;
                     });
                 }
 
@@ -460,14 +460,14 @@ namespace BurgerIdle
                 {
                     var obj = transform.Find("Head/Face/Mouth").gameObject;
                     var sr = obj.GetComponent<SpriteRenderer>();
-                    mouth1 = sp;
+                    mouthSprite = sp;
                     sr.sprite = sp;
                 });
                 if (!string.IsNullOrEmpty(mouthPart.ChangedImage))
                 {
                     ItemResourceHelper.SharedInstance().LoadCustomerRes(mouthPart.ChangedImage, (sp) =>
                     {
-                        mouth2 = sp;
+                        changedMouthSprite = sp;
                     });
                 }
 
@@ -533,11 +533,11 @@ namespace BurgerIdle
 
                 // Necklace, glasses and headwear each appear with 50% chance. Each sprite is
                 // cleared first so a pooled entity does not keep one from its last visit.
-                float rnd3 = UnityEngine.Random.Range(0f, 1f);
-                var objNeck = transform.Find("Body/Neckless").gameObject;
-                var obrNeck = objNeck.GetComponent<SpriteRenderer>();
-                obrNeck.sprite = null;
-                if (rnd3 < 0.5f)
+                float accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                var necklaceObj = transform.Find("Body/Neckless").gameObject;
+                var necklaceRenderer = necklaceObj.GetComponent<SpriteRenderer>();
+                necklaceRenderer.sprite = null;
+                if (accessoryRoll < 0.5f)
                 {
 
                     var necklaces = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Neckless
@@ -554,11 +554,11 @@ namespace BurgerIdle
                     });
                 }
 
-                var objGlass = transform.Find("Head/Face/Glasses").gameObject;
-                var obrGlass = objGlass.GetComponent<SpriteRenderer>();
-                obrGlass.sprite = null;
-                rnd3 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd3 < 0.5f)
+                var glassesObj = transform.Find("Head/Face/Glasses").gameObject;
+                var glassesRenderer = glassesObj.GetComponent<SpriteRenderer>();
+                glassesRenderer.sprite = null;
+                accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                if (accessoryRoll < 0.5f)
                 {
                     var glasses = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.Glass
                                                                                         && (p.Sex == 0 || p.Sex == sex)
@@ -574,11 +574,11 @@ namespace BurgerIdle
                     });
                 }
 
-                var objHead = transform.Find("Head/HeadDecoration").gameObject;
-                var obrHead = objHead.GetComponent<SpriteRenderer>();
-                obrHead.sprite = null;
-                rnd3 = UnityEngine.Random.Range(0f, 1f);
-                if (rnd3 < 0.5f)
+                var headwearObj = transform.Find("Head/HeadDecoration").gameObject;
+                var headwearRenderer = headwearObj.GetComponent<SpriteRenderer>();
+                headwearRenderer.sprite = null;
+                accessoryRoll = UnityEngine.Random.Range(0f, 1f);
+                if (accessoryRoll < 0.5f)
                 {
                     var headwears = GameEntry.DataTable.GetDataTable<DRParts>().GetDataRows(p => p.PartCategory == DRParts.CustomerPartCategory.HeadWear
                                                                                         && (p.Sex == 0 || p.Sex == sex)
@@ -655,8 +655,8 @@ namespace BurgerIdle
                             {
                                 GameObject panel = asset as GameObject;
                                 bossPanel = GameObject.Instantiate<GameObject>(panel, transform);
-                                var boss = bossPanel.GetComponent<BossDemand>();
-                                boss.InitChallengeData(ChallengeTask);
+                                var demand = bossPanel.GetComponent<BossDemand>();
+                                demand.InitChallengeData(ChallengeTask);
                             }));
                     }
                 }
@@ -697,7 +697,7 @@ namespace BurgerIdle
 
             if (goSeat)
             {
-                var tagPos2 = transform.position;
+                var target = transform.position;
                 if (IsVip)
                 {
                     // A leaving VIP walks and bobs like a regular customer. When its X reaches the
@@ -706,15 +706,15 @@ namespace BurgerIdle
                     {
                         Animation anim = GetComponent<Animation>();
                         anim.PlayQueued(DRCustomer.GetPtAnimation);
-                        tagPos2.x = tagPos;
+                        target.x = targetPos;
                         if (uping)
                         {
-                            tagPos2.y = orgPos.y + 0.1f;
+                            target.y = orgPos.y + 0.1f;
                         } else
                         {
-                            tagPos2.y = orgPos.y - 0.1f;
+                            target.y = orgPos.y - 0.1f;
                         }
-                        Vector3 np = Vector3.MoveTowards(transform.position, tagPos2, Speed);
+                        Vector3 np = Vector3.MoveTowards(transform.position, target, Speed);
                         float xValue = np.x;
                         float yValue;
                         if (uping)
@@ -726,22 +726,22 @@ namespace BurgerIdle
                             yValue = transform.position.y - 0.01f;
                         }
                         transform.position = new Vector3(xValue, yValue, transform.position.z);
-                        if (Mathf.Abs(transform.position.y - tagPos2.y) < 0.001f)
+                        if (Mathf.Abs(transform.position.y - target.y) < 0.001f)
                         {
                             uping = !uping;
                         }
 
-                        if (Mathf.Abs(transform.position.x - tagPos) < 0.001f)
+                        if (Mathf.Abs(transform.position.x - targetPos) < 0.001f)
                         {
                             ResetGoSeat();
                             var evt = ReferencePool.Acquire<CustomerReadyEvent>();
                             GameEntry.Event.Fire(this, evt);
                         }
                     } else {
-                        // An arriving VIP moves only along Y toward tagPos and does not bob.
-                        tagPos2.y = tagPos;
-                        transform.position = Vector3.MoveTowards(transform.position, tagPos2, 8 * Time.deltaTime);
-                        if (Mathf.Abs(transform.position.y - tagPos) < 0.001f)
+                        // An arriving VIP moves only along Y toward targetPos and does not bob.
+                        target.y = targetPos;
+                        transform.position = Vector3.MoveTowards(transform.position, target, 8 * Time.deltaTime);
+                        if (Mathf.Abs(transform.position.y - targetPos) < 0.001f)
                         {
                             ResetGoSeat();
                             var evt = ReferencePool.Acquire<CustomerReadyEvent>();
@@ -755,18 +755,18 @@ namespace BurgerIdle
                         // reset sorting order if leaving
                         ResetOrder();
                     }
-                    tagPos2.x = tagPos;
+                    target.x = targetPos;
                     if (uping)
                     {
-                        tagPos2.y = orgPos.y + 0.1f;
+                        target.y = orgPos.y + 0.1f;
                     }
                     else
                     {
-                        tagPos2.y = orgPos.y - 0.1f;
+                        target.y = orgPos.y - 0.1f;
                     }
                     // Only the X of the MoveTowards result is used. Y steps 0.01 per frame toward
                     // orgPos ±0.1 to make the bob.
-                    Vector3 np = Vector3.MoveTowards(transform.position, tagPos2, Speed);
+                    Vector3 np = Vector3.MoveTowards(transform.position, target, Speed);
                     float xValue = np.x;
                     float yValue;
                     if (uping)
@@ -778,12 +778,12 @@ namespace BurgerIdle
                         yValue = transform.position.y - 0.01f;
                     }
                     transform.position = new Vector3(xValue, yValue, transform.position.z);
-                    if (Mathf.Abs(transform.position.y - tagPos2.y) < 0.001f)
+                    if (Mathf.Abs(transform.position.y - target.y) < 0.001f)
                     {
                         uping = !uping;
                     }
 
-                    if (Mathf.Abs(transform.position.x - tagPos) < 0.001f)
+                    if (Mathf.Abs(transform.position.x - targetPos) < 0.001f)
                     {
                         // set order
                         SetOrder();

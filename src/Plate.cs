@@ -107,8 +107,7 @@ namespace BurgerIdle
             sr.sprite = null;
             ItemResourceHelper.SharedInstance().LoadPlateRes(sp =>
             {
-                SpriteRenderer source = GetComponent<SpriteRenderer>();
-                source.sprite = sp;
+                GetComponent<SpriteRenderer>().sprite = sp;
             });
             // Paired with the Unsubscribe in OnHide; without the unsubscribe a hidden plate would
             // keep receiving child events.
@@ -170,7 +169,7 @@ namespace BurgerIdle
         /// gives bottom 80; a flag at y 1.5 with a 20 px sprite gives top 160, so w is 80 and y is
         /// 120.
         /// </summary>
-        public Vector4 GetVec()
+        public Vector4 GetStackBounds()
         {
             Vector4 retVal = new Vector4();
             retVal.x = 0;
@@ -205,21 +204,21 @@ namespace BurgerIdle
 
         public void OnChildShown(object sender, GameEventArgs e)
         {
-            PlateChildShownArgs r = (PlateChildShownArgs) e;
+            PlateChildShownArgs args = (PlateChildShownArgs) e;
 
             // Every plate receives every child event; only children whose ParentId matches this
             // plate are handled.
-            if (r.ParentId != Id)
+            if (args.ParentId != Id)
             {
                 return;
             }
 
             Entity entity = (Entity) sender;
-            SpriteRenderer _sprite = entity.GetComponent<SpriteRenderer>();
+            SpriteRenderer childRenderer = entity.GetComponent<SpriteRenderer>();
             entity.transform.SetParent(Cont.transform);
-            _sprite.sortingLayerName = "Default";
+            childRenderer.sortingLayerName = "Default";
             // Each new piece draws above the ones already stacked; the first piece gets order 1.
-            _sprite.sortingOrder = ChildResources.Count + 1;
+            childRenderer.sortingOrder = ChildResources.Count + 1;
 
             if (entity is HamBurgResourceBase)
             {
